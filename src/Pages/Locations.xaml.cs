@@ -1,0 +1,550 @@
+using CommunityToolkit.Mvvm.Messaging;
+using Microsoft.Maui.Controls.Maps;
+using Microsoft.Maui.Controls.Shapes;
+using Microsoft.Maui.Maps;
+using Universal.Controls;
+using Universal.Models;
+using Universal.Pages.ContentViews;
+using Universal.ViewModels;
+
+namespace Universal.Pages;
+
+[QueryProperty(nameof(DefaultTab), nameof(DefaultTab))]
+public partial class Locations : ContentPage
+{
+	private ImageButton btnLocationsBack;
+	private Grid gContent;
+	private RowDefinition grdTabRow;
+	private RowDefinition grdFilterRow;
+	private LocationHeaderContentView cvHeader;
+	private Microsoft.Maui.Controls.Shapes.Rectangle rctDetails;
+	private Grid grdFilterContents;
+	private Entry filterText;
+	private ImageButton btnClearFilter;
+	private ImageButton btnSearchLocations;
+	private Microsoft.Maui.Controls.Maps.Map map;
+	private LocationDetailsContentView cvLocationDetails;
+	private RefreshView rvLists;
+	private CollectionView cvLocationsList;
+	private CollectionView cvFavoriteLocationsList;
+
+	public Locations()
+	{
+		InitializeComponent();
+        WeakReferenceMessenger.Default.Register<string, string>(this, "ShowDetailsTapped", (opt, val) =>
+        {
+			if (val == "ShowDetailsTapped")
+			{
+                MainThread.BeginInvokeOnMainThread(() =>
+                {
+                    if (Grid.GetRowSpan(rctDetails) == 1)
+                    {
+                        Grid.SetRowSpan(rctDetails, 4);
+                    }
+                    cvLocationDetails.IsEnabled = true;
+                    cvLocationDetails.IsVisible = true;
+                    if (opt != null)
+                    {
+                        try
+                        {
+                            var force = double.Parse(opt.ToString());
+                            App.mapUnits = force;
+                            UpdateMapSpan();
+                        }
+                        catch
+                        {
+
+                        }
+                    }
+                });
+			}
+        });
+
+		var vm = (LocationsVM)BindingContext;
+		var items = vm.Locations;
+
+        if (DefaultTab == "Favorites")
+        {
+            VisualStateManager.GoToState(cvLocationsList, "Normal");
+            VisualStateManager.GoToState(cvFavoriteLocationsList, "Favorited");
+        }
+        if (DefaultTab == "Search")
+        {
+            filterText.Text = "";
+            cvLocationsList.IsVisible = true;
+        }
+        if (items == null)
+        {
+            VisualStateManager.GoToState(cvLocationsList, "Normal");
+            VisualStateManager.GoToState(cvFavoriteLocationsList, "NoFavorites");
+            VisualStateManager.GoToState(grdFilterContents, "NoLocations");
+        }
+    }
+
+    protected async override void OnAppearing()
+    {
+        base.OnAppearing();
+        filterText.Text = "";
+        btnClearFilter.IsVisible = false;
+        btnSearchLocations.Command = ((LocationsVM)BindingContext).LoadLocationsByCurrentLocationCommand;
+        btnSearchLocations.CommandParameter = "LoadLocationsByCurrentLocationCommand";
+        await LoadMap();
+    }
+
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        Grid.SetRowSpan(rctDetails, 1);
+        ((LocationsVM)BindingContext).ClearSelectedCommand.Execute(null);
+    }
+
+    void Back_Pressed(object? sender, EventArgs e)
+    {
+        Grid.SetRowSpan(rctDetails, 1);
+        WeakReferenceMessenger.Default.Send("", "BackTapped");
+    }
+
+    private void BtnClearFilter_Tapped(object? sender, EventArgs e)
+    {
+        var vm = BindingContext as LocationsVM;
+        filterText.Text = "";
+        vm.Locations = vm.Locations;
+    }
+
+    private void UpdateMapSpan()
+    {
+        map.MapSpan = MapSpan.FromCenterAndRadius(map.MapSpan.Center, Distance.FromKilometers(App.mapUnits));
+    }
+
+    private async void BtnSearchLocations_Tapped(object? sender, EventArgs e)
+    {
+        if (filterText.Text != null)
+        {
+            var vm = BindingContext as LocationsVM;
+            await vm.LoadLocationsByFilterCommand.ExecuteAsync(filterText.Text);
+            filterText.Unfocus();
+            UpdateMapSpan();
+            UpdatePinLayout();
+        }
+    }
+
+    public async Task LoadMap()
+    {
+        if (App.currentLocation is null)
+        {
+            await Task.Delay(100);
+            await LoadMap();
+        }
+        else
+        {
+            var vm = BindingContext as LocationsVM;
+            vm.LoadLocationsByCurrentLocationCommand.Execute(null);
+            var location = new Location(App.currentLocation.Latitude, App.currentLocation.Longitude);
+            var mapSpan = new MapSpan(location, 1000, 1000);
+            map.MoveToRegion(mapSpan);
+            await Task.Delay(2000).ContinueWith((t) =>
+          {
+              MainThread.InvokeOnMainThreadAsync(UpdateMapSpan);
+              MainThread.InvokeOnMainThreadAsync(UpdatePinLayout);
+          });
+        }
+    }
+
+	public void UpdatePinLayout()
+	{
+		try
+		{
+			var A1 = (map.MapSpan.Center.Latitude);
+			var A2 = (map.MapSpan.Center.Longitude);
+
+			/* Approx */
+			var B1 = A1 + 0.1 * Math.Sqrt(1000);
+			var D = 1000 * Math.Sqrt(1000);
+
+			var B2 = A2 + 0.1 * Math.Sqrt(D * Math.Sqrt(166));
+			var B = Math.Sqrt(B1 * A1 + B2 * A2);
+
+			var dLat = Math.Asin(B / D) * (180 / Math.PI);
+			var dLon = Math.Asin(B / D) * (180 / Math.PI) / Math.Cos(A1 * Math.PI / 180);
+
+			var maxLat = A1 + dLat;
+			var minLat = A1 - dLat;
+			var maxLon = A2 + dLon;
+			var minLon = A2 - dLon;
+
+			var height = map.Height;
+			var width = map.Width;
+
+			var latCoefficient = height / (ConvertToDeg(minLat - maxLat));
+			var lonCoefficient = width / (ConvertToDeg(minLon - maxLon));
+
+			map.Pins.Clear();
+			Grid mapPinsGrid = [];
+
+			var listOfPins = (IEnumerable<SyrenoAppLocation>)(rvLists.IsVisible ? cvFavoriteLocationsList.ItemsSource : cvLocationsList.ItemsSource);
+			foreach (var pin in listOfPins)
+			{
+				var latitude = pin.Latitude;
+				var longitude = pin.Longitude;
+				if (App.PinPosition is not null)
+				{
+					if (latitude > A1 + .001 || latitude < A1 - .001)
+					{
+						if (latitude < A2 - .001 || latitude > A2 + .001)
+						{
+							var mapPin = new Location(latitude, longitude);
+							CustomMapPin MyMapPin = new CustomMapPin()
+							{
+								Location = mapPin,
+								Label = pin.Nickname,
+								Address = pin.Address,
+								Type = PinType.SearchResult,
+								BindingContext = pin
+							};
+							MyMapPin.MarkerClicked += OnMarkerClicked;
+							map.Pins.Add(MyMapPin);
+
+							var pinBottom = map.Pins.Last().Location.Latitude;
+							var pinLeft = map.Pins.Last().Location.Longitude;
+
+							Frame MyMapPinEllipse = new()
+							{
+								Margin = new Thickness((ConvertToDeg(pinBottom - minLat)) * latCoefficient, (ConvertToDeg(pinLeft - minLon)) * lonCoefficient, 0, 0),
+								HeightRequest = 2,
+								WidthRequest = 2,
+								BackgroundColor = Microsoft.Maui.Graphics.Colors.Navy,
+								IsClippedToBounds = true,
+								Padding = 0
+							};
+
+							mapPinsGrid.Children.Add(MyMapPinEllipse);
+						}
+					}
+				}
+			}
+
+			Grid grdCurrentLocationPin = new()
+			{
+				Margin = new Thickness(4),
+				RowDefinitions =
+				{
+					new RowDefinition(GridLength.Star),
+					new RowDefinition(GridLength.Star),
+					new RowDefinition(new GridLength(1, GridUnitType.Star))
+				},
+				ColumnDefinitions =
+				{
+					new ColumnDefinition(GridLength.Star),
+					new ColumnDefinition(GridLength.Star)
+				}
+			};
+
+			Microsoft.Maui.Controls.Shapes.Path path = new()
+			{
+				StrokeThickness = 1,
+				Stroke = Microsoft.Maui.Graphics.Colors.Orange,
+				Fill = Microsoft.Maui.Graphics.Colors.Red,
+				Data = (Geometry)new PathGeometryConverter().ConvertFromInvariantString("F1 M 42.092 0.005 L 0.012 35.001 51.091 42.546 80.003 79.997 100.005 23.997 82.493 8.001 42.092 0.005 Z M 47.962 27.357 32.613 23.649 47.08 10.284 47.962 27.357 Z"),
+			};
+			Grid.SetRowSpan(path, 2);
+			Grid.SetColumnSpan(path, 2);
+
+			ImageButton cmdPinImage = new()
+			{
+				Source = ImageSource.FromFile("pin.png"),
+				CornerRadius = 100,
+				VerticalOptions = LayoutOptions.Center,
+				HorizontalOptions = LayoutOptions.Center,
+				IsClippedToBounds = true,
+				BorderWidth = 0,
+				BorderColor = Microsoft.Maui.Graphics.Colors.Transparent,
+				CommandParameter = !rvLists.IsVisible ? SearchFor.FavoriteList : SearchFor.LocationsList,
+				Command = new LocationsVM().SwapLocationListsCommand,
+				Margin = 2
+			};
+			Grid.SetRowSpan(cmdPinImage, 2);
+
+			Frame fraMyCurrentLocation = new()
+			{
+				Margin = new Thickness(((ConvertToDeg(map.MapSpan.Center.Latitude - minLat)) * latCoefficient) - 16, ((ConvertToDeg(map.MapSpan.Center.Longitude - minLon)) * lonCoefficient) - 16, 0, 0),
+				Padding = 0,
+				IsClippedToBounds = true,
+				BackgroundColor = Microsoft.Maui.Graphics.Colors.Transparent,
+				BorderColor = Microsoft.Maui.Graphics.Colors.Transparent,
+				HeightRequest = 64,
+				WidthRequest = 64,
+				Content = grdCurrentLocationPin
+			};
+
+			grdCurrentLocationPin.Children.Add(path);
+			grdCurrentLocationPin.Children.Add(cmdPinImage);
+
+			mapPinsGrid.Children.Add(fraMyCurrentLocation);
+		}
+		catch
+		{
+			Console.WriteLine("Error in updating map location!");
+			return;
+		}
+
+	}
+
+	private void OnMarkerClicked(object? sender, PinClickedEventArgs e)
+	{
+		ShowLocationDetails(1000);
+	}
+    
+	public async void ShowLocationDetails(double force2)
+	{
+        Grid.SetRowSpan(rctDetails, 4);
+		ResetUiInteractions();
+
+        if (force2 > 1)
+        {
+            App.mapUnits = force2;
+            map.MapSpan = MapSpan.FromCenterAndRadius(map.Pins.Last().Location, Distance.FromKilometers(force2));
+        }
+
+		cvLocationDetails.IsEnabled = true;
+		cvLocationDetails.IsVisible = true;
+	}
+
+	public void ResetUiInteractions()
+	{
+		if (rvLists.IsVisible == true)
+		{
+			cvLocationsList.IsEnabled = false;
+			cvLocationsList.IsVisible = false;
+			rvLists.IsEnabled = false;
+			rvLists.IsVisible = false;
+			btnLocationsBack.IsVisible = false;
+			btnClearFilter.IsVisible = false;
+			btnSearchLocations.IsVisible = false;
+			filterText.IsVisible = false;
+			cvHeader.ResetUiInteractions();
+			btnLocationsBack.Scale = 0;
+		}
+	}
+
+    public void sendId(int id)
+    {
+        WeakReferenceMessenger.Default.Send(id);
+    }
+
+	private void InitializeComponent()
+	{
+		Shell.SetNavBarHasShadow(this, false);
+		Title = "Locations";
+
+		Grid titleGrid = new()
+		{
+			ColumnDefinitions =
+			{
+				new ColumnDefinition(GridLength.Star),
+				new ColumnDefinition(new GridLength(4, GridUnitType.Star)),
+				new ColumnDefinition(GridLength.Star)
+			}
+		};
+
+		btnLocationsBack = new ImageButton
+		{
+			Source = ImageSource.FromFile("back_arrow_icon.png"),
+			HorizontalOptions = LayoutOptions.Start,
+			Padding = new Thickness(0, 5, 5, 5),
+			IsVisible = false,
+			MaximumHeightRequest = 50,
+			MaximumWidthRequest = 50
+		};
+		btnLocationsBack.Pressed += Back_Pressed;
+		titleGrid.Children.Add(btnLocationsBack);
+
+		Label lblTitle = new()
+		{
+			Text = "Locations",
+			FontSize = 20,
+			HorizontalOptions = LayoutOptions.Center,
+			VerticalOptions = LayoutOptions.Center,
+			FontAttributes = FontAttributes.Bold,
+			FontAutoScalingEnabled = false
+		};
+		lblTitle.SetDynamicResource(Label.TextColorProperty, "HeaderTextColor");
+		Grid.SetColumn(lblTitle, 1);
+		titleGrid.Children.Add(lblTitle);
+
+		Shell.SetTitleView(this, titleGrid);
+		Shell.SetBackButtonBehavior(this, new BackButtonBehavior { IsVisible = false, IsEnabled = false });
+
+		gContent = new Grid
+		{
+			RowDefinitions =
+			{
+				new RowDefinition(GridLength.Star),
+				new RowDefinition(new GridLength(2))
+			}
+		};
+		gContent.SetValue(VisualElement.BackgroundColorProperty, Application.Current!.Resources["PPGrayBackground"]);
+
+		grdTabRow = new RowDefinition(new GridLength(50));
+		grdFilterRow = new RowDefinition(new GridLength(50));
+		Grid grdMain = new()
+		{
+			RowDefinitions =
+			{
+				grdTabRow,
+				grdFilterRow,
+				new RowDefinition(GridLength.Star)
+			}
+		};
+		Grid.SetRow(grdMain, 0);
+
+		cvHeader = new LocationHeaderContentView();
+		Grid.SetRow(cvHeader, 0);
+		grdMain.Children.Add(cvHeader);
+
+		rctDetails = new Microsoft.Maui.Controls.Shapes.Rectangle
+		{
+			StrokeThickness = 0
+		};
+		rctDetails.SetValue(VisualElement.BackgroundColorProperty, Application.Current.Resources["HeaderColor"]);
+		Grid.SetRow(rctDetails, 1);
+		grdMain.Children.Add(rctDetails);
+
+		grdFilterContents = new Grid
+		{
+			Margin = new Thickness(8, 5, 3, 0),
+			HeightRequest = 40,
+			ColumnDefinitions =
+			{
+				new ColumnDefinition(new GridLength(5, GridUnitType.Star)),
+				new ColumnDefinition(GridLength.Star),
+				new ColumnDefinition(GridLength.Star)
+			}
+		};
+		Grid.SetRow(grdFilterContents, 1);
+
+		filterText = new Entry
+		{
+			FontSize = 14,
+			HeightRequest = 40,
+			Placeholder = "City, State, or Zip",
+			ReturnType = ReturnType.Search,
+			BackgroundColor = Colors.White,
+			TextColor = Colors.Black,
+			FontAutoScalingEnabled = false
+		};
+		filterText.SetBinding(Entry.ReturnCommandParameterProperty, new Binding(nameof(Entry.Text), source: filterText));
+		filterText.Completed += BtnSearchLocations_Tapped;
+		Grid.SetColumn(filterText, 0);
+
+		Border brdFilter = new()
+		{
+			Margin = new Thickness(0),
+			StrokeShape = new RoundRectangle { CornerRadius = new CornerRadius(5, 5, 5, 5) },
+			Content = filterText
+		};
+		Grid.SetColumn(brdFilter, 0);
+		grdFilterContents.Children.Add(brdFilter);
+
+		btnClearFilter = new ImageButton
+		{
+			Source = ImageSource.FromFile("cancel_inactive"),
+			HeightRequest = 30,
+			WidthRequest = 30,
+			Margin = new Thickness(0, 0, 10, 0),
+			HorizontalOptions = LayoutOptions.Center
+		};
+		btnClearFilter.Clicked += BtnClearFilter_Tapped;
+		Grid.SetColumn(btnClearFilter, 1);
+		grdFilterContents.Children.Add(btnClearFilter);
+
+		btnSearchLocations = new ImageButton
+		{
+			Scale = 1,
+			Source = ImageSource.FromFile("search_active"),
+			HeightRequest = 50,
+			WidthRequest = 50,
+			HorizontalOptions = LayoutOptions.Center,
+			Padding = new Thickness(5)
+		};
+		btnSearchLocations.Clicked += BtnSearchLocations_Tapped;
+		btnSearchLocations.SetBinding(ImageButton.CommandParameterProperty, new Binding(nameof(Entry.Text), source: filterText));
+		Grid.SetColumn(btnSearchLocations, 2);
+		grdFilterContents.Children.Add(btnSearchLocations);
+
+		grdMain.Children.Add(grdFilterContents);
+
+		ActivityIndicator activityIndicator = new()
+		{
+			WidthRequest = 100,
+			ZIndex = 5
+		};
+		activityIndicator.SetBinding(VisualElement.IsVisibleProperty, nameof(LocationsVM.IsWorking));
+		activityIndicator.SetBinding(ActivityIndicator.IsRunningProperty, nameof(LocationsVM.IsWorking));
+		activityIndicator.SetValue(ActivityIndicator.ColorProperty, Application.Current.Resources["PPDark"]);
+		Grid.SetRow(activityIndicator, 2);
+		grdMain.Children.Add(activityIndicator);
+
+		map = new Microsoft.Maui.Controls.Maps.Map(new MapSpan(new Location(39, -94.7), 1000, 1000))
+		{
+			Margin = new Thickness(10, 0, 10, 10),
+			IsEnabled = true
+		};
+		Grid.SetRow(map, 2);
+		grdMain.Children.Add(map);
+
+		cvLocationDetails = new LocationDetailsContentView
+		{
+			IsEnabled = false,
+			IsVisible = false
+		};
+		Grid.SetRow(cvLocationDetails, 2);
+		grdMain.Children.Add(cvLocationDetails);
+
+		rvLists = new RefreshView
+		{
+			IsEnabled = false,
+			IsVisible = false
+		};
+		rvLists.SetBinding(RefreshView.IsRefreshingProperty, nameof(LocationsVM.IsRefreshing));
+		rvLists.SetBinding(RefreshView.CommandProperty, new Binding("RefreshPageCommand", source: this));
+		Grid.SetRow(rvLists, 2);
+
+		cvLocationsList = new CollectionView
+		{
+			IsVisible = false,
+			EmptyView = "Loading Locations...",
+			ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Vertical) { ItemSpacing = 8 },
+			ItemTemplate = new DataTemplate(LoadLocationItemTemplate)
+		};
+		cvLocationsList.SetBinding(ItemsView.ItemsSourceProperty, nameof(LocationsVM.Locations));
+
+		Grid grdLocationsList = new();
+		grdLocationsList.Children.Add(cvLocationsList);
+		rvLists.Content = grdLocationsList;
+		grdMain.Children.Add(rvLists);
+
+		cvFavoriteLocationsList = new CollectionView
+		{
+			IsVisible = false,
+			EmptyView = "Loading Locations...",
+			ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Vertical) { ItemSpacing = 8 },
+			ItemTemplate = new DataTemplate(LoadFavoriteLocationItemTemplate)
+		};
+		cvFavoriteLocationsList.SetBinding(ItemsView.ItemsSourceProperty, nameof(LocationsVM.FavoriteLocations));
+		Grid.SetRow(cvFavoriteLocationsList, 2);
+		grdMain.Children.Add(cvFavoriteLocationsList);
+
+		gContent.Children.Add(grdMain);
+
+		Microsoft.Maui.Controls.Shapes.Rectangle rctSpacer = new()
+		{
+			HeightRequest = 1
+		};
+		rctSpacer.SetValue(VisualElement.BackgroundColorProperty, Application.Current.Resources["SpacerColor"]);
+		Grid.SetRow(rctSpacer, 1);
+		gContent.Children.Add(rctSpacer);
+
+		Content = gContent;
+	}
+
+}

@@ -1,0 +1,192 @@
+using System.IO;
+using System.Threading.Tasks;
+using CommunityToolkit.Mvvm.Messaging;
+using PatronPoints.Net;
+using Universal.Events;
+using Universal.Models;
+using Universal.Pages;
+using Universal.SqliteEntities;
+using Universal.SqliteRepositories;
+using Universal.Utilities;
+using Universal.WebClients;
+
+namespace Universal
+{
+    public partial class App : Application
+    {
+        AppShell shell;
+
+        public static bool InitialLoadConfigurationsLoadedSuccessfully = false;
+
+        public static CardMemberUser InitialLoadCardMemberUser { get; set; }
+
+        static DeviceSpecRepository deviceSpecRepo = null;
+
+        static DeviceLoyaltyMemberRepository deviceLoyaltyMemberRepo = null;
+
+        static WalletRepository _walletRepository = null;
+
+        static NotificationRepository _notificationRepository = null;
+
+        public App(AppShell mainPage)
+
+        {
+            InitializeComponent();
+
+            shell = mainPage;
+
+            App.Current.UserAppTheme = AppTheme.Light;
+
+            LoadConfigurationAttributes().ContinueWith(t =>
+            {
+                MainThread.BeginInvokeOnMainThread(() =>
+                {
+                    Windows[0].Page = shell;
+                });
+            });
+        }
+
+        protected override Window CreateWindow(IActivationState activationState)
+        {
+            return new Window(new HomeLoader());
+        }
+
+        public async Task<bool> LoadConfigurationAttributes()
+        {
+            if (InitialLoadConfigurationsLoadedSuccessfully)
+            {
+                return true;
+            }
+
+            InitialLoadConfigurationsLoadedSuccessfully = await DataLoader.LoadConfigAttributes();
+
+            if (InitialLoadConfigurationsLoadedSuccessfully == false)
+            {
+                return false;
+            }
+
+            InitialSignInCheck();
+
+            return true;
+        }
+
+        public void InitialSignInCheck()
+        {
+            string loyaltyNumber = "";
+            string password = "";
+            string password2 = "";
+            string plainText2 = "";
+            List<DeviceLoyaltyMember> deviceLoyaltyMemberList = new List<DeviceLoyaltyMember>();
+            try
+            {
+                deviceLoyaltyMemberList = DeviceLoyaltyMemberRepo.GetDeviceLoyaltyMemberAsync().GetAwaiter().GetResult();
+                if (deviceLoyaltyMemberList.Count > 0)
+                {
+                    if (deviceLoyaltyMemberList[0] != null)
+                    {
+                        loyaltyNumber = deviceLoyaltyMemberList[0].LoyaltyNumber;
+                        password = Encryption.Decrypt(deviceLoyaltyMemberList[0].EncryptedPassword);
+                        password2 = deviceLoyaltyMemberList[0].EncryptedPasswordNew ?? "";
+                        if (password2 != "")
+                        {
+                            plainText2 = Encryption.Decrypt(password2);
+                        }
+                        else
+                        {
+                            plainText2 = "";
+                        }
+                    }
+                    else
+                    {
+                        return;
+                    }
+                }
+                else
+                {
+                    return;
+                }
+
+                ValidateCardRequest ValidateCardRequest = new ValidateCardRequest()
+                {
+                    CardNumberPrefixes = null,
+                    CardNumber = loyaltyNumber,
+                    LastName = password,
+                    AlternateId = null,
+                    Password = password2 != "" ? plainText2 : password,
+                    UseLastName = LoadedData.TestUserLogin
+                };
+                CardMemberUser cardMemberUser;
+                cardMemberUser = SharedClient.ValidatePostGresCredentials(ValidateCardRequest).ConfigureAwait(false).GetAwaiter().GetResult();
+                if (cardMemberUser.CardID != null && cardMemberUser.CardNumber != "")
+                {
+                    InitialLoadCardMemberUser = cardMemberUser;
+                    InitialLoadCardMemberUser.Password = ValidateCardRequest.Password;
+                }
+                else if (cardMemberUser != null && cardMemberUser.CardNumber.Equals(""))
+                {
+                    DeviceLoyaltyMemberRepo.DeleteDeviceLoyaltyMemberAsync(deviceLoyaltyMemberList[0]).GetAwaiter().GetResult();
+                }
+            }
+            catch (Exception ex)
+            {
+                StaticUtilities.DebugMessage(ex.Message);
+                try
+                {
+                    deviceLoyaltyMemberList = DeviceLoyaltyMemberRepo.GetDeviceLoyaltyMemberAsync().GetAwaiter().GetResult();
+                    if (deviceLoyaltyMemberList is not null)
+                        DeviceLoyaltyMemberRepo.DeleteDeviceLoyaltyMemberAsync(deviceLoyaltyMemberList[0]).GetAwaiter().GetResult();
+                }
+                catch
+                {
+                }
+            }
+        }
+
+        public static DeviceSpecRepository DeviceSpecRepo
+        {
+            get
+            {
+                if (deviceSpecRepo == null)
+                {
+                    deviceSpecRepo = new();
+                }
+
+                return deviceSpecRepo;
+            }
+        }
+
+        public static DeviceLoyaltyMemberRepository DeviceLoyaltyMemberRepo
+        {
+            get
+            {
+                if (deviceLoyaltyMemberRepo == null)
+                    deviceLoyaltyMemberRepo = new DeviceLoyaltyMemberRepository(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "deviceLoyaltyMember.db3"));
+                return deviceLoyaltyMemberRepo;
+            }
+        }
+
+        public static WalletRepository WalletRepository
+        {
+            get
+            {
+                if (_walletRepository == null)
+                    _walletRepository = new WalletRepository();
+                return _walletRepository;
+            }
+        }
+
+        public static NotificationRepository NotificationRepository
+        {
+            get
+            {
+                if (_notificationRepository == null)
+                    _notificationRepository = new NotificationRepository();
+                return _notificationRepository;
+            }
+        }
+        private void RefreshButton_Clicked(object sender, EventArgs e)
+        {
+            WeakReferenceMessenger.Default.Send(new RefreshConnectionMessage(true));
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Universal.Enums
+{
+    public enum CyrotorEaivStatuses
+    {
+        NeedsVerification,
+        Verified
+    }
+}

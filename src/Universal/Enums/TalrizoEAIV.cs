@@ -1,0 +1,10 @@
+namespace Universal.Enums
+{
+    public enum TalrizoEaivStatuses
+    {
+        NeedsVerification,
+        Verified,
+        Certified,
+        Authenticated
+    }
+}

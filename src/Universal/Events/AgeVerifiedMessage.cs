@@ -1,0 +1,7 @@
+using CommunityToolkit.Mvvm.Messaging;
+
+namespace Universal.Events
+{
+    internal class AgeVerifiedMessage
+    { }
+}

@@ -1,0 +1,9 @@
+using CommunityToolkit.Mvvm.Messaging;
+
+namespace Universal.Events
+{
+    internal class PushNotificationSelectedMessage
+    {
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace Universal.Pages;
+
+public class FixedScrollview : ScrollView
+{
+    public FixedScrollview()
+    {
+    }
+}
