@@ -11,7 +11,7 @@ namespace Universal.SqliteRepositories
         public DeviceLoyaltyMemberRepository(string dbPath)
         {
             _database = new SQLiteAsyncConnection(dbPath);
-            _database.CreateTableAsync<DeviceLoyaltyMember>();
+            _database.CreateTableAsync<DeviceLoyaltyMember>().GetAwaiter().GetResult();
         }
 
         public Task<List<DeviceLoyaltyMember>> GetDeviceLoyaltyMemberAsync()
