@@ -76,7 +76,7 @@ namespace Universal
             string password = "";
             string password2 = "";
             string plainText2 = "";
-            List<DeviceLoyaltyMember> deviceLoyaltyMemberList = new List<DeviceLoyaltyMember>();
+            List<SqliteEntities.DeviceLoyaltyMember> deviceLoyaltyMemberList = new List<SqliteEntities.DeviceLoyaltyMember>();
             try
             {
                 deviceLoyaltyMemberList = DeviceLoyaltyMemberRepo.GetDeviceLoyaltyMemberAsync().GetAwaiter().GetResult();

@@ -108,7 +108,7 @@ namespace Universal.ViewModels
 				{
 					subtabs.Add(new(TabTypes.Deals.Coupons));
 				}
-				if (tabTypeMask.HasFlag(TabTypes.Deals.ForMeDeals) && !LoadedData.ExcludeFormiPromotions)
+				if (tabTypeMask.HasFlag(TabTypes.Deals.ForMeDeals) && !LoadedData.ExcludeSyrenoPromotions)
 					subtabs.Add(new(TabTypes.Deals.ForMeDeals) { Background = Colors.Green });
 
 				if (subtabs.Count == 1)

@@ -12,7 +12,7 @@ namespace Universal.Utilities
 
         public static string ToTitleCase(this string title) => CultureInfo.CurrentCulture.TextInfo.ToTitleCase(title.ToLower());
 
-        public static bool IsSpecialLimit1(this FormiAppDeal deal)
+        public static bool IsSpecialLimit1(this SyrenoAppDeal deal)
         {
             if (Convert.ToInt32(deal.CouponTypeId) > 6) return true;
             return false;
@@ -26,7 +26,7 @@ namespace Universal.Utilities
 
         }
 
-        public static bool IsRebate(this FormiAppDeal baseDeal)
+        public static bool IsRebate(this SyrenoAppDeal baseDeal)
         {
             if (string.IsNullOrEmpty(baseDeal.UrlLink) || string.IsNullOrEmpty(baseDeal.ImageFileNameTopDeal)) return false;
             return true;

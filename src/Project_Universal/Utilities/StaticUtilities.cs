@@ -460,7 +460,7 @@ public static class StaticUtilities
     /// Writes a message to the debug console.
     /// </summary>
     /// <param name="message">The message to be written.</param>
-    public static void DebugMessage(string message)
+    public static void DebugMessage(this string message)
     {
         if (Debugger.IsAttached)
         {

@@ -5,6 +5,7 @@ namespace Universal.Enums
         NeedsVerification,
         Verified,
         Certified,
-        Authenticated
+        Authenticated,
+        Unverified = NeedsVerification
     }
 }

@@ -11,7 +11,7 @@ namespace Universal.Models
         public bool IsCoupon { get; set; }
         public override DealTypes DealType { get; set; }
 
-        public static LfpDeal MapFromFormiAppDeal(FormiAppDeal deal)
+        public static LfpDeal MapFromSyrenoAppDeal(SyrenoAppDeal deal)
         {
             if (deal == null)
                 return null;

@@ -23,7 +23,7 @@ namespace Universal.Models
 
         public override DealTypes DealType { get; set; }
 
-        public static Rebate MapFromFormiAppDeal(FormiAppDeal rebate)
+        public static Rebate MapFromSyrenoAppDeal(SyrenoAppDeal rebate)
         {
             if (rebate is null)
                 return null;

@@ -150,7 +150,7 @@ public partial class EditProfile : ContentPage
                             }
 
                             App.DeviceLoyaltyMemberRepo.SaveDeviceLoyaltyMember(
-                                new DeviceLoyaltyMember()
+                                new SqliteEntities.DeviceLoyaltyMember()
                                 {
                                     LoyaltyNumber = requestModel.CardNumber,
                                     EncryptedPassword = Encryption.Encrypt(requestModel.LastName),

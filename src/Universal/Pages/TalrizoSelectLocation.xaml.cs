@@ -31,7 +31,7 @@ public partial class TalrizoSelectLocation : ContentPage
     readonly AgeVerifyVM AgeVerifyVM;
     bool _IsLoaded;
     bool Initial;
-    FormiAppLocation ChosenLocation;
+    SyrenoAppLocation ChosenLocation;
 
     AppShell _currentShell => Shell.Current as AppShell;
 
@@ -144,7 +144,7 @@ public partial class TalrizoSelectLocation : ContentPage
         }
         try
         {
-            foreach (FormiAppLocation loc in LocationsVM.Locations)
+            foreach (SyrenoAppLocation loc in LocationsVM.Locations)
             {
                 Pin pin = new Pin
                 {
@@ -180,7 +180,7 @@ public partial class TalrizoSelectLocation : ContentPage
         map.MoveToRegion(mapSpan);
     }
 
-    private void AddLocationSelectionPopup(object sender, PinClickedEventArgs e, FormiAppLocation location)
+    private void AddLocationSelectionPopup(object sender, PinClickedEventArgs e, SyrenoAppLocation location)
     {
 
         ButtonBehavior[] btns = new ButtonBehavior[] {
@@ -304,7 +304,7 @@ public partial class TalrizoSelectLocation : ContentPage
 
 
 
-    private VisualElement BuildLocationControl(FormiAppLocation location)
+    private VisualElement BuildLocationControl(SyrenoAppLocation location)
     {
         Grid gLocation = new Grid();
         gLocation.HorizontalOptions = LayoutOptions.Fill;
@@ -389,7 +389,7 @@ public partial class TalrizoSelectLocation : ContentPage
             double avgLat = 0;
             double avgLong = 0;
             int numZeroOrNaN = 0;
-            foreach (FormiAppLocation loc in LocationsVM.Locations)
+            foreach (SyrenoAppLocation loc in LocationsVM.Locations)
             {
                 if (loc.Latitude.IsZeroOrNaN() || loc.Longitude.IsZeroOrNaN())
                 {
@@ -417,7 +417,7 @@ public partial class TalrizoSelectLocation : ContentPage
             List<double> latitude = new List<double>();
             List<double> longitude = new List<double>();
 
-            foreach (FormiAppLocation loc in LocationsVM.Locations)
+            foreach (SyrenoAppLocation loc in LocationsVM.Locations)
             {
                 latitude.Add(loc.Latitude);
                 longitude.Add(loc.Longitude);
@@ -491,11 +491,11 @@ public partial class TalrizoSelectLocation : ContentPage
 
         if (obj != null && !LocationsVM.IsWorking)
         {
-            FormiAppLocation tappedLoc = (FormiAppLocation)obj.BindingContext;
+            SyrenoAppLocation tappedLoc = (SyrenoAppLocation)obj.BindingContext;
 
             await LocationsVM.NavigateAsync("LocationDetails", new Dictionary<string, object>
             {
-                ["FormiAppLocation"] = tappedLoc
+                ["SyrenoAppLocation"] = tappedLoc
             });
         }
     }

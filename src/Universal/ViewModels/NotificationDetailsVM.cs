@@ -70,7 +70,7 @@ public partial class NotificationDetailsVM: BaseVM
                 PromotionId = promotionId,
             };
             var result = await SharedClient.GetDealDetails(param);
-            NotificationDeal = Deal.MapFromFormiAppDeal(result);
+            NotificationDeal = Deal.MapFromSyrenoAppDeal(result);
         }
 
         IsCoupon = NotificationDeal?.IsCoupon ?? false;

@@ -43,7 +43,7 @@ public partial class Deals : ContentPage
         if (LoadedData.AccountHasCoupons)
             filter |= Enums.TabTypes.Deals.Coupons;
 
-        if (!LoadedData.ExcludeFormiPromotions)
+        if (!LoadedData.ExcludeSyrenoPromotions)
             filter |= Enums.TabTypes.Deals.ForMeDeals;
 
         DealsVM.Readout = filter;

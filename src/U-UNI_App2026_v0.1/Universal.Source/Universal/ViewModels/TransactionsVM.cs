@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Maui;
 using Universal.Models;
+using Location = Universal.Models.Transactions.Location;
 using Universal.WebClients;
 using Universal.Utilities;
 

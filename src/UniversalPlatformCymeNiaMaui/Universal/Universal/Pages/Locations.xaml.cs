@@ -75,12 +75,12 @@ namespace Universal.Pages
                     Margin = new Thickness(10),
                     MaximumHeightRequest = 100,
                 };
-                corporateLogoIndicator.SetBinding(ActivityIndicator.IsRunningProperty, static (CymeNiaLocation location) => location.IsLoading);
-                corporateLogoIndicator.SetBinding(VisualElement.IsEnabledProperty, static (CymeNiaLocation location) => location.IsLoading);
+                corporateLogoIndicator.SetBinding(ActivityIndicator.IsRunningProperty, static (SyrenoAppLocation location) => location.IsLoading);
+                corporateLogoIndicator.SetBinding(VisualElement.IsEnabledProperty, static (SyrenoAppLocation location) => location.IsLoading);
                 corporateLogoIndicator.SetValue(ActivityIndicator.ColorProperty, GetTemplateResource("PPDark"));
                 grid.Children.Add(corporateLogoIndicator);
 
-                corporateLogo2.SetBinding(ImageButton.SourceProperty, static (CymeNiaLocation location) => location.CorporateLogoFileNameUrl);
+                corporateLogo2.SetBinding(ImageButton.SourceProperty, static (SyrenoAppLocation location) => location.CorporateLogoFileNameUrl);
                 corporateLogo2.Clicked += Location_Tapped;
                 grid.Children.Add(corporateLogo2);
 
@@ -104,7 +104,7 @@ namespace Universal.Pages
                     FontAutoScalingEnabled = false,
                     MaximumWidthRequest = 300,
                 };
-                nameLabel.SetBinding(Label.TextProperty, static (CymeNiaLocation location) => location.Name);
+                nameLabel.SetBinding(Label.TextProperty, static (SyrenoAppLocation location) => location.Name);
                 nameLabel.GestureRecognizers.Add(CreateLocationTap());
                 details.Children.Add(nameLabel);
 
@@ -115,7 +115,7 @@ namespace Universal.Pages
                     LineBreakMode = LineBreakMode.TailTruncation,
                     FontSize = 12,
                 };
-                addressLabel.SetBinding(Label.TextProperty, static (CymeNiaLocation location) => location.Address1);
+                addressLabel.SetBinding(Label.TextProperty, static (SyrenoAppLocation location) => location.Address1);
                 addressLabel.GestureRecognizers.Add(CreateLocationTap());
                 details.Children.Add(addressLabel);
 
@@ -127,7 +127,7 @@ namespace Universal.Pages
                     FontAutoScalingEnabled = false,
                     FontSize = 12,
                 };
-                cityLabel.SetBinding(Label.TextProperty, static (CymeNiaLocation location) => location.City);
+                cityLabel.SetBinding(Label.TextProperty, static (SyrenoAppLocation location) => location.City);
                 cityLabel.GestureRecognizers.Add(CreateLocationTap());
                 cityLine.Children.Add(cityLabel);
 
@@ -144,7 +144,7 @@ namespace Universal.Pages
                     TextColor = Colors.Black,
                     FontSize = 12,
                 };
-                stateLabel.SetBinding(Label.TextProperty, static (CymeNiaLocation location) => location.State);
+                stateLabel.SetBinding(Label.TextProperty, static (SyrenoAppLocation location) => location.State);
                 stateLabel.GestureRecognizers.Add(CreateLocationTap());
                 cityLine.Children.Add(stateLabel);
 
@@ -160,7 +160,7 @@ namespace Universal.Pages
                     FontAutoScalingEnabled = false,
                     FontSize = 12,
                 };
-                zipCodeLabel.SetBinding(Label.TextProperty, static (CymeNiaLocation location) => location.ZipCode);
+                zipCodeLabel.SetBinding(Label.TextProperty, static (SyrenoAppLocation location) => location.ZipCode);
                 zipCodeLabel.GestureRecognizers.Add(CreateLocationTap());
                 cityLine.Children.Add(zipCodeLabel);
 
@@ -174,12 +174,12 @@ namespace Universal.Pages
                     FontAttributes = FontAttributes.Bold,
                     VerticalOptions = LayoutOptions.End,
                 };
-                distanceLabel.SetBinding(Label.TextProperty, static (CymeNiaLocation location) => location.Distance, stringFormat: "{0:F2} miles away");
+                distanceLabel.SetBinding(Label.TextProperty, static (SyrenoAppLocation location) => location.Distance, stringFormat: "{0:F2} miles away");
                 distanceLabel.GestureRecognizers.Add(CreateLocationTap());
 
                 var hideUnknownDistance = new DataTrigger(typeof(Label))
                 {
-                    Binding = Binding.Create(static (CymeNiaLocation location) => location.Distance),
+                    Binding = Binding.Create(static (SyrenoAppLocation location) => location.Distance),
                     Value = "-1",
                 };
                 hideUnknownDistance.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = false });
@@ -229,12 +229,12 @@ namespace Universal.Pages
                     MaximumHeightRequest = 40,
                     MaximumWidthRequest = 40,
                 };
-                brandLogoIndicator.SetBinding(ActivityIndicator.IsRunningProperty, static (CymeNiaLocation location) => location.IsLoading);
-                brandLogoIndicator.SetBinding(VisualElement.IsVisibleProperty, static (CymeNiaLocation location) => location.IsLoading);
+                brandLogoIndicator.SetBinding(ActivityIndicator.IsRunningProperty, static (SyrenoAppLocation location) => location.IsLoading);
+                brandLogoIndicator.SetBinding(VisualElement.IsVisibleProperty, static (SyrenoAppLocation location) => location.IsLoading);
                 brandLogoIndicator.SetValue(ActivityIndicator.ColorProperty, GetTemplateResource("PPDark"));
                 brandLogoGrid.Children.Add(brandLogoIndicator);
 
-                brandLogo2.SetBinding(ImageButton.SourceProperty, static (CymeNiaLocation location) => location.BrandLogoFileNameUrl);
+                brandLogo2.SetBinding(ImageButton.SourceProperty, static (SyrenoAppLocation location) => location.BrandLogoFileNameUrl);
                 brandLogo2.Clicked += Location_Tapped;
                 brandLogoGrid.Children.Add(brandLogo2);
 

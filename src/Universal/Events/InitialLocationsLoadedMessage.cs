@@ -1,0 +1,5 @@
+namespace Universal.Events
+{
+    public class InitialLocationsLoadedMessage
+    { }
+}

@@ -1,0 +1,8 @@
+using CommunityToolkit.Mvvm.Messaging.Messages;
+
+namespace Universal.Events
+{
+    public class NotificationDismissedMessage(int value) : ValueChangedMessage<int>(value)
+    {
+    }
+}

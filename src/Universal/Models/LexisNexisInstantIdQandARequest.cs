@@ -1,0 +1,29 @@
+namespace Universal.Models
+{
+    // LexisNexis identity-quiz request; the member names are the JSON field names.
+    public class LexisNexisInstantIdQandARequest
+    {
+        public string account_first_name { get; set; }
+
+        public string account_last_name { get; set; }
+
+        // yyyyMMdd
+        public string account_date_of_birth { get; set; }
+
+        public string account_address_street1 { get; set; }
+
+        public string account_address_street2 { get; set; }
+
+        public string account_address_city { get; set; }
+
+        public string account_address_state { get; set; }
+
+        public string account_address_zip { get; set; }
+
+        public string account_address_country { get; set; }
+
+        public string account_email { get; set; }
+
+        public string account_telephone { get; set; }
+    }
+}

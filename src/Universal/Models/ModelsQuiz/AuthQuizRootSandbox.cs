@@ -1,0 +1,8 @@
+namespace Universal.ModelsQuiz
+{
+    // Root of a sandbox identity-quiz response.
+    public class AuthQuizRootSandbox
+    {
+        public string request_id { get; set; }
+    }
+}

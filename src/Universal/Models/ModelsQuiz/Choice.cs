@@ -1,0 +1,9 @@
+namespace Universal.ModelsQuiz
+{
+    public class Choice
+    {
+        public string ChoiceId { get; set; }
+
+        public Text Text { get; set; }
+    }
+}

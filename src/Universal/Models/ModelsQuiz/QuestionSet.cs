@@ -1,0 +1,9 @@
+namespace Universal.ModelsQuiz
+{
+    public class QuestionSet
+    {
+        public string QuestionSetId { get; set; }
+
+        public List<Question> Questions { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Universal.ModelsQuiz
+{
+    public class Text
+    {
+        public string Statement { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Universal.Models
+{
+    public class RegistrationField
+    {
+        public bool IsRequired { get; set; }
+    }
+}
