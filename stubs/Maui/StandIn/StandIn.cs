@@ -1,0 +1,70 @@
+// Stand-in only (no MAUI counterpart): what the stand-ins print, the answers a test queues for dialogs, and a user's tap.
+using Microsoft.Maui.Controls;
+
+namespace StandIn;
+
+/// <summary>Everything the stand-ins print goes through here: one line to Console.Out.</summary>
+public static class Log
+{
+    static readonly object Gate = new();
+
+    public static void Write(string line)
+    {
+        line = (line ?? "").Replace("\r", " ").Replace("\n", " ");
+        lock (Gate)
+            Console.Out.WriteLine(line);
+    }
+}
+
+/// <summary>Answers for alerts, action sheets, prompts (and the other dialogs the stand-ins show), taken in order.
+/// Without a queued answer a dialog answers as a user who presses cancel.</summary>
+public static class Dialogs
+{
+    static readonly Queue<object> Answers = new();
+
+    public static void Enqueue(object answer)
+    {
+        lock (Answers)
+            Answers.Enqueue(answer);
+    }
+
+    public static bool TryDequeue(out object answer)
+    {
+        lock (Answers)
+            return Answers.TryDequeue(out answer);
+    }
+
+    public static void Clear()
+    {
+        lock (Answers)
+            Answers.Clear();
+    }
+}
+
+/// <summary>What a user's finger does to a view: a button is pressed, released and clicked; any other view runs its tap
+/// gesture recognizers. A disabled or invisible view ignores it.</summary>
+public static class Touch
+{
+    public static void Tap(VisualElement view)
+    {
+        if (!view.IsEnabled || !view.IsVisible)
+            return;
+        switch (view)
+        {
+            case Button button:
+                button.SendPressed();
+                button.SendReleased();
+                button.SendClicked();
+                break;
+            case ImageButton imageButton:
+                imageButton.SendPressed();
+                imageButton.SendReleased();
+                imageButton.SendClicked();
+                break;
+            case View v:
+                foreach (var tap in v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                    tap.SendTapped(v);
+                break;
+        }
+    }
+}
