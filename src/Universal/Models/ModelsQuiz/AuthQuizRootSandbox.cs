@@ -4,5 +4,7 @@ namespace Universal.ModelsQuiz
     public class AuthQuizRootSandbox
     {
         public string request_id { get; set; }
+
+        public AuthQuizHubResultsSandbox integration_hub_results { get; set; }
     }
 }

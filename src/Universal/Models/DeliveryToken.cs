@@ -1,0 +1,7 @@
+namespace Universal.Models
+{
+    public class DeliveryToken
+    {
+        public string UserToken { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Universal.Models
+{
+    public class InstantVerifyStatus
+    {
+        public string LexID { get; set; }
+    }
+}

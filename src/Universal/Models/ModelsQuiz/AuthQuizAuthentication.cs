@@ -1,0 +1,7 @@
+namespace Universal.ModelsQuiz
+{
+    public class AuthQuizAuthentication
+    {
+        public AuthQuizRawResponse tps_vendor_raw_response { get; set; }
+    }
+}

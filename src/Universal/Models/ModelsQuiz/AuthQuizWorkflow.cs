@@ -1,0 +1,8 @@
+namespace Universal.ModelsQuiz
+{
+    // An identity-quiz workflow result.
+    public class AuthQuizWorkflow
+    {
+        public AuthQuizAuthentication Authentication { get; set; }
+    }
+}
