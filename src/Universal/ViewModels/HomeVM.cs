@@ -3,7 +3,6 @@ using CommunityToolkit.Maui.Converters;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using PatronPoints.Net.Core.Services;
 using Universal.Enums;
 using Universal.Events;
 using Universal.Models;

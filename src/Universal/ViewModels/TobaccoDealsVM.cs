@@ -17,7 +17,7 @@ using Universal;
 
 namespace Universal.ViewModels
 {
-    public class TobaccoDealsVM : BaseVM
+    public partial class TobaccoDealsVM : BaseVM
     {
         [ObservableProperty]
         public CustomizableDealsTabVM[] _tobaccoTabs;
@@ -46,6 +46,7 @@ namespace Universal.ViewModels
 
         public TobaccoDealsVM()
         {
+            RegisterMessages();
             _LoadData();
         }
 

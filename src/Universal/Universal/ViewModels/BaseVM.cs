@@ -1,9 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Universal.Models;
 using Universal.Utilities;
-using Universal.Views;
-using Universal.Views.Eighteen;
-using Universal.Views.Two;
 
 namespace Universal.ViewModels
 {
