@@ -1,3 +1,4 @@
+using AsyncAwaitBestPractices;
 using CommunityToolkit.Maui.Alerts;
 using Universal.Models;
 using Universal.Utilities;

@@ -72,7 +72,7 @@ public partial class Feedback : ContentPage
     {
         int rating = SelectedStars;
         string comments = edtComments.Text;
-        if (rating == 0 || string.IsNullOrEmpty(comments) || string.IsNullOrEmpty(feedbackEmail.Text) || !Extensions.IsEmailValid(feedbackEmail.Text))
+        if (rating == 0 || string.IsNullOrEmpty(comments) || string.IsNullOrEmpty(feedbackEmail.Text) || !Utilities.Extensions.IsEmailValid(feedbackEmail.Text))
         {
             var errorToast = Toast.Make("Please enter a star rating, message, and a valid email for feedback.",
                     ToastDuration.Short,
@@ -108,7 +108,7 @@ public partial class Feedback : ContentPage
             $"Rating: {rating} stars\n" +
             $"Comments: {comments}\n";
 
-        Email emailModel = new Email
+        Models.Email emailModel = new Models.Email
         {
             DeviceId = deviceId,
             UserName = name,

@@ -1,10 +1,13 @@
+using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Controls.Maps;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Maps;
 using Universal.Controls;
+using Universal.Events;
 using Universal.Models;
 using Universal.Pages.ContentViews;
+using Universal.Utilities;
 using Universal.ViewModels;
 
 namespace Universal.Pages;
@@ -28,9 +31,17 @@ public partial class Locations : ContentPage
 	private CollectionView cvLocationsList;
 	private CollectionView cvFavoriteLocationsList;
 
-	public Locations()
+	// The tab to open, a TabTypes.Locations name ("Map", "Favorites"); AppShell passes it when it returns here.
+	public string DefaultTab { get; set; }
+
+	private static AppShell _currentShell => Shell.Current as AppShell;
+
+	public Locations(LocationsVM locationsVM)
 	{
 		InitializeComponent();
+		BindingContext = locationsVM;
+		cvHeader.SetVM(new LocationHeaderContentVM(), Enums.TabTypes.Locations.Map | Enums.TabTypes.Locations.List | Enums.TabTypes.Locations.Favorites);
+		WeakReferenceMessenger.Default.Register<SelectedTabMessage<Enums.TabTypes.Locations>>(this, HandleSelectedTabMessage);
         WeakReferenceMessenger.Default.Register<string, string>(this, "ShowDetailsTapped", (opt, val) =>
         {
 			if (val == "ShowDetailsTapped")
@@ -88,6 +99,8 @@ public partial class Locations : ContentPage
         btnClearFilter.IsVisible = false;
         btnSearchLocations.Command = ((LocationsVM)BindingContext).LoadLocationsByCurrentLocationCommand;
         btnSearchLocations.CommandParameter = "LoadLocationsByCurrentLocationCommand";
+        cvHeader.SetCurrentTab(DefaultTab?.ToUpperInvariant());
+        DefaultTab = null;
         await LoadMap();
     }
 
@@ -113,7 +126,7 @@ public partial class Locations : ContentPage
 
     private void UpdateMapSpan()
     {
-        map.MapSpan = MapSpan.FromCenterAndRadius(map.MapSpan.Center, Distance.FromKilometers(App.mapUnits));
+        map.MoveToRegion(MapSpan.FromCenterAndRadius(map.VisibleRegion.Center, Distance.FromKilometers(App.mapUnits)));
     }
 
     private async void BtnSearchLocations_Tapped(object? sender, EventArgs e)
@@ -130,7 +143,7 @@ public partial class Locations : ContentPage
 
     public async Task LoadMap()
     {
-        if (App.currentLocation is null)
+        if (LoadedData.userLocation is null)
         {
             await Task.Delay(100);
             await LoadMap();
@@ -139,7 +152,7 @@ public partial class Locations : ContentPage
         {
             var vm = BindingContext as LocationsVM;
             vm.LoadLocationsByCurrentLocationCommand.Execute(null);
-            var location = new Location(App.currentLocation.Latitude, App.currentLocation.Longitude);
+            var location = new Location(LoadedData.userLocation.Latitude, LoadedData.userLocation.Longitude);
             var mapSpan = new MapSpan(location, 1000, 1000);
             map.MoveToRegion(mapSpan);
             await Task.Delay(2000).ContinueWith((t) =>
@@ -154,8 +167,8 @@ public partial class Locations : ContentPage
 	{
 		try
 		{
-			var A1 = (map.MapSpan.Center.Latitude);
-			var A2 = (map.MapSpan.Center.Longitude);
+			var A1 = (map.VisibleRegion.Center.Latitude);
+			var A2 = (map.VisibleRegion.Center.Longitude);
 
 			/* Approx */
 			var B1 = A1 + 0.1 * Math.Sqrt(1000);
@@ -186,7 +199,7 @@ public partial class Locations : ContentPage
 			{
 				var latitude = pin.Latitude;
 				var longitude = pin.Longitude;
-				if (App.PinPosition is not null)
+				if (LoadedData.userLocation is not null)
 				{
 					if (latitude > A1 + .001 || latitude < A1 - .001)
 					{
@@ -266,7 +279,7 @@ public partial class Locations : ContentPage
 
 			Frame fraMyCurrentLocation = new()
 			{
-				Margin = new Thickness(((ConvertToDeg(map.MapSpan.Center.Latitude - minLat)) * latCoefficient) - 16, ((ConvertToDeg(map.MapSpan.Center.Longitude - minLon)) * lonCoefficient) - 16, 0, 0),
+				Margin = new Thickness(((ConvertToDeg(map.VisibleRegion.Center.Latitude - minLat)) * latCoefficient) - 16, ((ConvertToDeg(map.VisibleRegion.Center.Longitude - minLon)) * lonCoefficient) - 16, 0, 0),
 				Padding = 0,
 				IsClippedToBounds = true,
 				BackgroundColor = Microsoft.Maui.Graphics.Colors.Transparent,
@@ -302,7 +315,7 @@ public partial class Locations : ContentPage
         if (force2 > 1)
         {
             App.mapUnits = force2;
-            map.MapSpan = MapSpan.FromCenterAndRadius(map.Pins.Last().Location, Distance.FromKilometers(force2));
+            map.MoveToRegion(MapSpan.FromCenterAndRadius(map.Pins.Last().Location, Distance.FromKilometers(force2)));
         }
 
 		cvLocationDetails.IsEnabled = true;
@@ -326,10 +339,64 @@ public partial class Locations : ContentPage
 		}
 	}
 
-    public void sendId(int id)
-    {
-        WeakReferenceMessenger.Default.Send(id);
-    }
+	// Shows the tab's view: the map, the nearby stores or the favourites.
+	private void HandleSelectedTabMessage(object recipient, SelectedTabMessage<Enums.TabTypes.Locations> message)
+	{
+		var tab = message.SelectedTab;
+
+		if (tab != Enums.TabTypes.Locations.Map)
+			((LocationsVM)BindingContext).SwapLocationListsCommand.Execute(tab == Enums.TabTypes.Locations.Favorites ? SearchFor.FavoriteList : SearchFor.LocationsList);
+
+		map.IsVisible = tab == Enums.TabTypes.Locations.Map;
+		rvLists.IsEnabled = rvLists.IsVisible = cvLocationsList.IsVisible = tab == Enums.TabTypes.Locations.List;
+		cvFavoriteLocationsList.IsVisible = tab == Enums.TabTypes.Locations.Favorites;
+		cvLocationDetails.IsEnabled = cvLocationDetails.IsVisible = false;
+	}
+
+	[RelayCommand]
+	private async Task RefreshPage()
+	{
+		await ((LocationsVM)BindingContext).LoadLocationsByFilterCommand.ExecuteAsync(filterText.Text);
+		UpdatePinLayout();
+	}
+
+	private async void Location_Tapped(object sender, EventArgs e)
+	{
+		var vm = (LocationsVM)BindingContext;
+
+		if (sender is BindableObject { BindingContext: SyrenoAppLocation location } && !vm.IsWorking)
+		{
+			await vm.NavigateAsync("LocationDetails", new Dictionary<string, object> { { "SyrenoAppLocation", location } });
+		}
+	}
+
+	private void Location_TappedGesture(object sender, TappedEventArgs e) => Location_Tapped(sender, e);
+
+	// The heart of a store row: AppShell and LocationsVM keep the favourites on these messages.
+	private void BtnToggleFavorite_Clicked(object sender, EventArgs e)
+	{
+		if (sender is not BindableObject { BindingContext: SyrenoAppLocation location })
+			return;
+
+		if (_currentShell?.SignedIn != true)
+		{
+			_currentShell?.UserSignedInCheck("Favorite Location");
+			return;
+		}
+
+		if (location.IsFavorite)
+			WeakReferenceMessenger.Default.Send(new RemoveLocationFromFavoriteLocationsMessage(location.StoreId));
+		else
+			WeakReferenceMessenger.Default.Send(new AddLocationToFavoriteLocationsMessage(location));
+	}
+
+	private void BtnRemoveFavorite_Clicked(object sender, EventArgs e)
+	{
+		if (sender is BindableObject { BindingContext: SyrenoAppLocation location })
+			WeakReferenceMessenger.Default.Send(new RemoveLocationFromFavoriteLocationsMessage(location.StoreId));
+	}
+
+	private static double ConvertToDeg(double radians) => radians * (180 / Math.PI);
 
 	private void InitializeComponent()
 	{
@@ -514,7 +581,7 @@ public partial class Locations : ContentPage
 			IsVisible = false,
 			EmptyView = "Loading Locations...",
 			ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Vertical) { ItemSpacing = 8 },
-			ItemTemplate = new DataTemplate(LoadLocationItemTemplate)
+			ItemTemplate = CreateLocationItemTemplate()
 		};
 		cvLocationsList.SetBinding(ItemsView.ItemsSourceProperty, nameof(LocationsVM.Locations));
 
@@ -528,7 +595,7 @@ public partial class Locations : ContentPage
 			IsVisible = false,
 			EmptyView = "Loading Locations...",
 			ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Vertical) { ItemSpacing = 8 },
-			ItemTemplate = new DataTemplate(LoadFavoriteLocationItemTemplate)
+			ItemTemplate = CreateFavoriteLocationTemplate()
 		};
 		cvFavoriteLocationsList.SetBinding(ItemsView.ItemsSourceProperty, nameof(LocationsVM.FavoriteLocations));
 		Grid.SetRow(cvFavoriteLocationsList, 2);

@@ -20,6 +20,9 @@ namespace Universal
 
         public static CardMemberUser InitialLoadCardMemberUser { get; set; }
 
+        // Radius in km of the Locations map around its centre; the Locations page sets it when it zooms.
+        public static double mapUnits = 1000;
+
         static DeviceSpecRepository deviceSpecRepo = null;
 
         static DeviceLoyaltyMemberRepository deviceLoyaltyMemberRepo = null;

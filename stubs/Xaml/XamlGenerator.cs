@@ -49,7 +49,7 @@ namespace StandIn.Xaml
         {
             var files = context.AdditionalTextsProvider
                 .Where(f => f.Path.EndsWith(".xaml", StringComparison.OrdinalIgnoreCase))
-                .Select((f, ct) => new XamlFile(f.Path.Replace('\\', '/'), f.GetText(ct)?.ToString() ?? ""))
+                .Select((f, ct) => new XamlFile(Normalize(f.Path.Replace('\\', '/')), f.GetText(ct)?.ToString() ?? ""))
                 .Collect();
             context.RegisterSourceOutput(files.Combine(context.CompilationProvider), (spc, pair) => Emit(spc, pair.Left, pair.Right));
         }

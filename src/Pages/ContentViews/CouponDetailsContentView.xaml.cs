@@ -235,26 +235,4 @@ public partial class CouponDetailsContentView : ContentView
 
         CouponDetailsVM.IsFavorite = !CouponDetailsVM.IsFavorite;
     }
-
-    private void NavigateToLocation_Clicked(object sender, EventArgs e)
-    {
-        if (sender is ImageButton button)
-        {
-            LocationDetailsVM details = button.BindingContext as LocationDetailsVM;
-            SyrenoAppLocation location = details.Location;
-
-            MapLaunchOptions options = new MapLaunchOptions { Name = location.Name };
-            Location mapLocation = new Location(location.Latitude, location.Longitude);
-
-            // Will navigate to the point on the map using the default application
-            try
-            {
-                Microsoft.Maui.ApplicationModel.Map.Default.OpenAsync(mapLocation, options);
-            }
-            catch (Exception ex)
-            {
-                StaticUtilities.DebugMessage(ex);
-            }
-        }
-    }
 }

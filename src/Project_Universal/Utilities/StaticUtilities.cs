@@ -8,7 +8,6 @@ using System.Reflection;
 using Universal.Enums;
 using Universal.Models;
 using Universal.Pages;
-using Universal.UserModals;
 using Universal.ViewModels;
 using Universal.WebClients;
 

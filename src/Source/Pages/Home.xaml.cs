@@ -5,7 +5,6 @@ using PatronPoints.Net;
 using System.Diagnostics;
 using System.Linq;
 using Universal.Controls;
-using Universal.Pages.PopUps;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls.Shapes;
 
@@ -38,63 +37,6 @@ public partial class Home : ContentPage
     private Label lPPlus;
     private Border bAgeRestricted;
     private Grid gAgeRestricted;
-
-	public Home()
-	{
-		InitializeComponent();
-        Title = "Home"; // Set the Title for the TabBar icon
-
-        NavigationPage.SetHasNavigationBar(this, false);
-        NavigationPage.SetBackButtonTitle(this, "");
-        gContent.BackgroundColor = (Color)By.Resources["PPGrayBackground"];
-
-        gToolbar.SetAppTheme(BackgroundColorProperty, Colors.White, Color.FromArgb("#FF191919"));
-
-        OverlayColor = Color.FromArgb("#800D0D0D");
-
-        Loaded += async (s, e) =>
-        {
-            if (nav.ShowAgeVerification == true) await ShowAge();
-            await CarouselView_Loaded(cvTopDeals, new DealSelectEventArgs() { SuppressLoaders = true });
-        };
-        
-
-        aiSpinner.IsRunning = nav.IsWorking;
-        ageRestrictedGrid.IsVisible = !nav.ShowPPlus;
-        bPPlus.IsVisible = nav.ShowPPlus;
-
-        if (nav.ShowTestTag == true)
-            MainThread.BeginInvokeOnMainThread(() =>
-            {
-                Title += " - *TEST*";
-                NavigationPage.SetTitleView(this, new StackLayout { Children = { new Label { Text = "TEST VERSION", HorizontalOptions = LayoutOptions.Center } } });
-            });
-
-        rLogoBackground.BackgroundColor = By.UseAltHomeLogo ? Color.FromArgb("#191919") : Color.FromArgb("#fffcf4");
-        vslHome.Padding = 0;
-
-        Connectivity.ConnectivityChanged += async (s, e) =>
-        {
-            var target = NavigationPage.GetHasNavigationBar(this);
-            NavigationPage.SetHasNavigationBar(this, false);
-            aiSpinner.IsRunning = nav.IsWorking;
-            Stopwatch connectionWatch = Stopwatch.StartNew();
-            if (!nav.hasExecuted)
-            {
-                await nav.SignIn(true);
-                connectionWatch.Stop();
-                Debug.WriteLine($"**CONNECTION TIME** {connectionWatch}");
-                if (nav.CloudAccountValid)
-                {
-                    await nav.Notifications.Load();
-                }
-                await CarouselView_Loaded(cvTopDeals, new DealSelectEventArgs() { SuppressLoaders = true });
-            }
-            NavigationPage.SetHasNavigationBar(this, target);
-            PopPage.HasNavigationBar = target;
-            aiSpinner.IsRunning = nav.IsWorking;
-        };
-    }
 
     private void InitializeComponent()
     {
@@ -553,132 +495,135 @@ public partial class Home : ContentPage
         return tap;
     }
 
-
-    public async Task<bool> CarouselView_Loaded(object sender, DealSelectEventArgs e)
+    // A Top Deals card: the image opens the deal (TopDealClicked), the title too.
+    private View LoadTopDealTemplate()
     {
-        e.CurrentPopup = PopUpType.Home;
-
-        CarouselView cv = (CarouselView)sender;
-        try
+        var card = new Border
         {
-            if (e.CurrentPopup == PopUpType.Home)
-                cv.IsVisible = false;
-            cv.IsEnabled = false;
-            if (!e.SuppressLoaders)
+            Margin = new Thickness(0, 5, 0, 10),
+            BackgroundColor = Colors.White,
+            StrokeShape = new RoundRectangle { CornerRadius = new CornerRadius(10) },
+            Shadow = CreateDealShadow()
+        };
+
+        var grid = new Grid
+        {
+            Padding = 5,
+            RowDefinitions = { new RowDefinition(GridLength.Star), new RowDefinition(GridLength.Auto) }
+        };
+
+        var dealImage = new ImageButton { Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Fill };
+        dealImage.SetBinding(ImageButton.SourceProperty, "ImageSource");
+        dealImage.Clicked += TopDealClicked;
+        grid.Add(CreateImageSpinner(dealImage), 0, 0);
+        grid.Add(dealImage, 0, 0);
+
+        var title = new Label
+        {
+            TextColor = Colors.Black,
+            FontSize = 15,
+            FontAttributes = FontAttributes.Bold,
+            MaxLines = 1,
+            LineBreakMode = LineBreakMode.TailTruncation,
+            HorizontalOptions = LayoutOptions.Center,
+            FontAutoScalingEnabled = false
+        };
+        title.SetBinding(Label.TextProperty, "Title");
+        title.GestureRecognizers.Add(CreateTap(Detail_TappedGesture));
+        grid.Add(title, 0, 1);
+
+        card.Content = grid;
+        return card;
+    }
+
+    // A Promotions card: the image and the texts open the deal, the wallet button saves or removes it.
+    private View LoadDealForYouTemplate()
+    {
+        var card = new Border
+        {
+            Margin = new Thickness(0, 5),
+            BackgroundColor = Colors.White,
+            HeightRequest = 100,
+            StrokeShape = new RoundRectangle { CornerRadius = new CornerRadius(10) },
+            Shadow = CreateDealShadow()
+        };
+
+        var grid = new Grid
+        {
+            Padding = 5,
+            ColumnDefinitions =
             {
-                IsWorking = true;
+                new ColumnDefinition(GridLength.Star),
+                new ColumnDefinition(new GridLength(2, GridUnitType.Star)),
+                new ColumnDefinition(new GridLength(0.5, GridUnitType.Star))
             }
-            if (e.SuppressLoaders) await Task.Delay(3000);
+        };
 
-            if (cv.StyleId == "cvTopDeals")
-            {
-                if (nav.HasSignedIn) await nav.Deals.LoadContent(nav.Deals.MyTopDeals, e);
-                else await nav.Deals.LoadContent(nav.Deals.Top_Deals, e);
-                cv.ItemsSource = nav.ShowPPlus ? nav.Deals.Top_Deals : nav.Deals.Top_Offers;
-            }
-            else
-            {
-                await nav.Deals.LoadContent(nav.Deals.DealsForMe, e);
-            }
+        var dealImage = new ImageButton { MaximumHeightRequest = 90 };
+        dealImage.SetBinding(ImageButton.SourceProperty, "ImageSource");
+        dealImage.Clicked += Detail_Tapped;
+        grid.Add(CreateImageSpinner(dealImage), 0, 0);
+        grid.Add(dealImage, 0, 0);
 
-            //Check for age verification if user is valid and using Top (home) Deals.
-            if (cv.StyleId == "cvTopDeals" && nav.CloudAccountValid)
-            {
-                nav.CurrentAgeDeals.Sort((first, second) => first.AgeRange.CompareTo(second.AgeRange));
-                if (nav.CurrentAgeDeals.Count < 1)
-                    ageRestrictedGrid.IsVisible = false;
-                nav.ShowPPlus = nav.CurrentAgeDeals.Count < 1;
-                cv.IsVisible = true;
-            }
-
-            if (e.CurrentPopup == PopUpType.Home)
-                cv.IsVisible = true;
-
-        }
-        catch (Exception err)
+        var texts = new VerticalStackLayout { Padding = new Thickness(10, 5, 5, 5), VerticalOptions = LayoutOptions.Center };
+        texts.GestureRecognizers.Add(CreateTap(Detail_TappedGesture));
+        var title = new Label
         {
-            Debug.WriteLine($"**STOPPED EXCEPTION** {err.Message}");
-        }
-        finally
+            TextColor = Colors.Black,
+            FontSize = 15,
+            FontAttributes = FontAttributes.Bold,
+            MaxLines = 2,
+            LineBreakMode = LineBreakMode.TailTruncation,
+            FontAutoScalingEnabled = false
+        };
+        title.SetBinding(Label.TextProperty, "Title");
+        texts.Add(title);
+        var description = new Label
         {
-            cv.IsEnabled = true;
-            IsWorking = false;
-            if (cv.StyleId == "cvTopDeals")
-            {
-                cv.ItemsLayout.SnapPointsType = SnapPointsType.None;
-                cv.ScrollTo(0, -1, ScrollToPosition.Center, false);
-                cv.ItemsLayout.SnapPointsType = SnapPointsType.MandatorySingle;
-                cv.ItemsLayout.SnapPointsAlignment = SnapPointsAlignment.Center;
-            }
-        }
-        return true;
-    }
+            TextColor = Colors.Black,
+            FontSize = 10,
+            MaxLines = 2,
+            LineBreakMode = LineBreakMode.TailTruncation,
+            FontAutoScalingEnabled = false
+        };
+        description.SetBinding(Label.TextProperty, "Description");
+        texts.Add(description);
+        grid.Add(texts, 1, 0);
 
-    private async Task ShowAge()
-    {
-        await Navigation.PushAsync(new VerifyAge());
-    }
-
-    private async void ProfileIcon_Tapped(object sender, EventArgs e)
-    {
-        await nav.ShowProfile(true, this);
-    }
-
-    private async void NotificationBell_TappedGesture(object? sender, TappedEventArgs e)
-    {
-        try
+        var walletButton = new ImageButton
         {
-            var popUpPage = new NotificationsPage();
-            await Navigation.PushAsync(popUpPage);
-        }
-        catch (Exception err)
+            HeightRequest = 60,
+            WidthRequest = 60,
+            Aspect = Aspect.AspectFit,
+            HorizontalOptions = LayoutOptions.Center
+        };
+        walletButton.SetBinding(IsVisibleProperty, "WalletCompatibleFlag");
+        walletButton.Triggers.Add(new DataTrigger(typeof(ImageButton))
         {
-            await PopupDialog.Open(PageType.clear, "Error", err.Message, DialogButtons.OK, DialogIcon.Warning);
-        }
-
-    }
-
-    private async Task<bool> ShowNeedAnAccountDialog(string Text = null)
-    {
-        try
+            Binding = new Binding("IsFavorite"),
+            Value = true,
+            Setters = { new Setter { Property = ImageButton.SourceProperty, Value = ImageSource.FromFile("in_wallet") } }
+        });
+        walletButton.Triggers.Add(new DataTrigger(typeof(ImageButton))
         {
-            this.IsEnabled = false;
-            return await PopupDialog.Open(PageType.clear, "Hello There!", Text ?? "Like the deal?\nSign Up and Use it!", DialogButtons.OKCancel, DialogIcon.Warning);
-        }
-        finally
-        {
-            this.IsEnabled = true;
-        }
+            Binding = new Binding("IsFavorite"),
+            Value = false,
+            Setters = { new Setter { Property = ImageButton.SourceProperty, Value = ImageSource.FromFile("add_to_wallet") } }
+        });
+        walletButton.Clicked += ToggleFavorite_Tap;
+        grid.Add(walletButton, 2, 0);
+
+        card.Content = grid;
+        return card;
     }
 
-    protected override bool OnBackButtonPressed()
+    // Spins while the deal image loads, as on the Rewards and Wallet cards.
+    private static ActivityIndicator CreateImageSpinner(ImageButton image)
     {
-        return gContent.IsFocused;
-    }
-
-    private void RewardsButton_Clicked(object sender, EventArgs e)
-    {
-        nav.RewardsSelected(this);
-    }
-
-    public Task LoadNotifications()
-    {
-        return Task.CompletedTask;
-    }
-
-
-    private void ViewPPlus_Tapped(object sender, TappedEventArgs e)
-    {
-        nav.ViewPPlus(true);
-    }
-
-    private async void TapAgeRestricted_TappedGesture(object sender, TappedEventArgs e)
-    {
-        await Navigation.PushAsync(new VerifyAge(true));
-    }
-
-    private async void ProfileIcon_TappedGesture(object sender, TappedEventArgs e)
-    {
-        await nav.ShowProfile(true, this);
+        var spinner = new ActivityIndicator { BindingContext = image, Margin = 10 };
+        spinner.SetBinding(ActivityIndicator.IsRunningProperty, "IsLoading");
+        spinner.SetBinding(IsVisibleProperty, "IsLoading");
+        spinner.SetDynamicResource(ActivityIndicator.ColorProperty, "PPDark");
+        return spinner;
     }
 }

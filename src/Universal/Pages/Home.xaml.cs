@@ -5,7 +5,6 @@ using Universal.Events;
 using Universal.Pages.Popups;
 using Universal.Utilities;
 using Universal.ViewModels;
-using static Universal.Models.CustomerIssue.CustomerIssue;
 
 namespace Universal.Pages;
 public partial class Home : ContentPage

@@ -1,7 +1,6 @@
 using Universal.ViewModels;
 using ZXing.Net.Maui;
 using ZXing.Net.Maui.Controls;
-using PatronPoints.Net.Models.RapidTier;
 using Universal.Views;
 using CommunityToolkit.Maui.Views;
 

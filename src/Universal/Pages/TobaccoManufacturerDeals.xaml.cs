@@ -4,9 +4,6 @@ using Universal.ViewModels;
 using Universal.Views;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Layouts;
-using Universal.Utilities.Helpers;
-using Backup.API.Utilities;
-using static Backup.API.Enums.Enums;
 using Microsoft.Maui.Devices;
 
 namespace Universal.Pages;

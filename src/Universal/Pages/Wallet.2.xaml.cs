@@ -5,70 +5,79 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
-using Mopups.Services;
+using CommunityToolkit.Maui.Views;
+using CommunityToolkit.Mvvm.Messaging;
+using Universal.Events;
 using Universal.Models;
-using Universal.Popups;
-using Universal.Tasks;
+using Universal.Pages.Popups;
 using Universal.ViewModels;
 
 namespace Universal.Pages;
 
-public partial class Wallet
+public partial class Wallet : ContentPage
 {
-private readonly DealsViewModel vm;
+public WalletVM WalletVM { get; private set; }
 
-public Wallet(DealsViewModel vm, WalletViewModel wvm, BaseDeal selectedDeal)
+public Wallet(WalletVM vm)
 {
 InitializeComponent();
-this.vm = vm;
 
-avm.LocalDeals= wvm.LocalDeals;
-wvm.QueuedDeals.ForEach(deal => deal.DealType = Enums.DealTypes.QueuedDeal);
-avm.Deals= new ObservableCollection<BaseDeal>(wvm.QueuedDeals);
+BindingContext = WalletVM = vm;
+BindableLayout.SetItemTemplate(vslSavedDeals, CreateDealTemplate());
 
-BindingContext = avm;
+WeakReferenceMessenger.Default.Register<AddDealToSavedDealsMessage>(this, HandleAddToSavedDealsMessage);
+WeakReferenceMessenger.Default.Register<RemoveDealFromSavedDealsMessage>(this, HandleRemoveFromSavedDealsMessage);
+WeakReferenceMessenger.Default.Register<UpdatePointsMessage>(this, HandleUpdatePointsMessage);
+WeakReferenceMessenger.Default.Register<SignInMessage>(this, HandleSignInOrOutMessage);
+WeakReferenceMessenger.Default.Register<SignOutMessage>(this, HandleSignInOrOutMessage);
 }
 
-async void RemoveDeal_Tap(object s, EventArgs e)
+protected override async void OnNavigatedTo(NavigatedToEventArgs args)
+{
+base.OnNavigatedTo(args);
+
+WalletVM.IsWorking = false;
+
+await WalletVM.LoadData();
+}
+
+void LoyaltyCardButton_Clicked(object sender, EventArgs e)
+{
+this.ShowPopup(new LoyaltyCard(Handler.MauiContext));
+}
+
+void HandleAddToSavedDealsMessage(object recipient, AddDealToSavedDealsMessage message) => WalletVM.AddSavedDeal(message.Deal);
+
+void HandleRemoveFromSavedDealsMessage(object recipient, RemoveDealFromSavedDealsMessage message) => WalletVM.RemoveSavedDeal(message.Id, message.DealType);
+
+void HandleUpdatePointsMessage(object recipient, UpdatePointsMessage message) => WalletVM.UpdateCurrentPoints();
+
+// Another member's wallet: emptied now, loaded again from AppShell.WalletDeals when the tab shows.
+void HandleSignInOrOutMessage(object recipient, object message) => WalletVM.ClearWallet();
+
+void RemoveDeal_Tap(object s, EventArgs e)
 {
 if (s is not ImageButton { BindingContext : BaseDeal deal })
 return;
 
-//DESTROY QUEUED FROM LOCAL
-LocalData.DestoryQueue(deal);
-LocalData.JoinedDeals.Remove(LocalData.JoinedDeals.FirstOrDefault(x=> x.DealCode== deal.Code));
+WeakReferenceMessenger.Default.Send(new RemoveDealFromSavedDealsMessage(deal.Id, deal.DealType));
 }
 
 
 async void Deal_Tapped(object s, EventArgs e)
 {
-if (s is not ImageButton { BindingContext : BaseDeal deal })
+if (s is not ImageButton { BindingContext : BaseDeal deal } || WalletVM.IsWorking)
 return;
 
-
-if (deal.DealType == Enums.DealTypes.FixedDeal)
-{
-await ParentPopup.OpenPopupAsync(vm,new DealPopup(vm, deal));
-return;
-}
-
-var popup = new DealImagePopup(vm, deal);
-await ParentPopup.OpenPopupAsync(vm, popup);
+await WalletVM.NavigateAsync(new DealDetails(deal));
 }
 
 async void Deal_TappedGesture(object s, EventArgs e)
 {
-if (s is not Element { BindingContext : BaseDeal deal })
+if (s is not Element { BindingContext : BaseDeal deal } || WalletVM.IsWorking)
 return;
 
-if (deal.DealType == Enums.DealTypes.FixedDeal)
-{
-await ParentPopup.OpenPopupAsync(vm, new DealPopup(vm, deal));
-return;
-}
-
-var popup = new DealImagePopup(vm, deal);
-await ParentPopup.OpenPopupAsync(vm, popup);
+await WalletVM.NavigateAsync(new DealDetails(deal));
 }
 
 object FindResource(string key) =>
@@ -234,5 +243,14 @@ grid.Children.Add(removeButton);
 
 border.Content = grid;
 return border;
+});
+
+// One tic of a deal's progress bar (ProgressBar holds a bool a step).
+DataTemplate CreateProgressTemplate() => new DataTemplate(() =>
+{
+var tic = new ProgressBar { Margin = new Thickness(2), WidthRequest = 25 };
+tic.SetBinding(ProgressBar.ProgressProperty, ".");
+tic.SetValue(ProgressBar.ProgressColorProperty, FindResource("PPDark"));
+return tic;
 });
 }

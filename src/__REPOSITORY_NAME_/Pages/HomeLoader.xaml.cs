@@ -1,5 +1,4 @@
 using Universal.Utilities;
-using Universal.Interfaces;
 using Universal.ViewModels;
 using Plugin.Firebase.Auth;
 

@@ -1,7 +1,5 @@
 using Universal.Models;
 using Universal.Utilities;
-using Universal.Dtos;
-using Universal.Interfaces;
 using Universal.ViewModels;
 
 namespace Universal.Pages;

@@ -767,7 +767,7 @@ public partial class AppShell : Shell
     }
     public void HandleCancelLocationsHome(object sender, EventArgs e, bool verified = false)
     {
-        Dictionary<string, object> parameters = new() { { "DefaultTab", Enums.TabTypes.Locations.Map } };
+        Dictionary<string, object> parameters = new() { { "DefaultTab", Enums.TabTypes.Locations.Map.ToString() } };
         GoToAsync($"//Locations", parameters);
     }
 

@@ -1,13 +1,100 @@
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
+using Universal.Events;
+using Universal.Models;
+using Universal.Utilities;
+using Universal.ViewModels;
 
 namespace Universal.Pages.ContentViews;
 
 
 public partial class LocationDetailsContentView : ContentView {
+
+    private Grid gContent;
+    private Grid gSingleLocationDetails;
+    private LocationDetailsVM _locationDetailsVM;
+
+    private AppShell _currentShell => Shell.Current as AppShell;
+
+    public LocationDetailsContentView() {
+        InitializeComponent();
+    }
+
+    public LocationDetailsVM LocationDetailsVM {
+        get => _locationDetailsVM;
+        set => BindingContext = _locationDetailsVM = value;
+    }
+
+    public void SetLocation(SyrenoAppLocation location) => _ = LocationDetailsVM.LoadStoreDetail(location);
+
+    private void LocationFavorite_Clicked(object sender, EventArgs e) {
+        var location = LocationDetailsVM?.Location;
+        if (location is null) {
+            return;
+        }
+
+        if (_currentShell?.SignedIn != true) {
+            _currentShell?.UserSignedInCheck("Favorite Location");
+            return;
+        }
+
+        if (location.IsFavorite) {
+            WeakReferenceMessenger.Default.Send(new RemoveLocationFromFavoriteLocationsMessage(location.StoreId));
+        }
+        else {
+            WeakReferenceMessenger.Default.Send(new AddLocationToFavoriteLocationsMessage(location));
+        }
+    }
+
+    private void LocationPhone_Clicked(object sender, EventArgs e) {
+        if (PhoneDialer.Default.IsSupported && !string.IsNullOrEmpty(LocationDetailsVM?.StoreDetail?.Phone1)) {
+            PhoneDialer.Default.Open(LocationDetailsVM.StoreDetail.Phone1);
+        }
+    }
+
+    private void NavigateToLocation_Clicked(object sender, EventArgs e)
+    {
+        if (sender is ImageButton button)
+        {
+            LocationDetailsVM details = button.BindingContext as LocationDetailsVM;
+            SyrenoAppLocation location = details.Location;
+
+            MapLaunchOptions options = new MapLaunchOptions { Name = location.Name };
+            Location mapLocation = new Location(location.Latitude, location.Longitude);
+
+            // Will navigate to the point on the map using the default application
+            try
+            {
+                Microsoft.Maui.ApplicationModel.Map.Default.OpenAsync(mapLocation, options);
+            }
+            catch (Exception ex)
+            {
+                StaticUtilities.DebugMessage(ex);
+            }
+        }
+    }
+
+    // One card per amenity group: its type as the title and each name on a line.
+    private object LoadAvailableAmenityTemplate() {
+        var title = new Label { FontAttributes = FontAttributes.Bold, FontSize = 16, FontAutoScalingEnabled = false };
+        title.SetBinding(Label.TextProperty, "AmenityType");
+
+        var names = new VerticalStackLayout();
+        names.SetBinding(BindableLayout.ItemsSourceProperty, "AmenitiesNames");
+        BindableLayout.SetItemTemplate(names, new DataTemplate(LoadNoAmenityTemplate));
+
+        return new VerticalStackLayout { Margin = new Thickness(0, 5), Children = { title, names } };
+    }
+
+    private object LoadNoAmenityTemplate() {
+        var name = new Label { FontSize = 12, FontAutoScalingEnabled = false };
+        name.SetBinding(Label.TextProperty, ".");
+        return name;
+    }
 
     private void InitializeComponent() {
 

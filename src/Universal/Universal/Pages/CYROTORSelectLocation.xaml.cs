@@ -11,7 +11,6 @@ using System.Data;
 using System.IO;
 using Universal.Events;
 using Universal.Models;
-using Universal.Popups;
 using Universal.Utilities;
 using Universal.ViewModels;
 using Universal.WebClients;

@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using System.Runtime.CompilerServices;
 using Universal.Enums;
 using Universal.Events;
-using Universal.Interfaces;
 
 namespace Universal.ViewModels
 {

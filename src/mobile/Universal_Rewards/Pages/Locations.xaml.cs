@@ -1,5 +1,4 @@
 using Mopups.Services;
-using Universal.Misc;
 using Universal.Models;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;
@@ -16,13 +15,6 @@ namespace Universal.Pages;
 [QueryProperty(nameof(DefaultTab), "DefaultTab")]
 public partial class Locations : ContentPage
 {
-    public Locations()
-    {
-        InitializeComponent();
-
-        this.BindingContext = PP.CommonViewModel;
-    }
-
     private object GetResource(string key)
     {
         if (Resources != null && Resources.TryGetValue(key, out var value))

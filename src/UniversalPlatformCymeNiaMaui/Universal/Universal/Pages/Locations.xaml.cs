@@ -4,7 +4,6 @@ using Universal.ViewModels;
 using Universal.Enums;
 using Universal.Models;
 using System.Runtime.InteropServices.JavaScript;
-using Universal.CustomControlViews;
 using Plugin.Maui.ScreenBrightness;
 using Microsoft.Maui.Platform;
 using Microsoft.Maui.Controls.Shapes;

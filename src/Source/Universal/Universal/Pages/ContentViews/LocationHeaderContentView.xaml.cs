@@ -49,4 +49,14 @@ public partial class LocationHeaderContentView : ContentView
             LocationHeaderContentVM.SelectTab(0);
         }
     }
+
+    // Back to the first tab (the map), the header strip at its normal height: the Locations page calls it when it opens a store's details.
+    public void ResetUiInteractions()
+    {
+        headerBorder.HeightRequest = 25;
+        Grid.SetRowSpan(headerBorder, 1);
+
+        if (LocationHeaderContentVM?.MainTabs is { Length: > 0 })
+            LocationHeaderContentVM.SelectTab(0);
+    }
 }
