@@ -1,0 +1,101 @@
+using System.Diagnostics;
+using Universal.StandInHost;
+using Universal.StandInServer;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Universal.Tests;
+
+/// <summary>
+/// The stand-in server on a free port and a fresh device folder, set up before anything of the app is touched; the app
+/// itself started once in this process through the host, as the program starts it.
+/// </summary>
+public static class TestApp
+{
+    static readonly string[] UrlSettings = ["UNIVERSAL_API_URL", "UNIVERSAL_IMAGE_URL", "UNIVERSAL_PASSWORD_URL", "UNIVERSAL_IDENTITY_URL"];
+    static Host _host;
+
+    public static Server Server { get; }
+    public static string DeviceFolder { get; }
+
+    static TestApp()
+    {
+        DeviceFolder = Directory.CreateTempSubdirectory("universal-device-").FullName;
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", DeviceFolder);
+        Server = Server.Start();
+        foreach (var setting in UrlSettings)
+            Environment.SetEnvironmentVariable(setting, Server.BaseUrl);
+    }
+
+    /// <summary>The app, started once and shown with its shell.</summary>
+    public static AppShell Shell
+    {
+        get
+        {
+            _host ??= Host.Start();
+            Until(() => Microsoft.Maui.Controls.Shell.Current is AppShell { CurrentPage: not null });
+            return (AppShell)Microsoft.Maui.Controls.Shell.Current;
+        }
+    }
+
+    public static void Until(Func<bool> condition, int seconds = 10)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (watch.Elapsed.TotalSeconds > seconds)
+                throw new TimeoutException("the app did not get there");
+            Thread.Sleep(20);
+        }
+    }
+
+    /// <summary>Runs the host as its own program (a fresh process and device folder), its output read line by line.</summary>
+    public sealed class HostProcess : IDisposable
+    {
+        readonly Process _process;
+        readonly List<string> _lines = new();
+
+        public HostProcess(string apiUrl, string deviceFolder)
+        {
+            var start = new ProcessStartInfo("dotnet", HostProgram)
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardInput = true,
+                UseShellExecute = false,
+            };
+            foreach (var setting in UrlSettings)
+                start.Environment[setting] = apiUrl;
+            start.Environment["XDG_DATA_HOME"] = deviceFolder;
+            _process = Process.Start(start);
+            _process.OutputDataReceived += (_, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
+            _process.BeginOutputReadLine();
+        }
+
+        // The host as its own build left it (stubs/Host/bin/<configuration>/<framework>), beside this test build's twin.
+        static string HostProgram
+        {
+            get
+            {
+                var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/'));
+                var root = output.Parent.Parent.Parent.Parent.Parent.FullName;
+                return Path.Combine(root, "stubs", "Host", "bin", output.Parent.Name, output.Name, "Host.dll");
+            }
+        }
+
+        public string[] Lines { get { lock (_lines) return _lines.ToArray(); } }
+
+        public bool Printed(string line, int seconds = 20)
+        {
+            try { Until(() => Lines.Contains(line), seconds); return true; }
+            catch (TimeoutException) { return false; }
+        }
+
+        public void Dispose()
+        {
+            if (!_process.HasExited)
+                _process.Kill(true);
+            _process.Dispose();
+        }
+    }
+}
