@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using Microsoft.Maui.Controls;
 using Universal.StandInHost;
 using Universal.StandInServer;
 using Xunit;
@@ -34,8 +35,8 @@ public static class TestApp
         get
         {
             _host ??= Host.Start();
-            Until(() => Microsoft.Maui.Controls.Shell.Current is AppShell { CurrentPage: not null });
-            return (AppShell)Microsoft.Maui.Controls.Shell.Current;
+            Until(() => Application.Current?.Windows.FirstOrDefault()?.Page is AppShell { CurrentPage: not null });
+            return (AppShell)Application.Current.Windows[0].Page;
         }
     }
 
