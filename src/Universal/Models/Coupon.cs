@@ -15,17 +15,19 @@ namespace Universal.Models
 
         public override DealTypes DealType { get; set; }
 
-        public static Coupon MapFromSyrenoAppDeal(SyrenoAppDeal coupon)
+        // Kept from the DTO: the age-restricted lists keep only DealTypes.Coupons.
+        public static Coupon MapFromSyrenoAppDeal(SyrenoAppDeal coupon) => Map<Coupon>(coupon, coupon?.DealType ?? DealTypes.Unknown);
+
+        protected static T Map<T>(SyrenoAppDeal coupon, DealTypes dealType) where T : Coupon, new()
         {
             if (coupon is null)
                 return null;
 
-            return new Coupon
+            return new T
             {
                 Id = coupon.PromotionId,
                 Description = coupon.Subtitle,
-                // Kept from the DTO: the age-restricted lists keep only DealTypes.Coupons.
-                DealType = coupon.DealType,
+                DealType = dealType,
                 ExpirationDate = coupon.EndDate,
                 ImageSource = SharedClient._imageUrl + "Images/" + coupon.ImageFileName,
                 IsCoupon = coupon.IsCoupon,
