@@ -15,11 +15,14 @@ public sealed class Host
     /// and opens the App's window.</summary>
     public static Host Start()
     {
-        var application = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-        application.OnCreate();
-        var activity = new MainActivity();
-        activity.PerformCreate(null);
-        return new Host { Application = application, Activity = activity };
+        lock (StandIn.UiThread.Gate)
+        {
+            var application = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+            application.OnCreate();
+            var activity = new MainActivity();
+            activity.PerformCreate(null);
+            return new Host { Application = application, Activity = activity };
+        }
     }
 
     /// <summary>Firebase hands a push message's data to the app's messaging service.</summary>

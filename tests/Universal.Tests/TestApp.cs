@@ -20,6 +20,10 @@ public static class TestApp
     public static Server Server { get; }
     public static string DeviceFolder { get; }
 
+    // Before any test touches the app: its settings and device folder are read once, at first use.
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void SetUp() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TestApp).TypeHandle);
+
     static TestApp()
     {
         DeviceFolder = Directory.CreateTempSubdirectory("universal-device-").FullName;

@@ -16,6 +16,13 @@ public static class Log
     }
 }
 
+/// <summary>The phone's main thread runs one thing at a time: the host holds it while Android starts the app, and work
+/// handed to the main thread from other threads waits until then.</summary>
+public static class UiThread
+{
+    public static readonly object Gate = new();
+}
+
 /// <summary>Answers for alerts, action sheets, prompts (and the other dialogs the stand-ins show), taken in order.
 /// Without a queued answer a dialog answers as a user who presses cancel.</summary>
 public static class Dialogs
