@@ -43,9 +43,10 @@ public class NotificationRepository
 
         try
         {
-            _database = new SQLiteConnection(_filePath, sqlFlags, true);
+            var database = new SQLiteConnection(_filePath, sqlFlags, true);
 
-            _database.CreateTable<LocalNotification>();
+            database.CreateTable<LocalNotification>();
+            _database = database;
             return true;
         }
         catch (Exception ex)

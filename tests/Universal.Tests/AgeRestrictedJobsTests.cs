@@ -1,0 +1,279 @@
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Mopups.Services;
+using Universal.Models;
+using Universal.Pages;
+using Universal.Utilities;
+using Universal.ViewModels;
+using Universal.WebClients;
+using Xunit;
+
+namespace Universal.Tests;
+
+/// <summary>
+/// Age-restricted offers (issue 12): the hub from the Home tile, the alcohol gate by date of birth, tobacco verification
+/// by identity, certify and quiz, and the tobacco offers once verified. Ben (no verification records in the seed) is
+/// verified here; each test resets his records and the device's values, and starts behind the check.
+/// </summary>
+public class AgeRestrictedJobsTests : IDisposable
+{
+    const string BenCard = "636326033300000029";
+    readonly AppShell _shell = TestApp.Shell;
+    readonly Printed _printed = new();
+
+    public AgeRestrictedJobsTests()
+    {
+        if (_shell.SignedIn)
+            _shell.OnSignOut();
+        ResetBen();
+    }
+
+    public void Dispose()
+    {
+        _printed.Dispose();
+        if (_shell.SignedIn)
+            _shell.OnSignOut();
+        ResetBen();
+        while (MopupService.Instance.PopupStack.Count > 0)
+            MopupService.Instance.PopAsync().Wait();
+    }
+
+    // Ben back to unverified: his server records (as a first check leaves them) at status 0, the device's values cleared.
+    static void ResetBen()
+    {
+        SharedClient.UpdateTalrizoEAIVCustByModel(new TalrizoEAIVCust { card_id = 5002, cust_id = 7002, eaiv_status = 0, first_name = "BEN", last_name = "ORTIZ", dob = "1992-09-30" }).Wait();
+        SharedClient.UpdateCyrotorAgeVerificationCustByModel(new CyrotorAgeVerificationCust { card_id = 5002, cust_id = 7002, age_verification_status = 0, first_name = "Ben", last_name = "Ortiz", birth_date = "1992-09-30" }).Wait();
+        foreach (var spec in new[] { "AlcoholAgeVerified", "RJREAIVStatus", "UserEAIVStatus", "UserEAIVId", "UserEAIVCardId", "UserEAIVCustId", "UserEAIVCardNum" })
+            App.DeviceSpecRepo.UpSertDeviceSpec(spec, "");
+    }
+
+    async Task SignIn(string card, string password)
+    {
+        var vm = new SignInVM { UserNameInput = card, PasswordInput = password };
+        Assert.True(await vm.AuthenticateUser());
+        _shell.OnSignIn(vm.CardMemberUser);
+        TestApp.Until(() => _shell.SignedIn);
+    }
+
+    Page Top => _shell.Navigation.NavigationStack.LastOrDefault() ?? _shell.CurrentPage;
+
+    T Shows<T>() where T : Page
+    {
+        TestApp.Until(() => Top is T);
+        return (T)Top;
+    }
+
+    static T Find<T>(Element root, Func<T, bool> match) where T : Element =>
+        ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<T>().First(match);
+
+    static Button ButtonOf(Element root, string text) => Find<Button>(root, b => b.Text == text);
+
+    // Home's "Age Restricted Deals" tile, as the user taps it.
+    async Task<AgeRestrictedAll> OpenHub()
+    {
+        await _shell.GoToAsync("//Home");
+        var home = Shows<Home>();
+        TestApp.Until(() => !home.HomeVM.IsWorking);
+        StandIn.Touch.Tap(Find<Grid>(home, g => g.StyleId == "gAgeRestricted"));
+        return _shell.SignedIn ? Shows<AgeRestrictedAll>() : null;
+    }
+
+    [Fact]
+    public async Task HubAsksASignedOutMemberToSignInAndShowsTheOffersToASignedInOne()
+    {
+        Assert.Null(await OpenHub());
+        TestApp.Until(() => _printed.Starts("[popup] UniPopup: Attention | Please sign in to view | SIGN IN"));
+
+        await SignIn(BenCard, "Maple#7788");
+        var hub = await OpenHub();
+        Assert.True(ButtonOf(hub, "Digital Coupons").IsVisible);
+        Assert.True(Find<Button>(hub, b => (string)b.CommandParameter == "Additional Deals").IsVisible);
+        Assert.Equal(2, ((IVisualTreeElement)hub).GetVisualTreeDescendants().OfType<Button>().Count(b => b.Text == "Additional Deals" && b.IsVisible));
+    }
+
+    // The alcohol "Additional Deals" button; unverified, it asks for the date of birth, picked and confirmed.
+    void AnswerAlcoholGate(AgeRestrictedAll hub, DateTime birthDate)
+    {
+        int before = MopupService.Instance.PopupStack.Count;
+        StandIn.Touch.Tap(Find<Button>(hub, b => b.Text == "Additional Deals" && b.CommandParameter == null));
+        TestApp.Until(() => MopupService.Instance.PopupStack.Count > before);
+        var gate = MopupService.Instance.PopupStack.Last();
+        var pickers = ((IVisualTreeElement)gate).GetVisualTreeDescendants().OfType<Picker>().ToList();
+        pickers[2].SelectedIndex = pickers[2].Items.IndexOf(birthDate.Year.ToString());
+        pickers[0].SelectedIndex = birthDate.Month - 1;
+        pickers[1].SelectedIndex = birthDate.Day - 1;
+        StandIn.Touch.Tap(ButtonOf(gate, "VIEW 21+ PROMOTIONS"));
+    }
+
+    [Fact]
+    public async Task AlcoholGateRefusesUnderTwentyOneAndOpensAlcoholDealsForAnAdult()
+    {
+        await SignIn(BenCard, "Maple#7788");
+        var hub = await OpenHub();
+
+        AnswerAlcoholGate(hub, DateTime.Today.AddYears(-21).AddDays(1));
+        TestApp.Until(() => _printed.Has("[toast] Unable to age verify for Alcohol promotions."));
+        Assert.Same(hub, Top);
+        Assert.False(App.DeviceSpecRepo.TryGetDeviceSpecValue("AlcoholAgeVerified", out var verified) && verified == "YES");
+
+        AnswerAlcoholGate(hub, new DateTime(1992, 9, 30));
+        Assert.True(_printed.Has("[toast] You have been age verified for Alcohol promotions."));
+        var deals = Shows<AlcoholDeals>();
+        var vm = (AlcoholDealsVM)deals.BindingContext;
+        TestApp.Until(() => vm.AlcoholDeals?.Count > 0 && !vm.IsWorking);
+        Assert.Equal([103, 106, 205, 303, 404, 505], vm.AlcoholDeals.Select(d => d.Id).Order());
+        Assert.NotNull(TestApp.Server.LastReceived("GetAgeRestrictedDeals"));
+    }
+
+    // The tobacco "Additional Deals" button; unverified, it opens the identity form filled from the profile.
+    async Task<AgeVerifyStageOne> OpenIdentityForm()
+    {
+        var hub = await OpenHub();
+        StandIn.Touch.Tap(Find<Button>(hub, b => (string)b.CommandParameter == "Additional Deals"));
+        return Shows<AgeVerifyStageOne>();
+    }
+
+    static void Submit(AgeVerifyStageOne form, string birthDate, string ssn4)
+    {
+        Find<Entry>(form, e => e.Placeholder == "Birth Date").Text = birthDate;
+        Find<Entry>(form, e => e.Placeholder == "****").Text = ssn4;
+        ButtonOf(form, "SUBMIT").SendClicked();
+    }
+
+    static string Error(Page page, string text) =>
+        ((IVisualTreeElement)page).GetVisualTreeDescendants().OfType<Label>().Where(l => l.IsVisible && l.TextColor == Microsoft.Maui.Graphics.Colors.Red).Select(l => l.Text).FirstOrDefault(t => t?.Contains(text) == true);
+
+    [Fact]
+    public async Task IdentityFormChecksItsFieldsRefusesAMismatchAndPassesBenToCertify()
+    {
+        await SignIn(BenCard, "Maple#7788");
+        var form = await OpenIdentityForm();
+        var vm = (AgeVerifyVM)form.BindingContext; // filled from the profile
+        Assert.Equal(("Ben", "Ortiz", "22 Oak Ave", "43016"), (vm.FirstName, vm.LastName, vm.Address, vm.ZipCode));
+
+        Submit(form, "09/30/2010", "26");
+        Assert.NotNull(Error(form, "Last 4 SSN is required"));
+        Assert.NotNull(Error(form, "Birth Date is less than 21 years old"));
+        Assert.DoesNotContain(TestApp.Server.Received("InstantVerifyCYROTORProduction"), sent => sent.Contains("20100930")); // not sent
+
+        Submit(form, "09/29/1992", "2607");
+        TestApp.Until(() => Error(form, "Unable to verify with information provided.") != null);
+        Assert.Same(form, Top);
+        Assert.Equal("0", StaticUtilities.GetCYROTOREaivStatus(_shell));
+
+        Submit(form, "09/30/1992", "2607");
+        Shows<TalrizoCertify>();
+        Assert.Equal(1, TestApp.Server.LastReceived<TalrizoEAIVCust>("UpdateTalrizoEAIVCustByModel").eaiv_status);
+        Assert.Equal((5002, 1), TestApp.Server.LastReceived<CyrotorAgeVerificationCust>("UpdateCyrotorAgeVerificationCustByModel") is var c ? (c.card_id, c.age_verification_status) : default);
+    }
+
+    // Ben through the identity form, as above.
+    async Task<TalrizoCertify> PassIdentityForm()
+    {
+        await SignIn(BenCard, "Maple#7788");
+        Submit(await OpenIdentityForm(), "09/30/1992", "2607");
+        return Shows<TalrizoCertify>();
+    }
+
+    [Fact]
+    public async Task CertifyWantsAProductAndConsentThenSavesThePreferencesAndOpensTheQuiz()
+    {
+        var certify = await PassIdentityForm();
+        var boxes = ((IVisualTreeElement)certify).GetVisualTreeDescendants().OfType<CheckBox>().ToList();
+
+        ButtonOf(certify, "SUBMIT").SendClicked();
+        Assert.NotNull(Error(certify, "Please check at least one tobacco offer\nPlease check consent box"));
+
+        boxes[1].IsChecked = true; // cigarettes
+        ButtonOf(certify, "SUBMIT").SendClicked();
+        Assert.NotNull(Error(certify, "Please check consent box"));
+        Assert.Same(certify, Top);
+
+        boxes.Last().IsChecked = true; // consent
+        ButtonOf(certify, "SUBMIT").SendClicked();
+        Shows<TalrizoIdentityQuiz>();
+        var saved = TestApp.Server.LastReceived<TalrizoEAIVCust>("UpdateTalrizoEAIVCustByModel");
+        Assert.Equal((2, "7262", "MOBILE"), (saved.eaiv_status, saved.tobaccoResponses, saved.channel));
+    }
+
+    // Picks the choice shown with this text.
+    static void Choose(Page quiz, string choice)
+    {
+        var label = Find<Label>(quiz, l => l.Text == choice);
+        var row = (Grid)label.Parent;
+        row.Children.OfType<RadioButton>().Single(r => Grid.GetRow(r) == Grid.GetRow(label)).IsChecked = true;
+    }
+
+    [Fact]
+    public async Task QuizRefusesAWrongAnswerAndVerifiesOnTheRightOnesIntoTobaccoOffers()
+    {
+        var certify = await PassIdentityForm();
+        var boxes = ((IVisualTreeElement)certify).GetVisualTreeDescendants().OfType<CheckBox>().ToList();
+        (boxes[1].IsChecked, boxes.Last().IsChecked) = (true, true);
+        ButtonOf(certify, "SUBMIT").SendClicked();
+        var quiz = Shows<TalrizoIdentityQuiz>();
+        TestApp.Until(() => ((IVisualTreeElement)quiz).GetVisualTreeDescendants().OfType<Label>().Any(l => l.Text == "Marisol Ortiz"));
+
+        ButtonOf(quiz, "SUBMIT").SendClicked();
+        Assert.NotNull(Error(quiz, "Please select one answer"));
+        foreach (var choice in new[] { "Marisol Ortiz", "Scioto Health", "Dayton" })
+            Choose(quiz, choice);
+        ButtonOf(quiz, "SUBMIT").SendClicked();
+        TestApp.Until(() => Error(quiz, "Unable to verify identity") != null);
+        Assert.Same(quiz, Top);
+
+        // Back through the hub, which sends a member who certified (status 2) straight to a new quiz.
+        var hub = await OpenHub();
+        StandIn.Touch.Tap(Find<Button>(hub, b => (string)b.CommandParameter == "Additional Deals"));
+        quiz = Shows<TalrizoIdentityQuiz>();
+        TestApp.Until(() => ((IVisualTreeElement)quiz).GetVisualTreeDescendants().OfType<Label>().Any(l => l.Text == "Marisol Ortiz"));
+        foreach (var choice in new[] { "Marisol Ortiz", "Olentangy Foods", "Dayton" })
+            Choose(quiz, choice);
+        ButtonOf(quiz, "SUBMIT").SendClicked();
+        Shows<TobaccoOffers>();
+        Assert.Equal(3, TestApp.Server.LastReceived<TalrizoEAIVCust>("UpdateTalrizoEAIVCustByModel").eaiv_status);
+        Assert.True(App.DeviceSpecRepo.TryGetDeviceSpecValue("AlcoholAgeVerified", out var alcohol) && alcohol == "YES");
+    }
+
+    [Fact]
+    public async Task TobaccoOffersShowAVerifiedMemberTheStoreDealsTheirPPlusOfferAndLfpDeals()
+    {
+        Assert.Null(await OpenHub()); // signed out: asked to sign in first
+        await SignIn("636326033300000011", "Sunrise#2024"); // Alice, verified in the seed
+        var hub = await OpenHub();
+        StandIn.Touch.Tap(Find<Button>(hub, b => (string)b.CommandParameter == "Additional Deals"));
+
+        var vm = (TobaccoDealsVM)Shows<TobaccoOffers>().BindingContext;
+        TestApp.Until(() => vm._allDealsSorted.Count > 0 && !vm.LoadingDeals);
+        var shown = vm._allDealsSorted.Values.SelectMany(d => d).Select(d => d.Id).ToList();
+        Assert.Superset(new HashSet<int> { 104, 105, 203, 302, 351, 352 }, shown.ToHashSet());
+        Assert.DoesNotContain(204, shown); // the coupon with a special limit stays out
+        Assert.DoesNotContain(103, shown); // alcohol is not a tobacco offer
+        Assert.Contains("Your P+ offers", vm.PPlusOffer.Html);
+        vm.SetCurrentTab(Universal.Enums.TabTypes.GenericTabs.Zero, "YOUR OFFERS"); // the first tab, tapped
+        Assert.True(vm.ShowPPlus);
+    }
+
+    /// <summary>What the stand-ins print while a test runs, read back by the test.</summary>
+    sealed class Printed : TextWriter
+    {
+        readonly TextWriter _previous = Console.Out;
+        readonly List<string> _lines = new();
+
+        public Printed() => Console.SetOut(this);
+
+        public override System.Text.Encoding Encoding => _previous.Encoding;
+
+        public override void WriteLine(string value)
+        {
+            lock (_lines) _lines.Add(value);
+            _previous.WriteLine(value);
+        }
+
+        public bool Has(string line) { lock (_lines) return _lines.Contains(line); }
+
+        public bool Starts(string start) { lock (_lines) return _lines.Any(l => l.StartsWith(start)); }
+
+        protected override void Dispose(bool disposing) => Console.SetOut(_previous);
+    }
+}
