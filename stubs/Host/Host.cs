@@ -15,6 +15,7 @@ public sealed class Host
     /// and opens the App's window.</summary>
     public static Host Start()
     {
+        StandIn.UiThread.Enter();
         lock (StandIn.UiThread.Gate)
         {
             var application = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);

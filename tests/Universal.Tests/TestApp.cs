@@ -1,5 +1,8 @@
 using System.Diagnostics;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Controls;
+using Universal.Events;
+using Universal.ViewModels;
 using Universal.StandInHost;
 using Universal.StandInServer;
 using Xunit;
@@ -38,10 +41,37 @@ public static class TestApp
     {
         get
         {
+            StandIn.UiThread.Enter();
             _host ??= Host.Start();
             Until(() => Application.Current?.Windows.FirstOrDefault()?.Page is AppShell { CurrentPage: not null });
             return (AppShell)Application.Current.Windows[0].Page;
         }
+    }
+
+    /// <summary>The member signed in: unless already, signs out whoever is signed in, then signs the member in as the SignIn
+    /// page does (SignInVM checks the card and password with the server, then AppShell.OnSignIn) without keeping the login;
+    /// returns once SignInMessage is sent.</summary>
+    public static AppShell SignIn(string card, string password)
+    {
+        var shell = Shell;
+        if (shell.SignedIn && shell.CardMemberUser?.CardNumber == card)
+            return shell;
+        if (shell.SignedIn)
+            shell.OnSignOut();
+        using var sent = new ManualResetEventSlim();
+        var recipient = new object();
+        WeakReferenceMessenger.Default.Register<SignInMessage>(recipient, (_, _) => sent.Set());
+        try
+        {
+            var vm = new SignInVM { UserNameInput = card, PasswordInput = password, RememberMe = false };
+            if (!vm.AuthenticateUser().GetAwaiter().GetResult() || !vm.CompleteSignIn().GetAwaiter().GetResult() || !sent.Wait(10_000))
+                throw new InvalidOperationException($"{card} was not signed in");
+        }
+        finally
+        {
+            WeakReferenceMessenger.Default.Unregister<SignInMessage>(recipient);
+        }
+        return shell;
     }
 
     public static void Until(Func<bool> condition, int seconds = 10)
@@ -54,6 +84,10 @@ public static class TestApp
             Thread.Sleep(20);
         }
     }
+
+    /// <summary>Until the condition holds; a condition that reads a list the app is changing on its own thread reads it again.</summary>
+    public static void Eventually(Func<bool> condition, int seconds = 10) =>
+        Until(() => { try { return condition(); } catch (InvalidOperationException) { return false; } }, seconds);
 
     /// <summary>Runs the host as its own program (a fresh process and device folder), its output read line by line.</summary>
     public sealed class HostProcess : IDisposable

@@ -845,7 +845,7 @@ public partial class AppShell : Shell
 
     public async Task UpdateCurrentPoints()
     {
-        if (!SignedIn || CardMemberUser == null)
+        if (!SignedIn || CardMemberUser is not { } user)
         {
             return;
         }
@@ -854,15 +854,15 @@ public partial class AppShell : Shell
 
         try
         {
-            updatedPoints = await WebClients.SharedClient.GetCurrentPoints(CardMemberUser.CardNumber);
+            updatedPoints = await WebClients.SharedClient.GetCurrentPoints(user.CardNumber);
         }
         catch (Exception ex)
         {
             StaticUtilities.DebugMessage(ex);
         }
 
-        bool pointsChanged = !string.Equals(updatedPoints, CardMemberUser.CurrentPoints);
-        CardMemberUser.CurrentPoints = updatedPoints;
+        bool pointsChanged = !string.Equals(updatedPoints, user.CurrentPoints);
+        user.CurrentPoints = updatedPoints;
 
         if (pointsChanged)
         {

@@ -17,10 +17,38 @@ public static class Log
 }
 
 /// <summary>The phone's main thread runs one thing at a time: the host holds it while Android starts the app, and work
-/// handed to the main thread from other threads waits until then.</summary>
-public static class UiThread
+/// handed to the main thread from other threads waits until then. What a thread that <see cref="Enter"/>s it starts
+/// keeps it after each await; an exception that would end the app on the phone is printed as "[crash] ..." instead.</summary>
+public sealed class UiThread : SynchronizationContext
 {
     public static readonly object Gate = new();
+    static readonly UiThread Context = new();
+
+    public static void Enter() => SetSynchronizationContext(Context);
+
+    public override void Post(SendOrPostCallback d, object state) => ThreadPool.QueueUserWorkItem(_ => Run(d, state));
+
+    public override void Send(SendOrPostCallback d, object state) => Run(d, state);
+
+    public override SynchronizationContext CreateCopy() => this;
+
+    static void Run(SendOrPostCallback d, object state)
+    {
+        var previous = Current;
+        SetSynchronizationContext(Context);
+        try
+        {
+            d(state);
+        }
+        catch (Exception e)
+        {
+            Log.Write($"[crash] {e.GetType().Name}: {e.Message}");
+        }
+        finally
+        {
+            SetSynchronizationContext(previous);
+        }
+    }
 }
 
 /// <summary>Answers for alerts, action sheets, prompts (and the other dialogs the stand-ins show), taken in order.
