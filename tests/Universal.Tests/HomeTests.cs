@@ -21,7 +21,7 @@ public class HomeTests
         var greeting = home.GetVisualTreeDescendants().OfType<Label>().Single(l => l.StyleId == "lName");
 
         // Alice is age verified: her lists add the tobacco and alcohol deals and her own; the deals in her wallet are marked.
-        TestApp.Eventually(() => vm.CurrentPoints == 1250 && vm.DisplayPoints && greeting.Text == "Hi, Alice!" && vm.MyTopDeals.Count == 5
+        TestApp.Eventually(() => vm.CurrentPoints == TestApp.Points() && vm.DisplayPoints && greeting.Text == "Hi, Alice!" && vm.MyTopDeals.Count == 5
             && vm.DealsForMe.Any(d => d.Id == 303) && vm.DealsForMe.Any(d => d.Id == 251 && d.IsFavorite));
         Assert.Equal([101, 103, 104, 201, 301], Ids(vm.MyTopDeals));
         Assert.Equal([true, false, false, true, false], vm.MyTopDeals.OrderBy(d => d.Id).Select(d => d.IsFavorite));

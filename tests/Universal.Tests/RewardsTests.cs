@@ -71,7 +71,7 @@ public class RewardsTests
         foreach (var (tab, ids, view, texts) in new (string, int[], Type, string[])[]
         {
             ("CLUBS", [401, 402], typeof(ClubDetailsContentView), ["Coffee Club", "3", "5"]),
-            ("REWARDS", [501, 502, 503], typeof(RedemptionDetailsContentView), ["Free Fountain Drink", "Points needed: 200", "Your points: 1250"]),
+            ("REWARDS", [501, 502, 503], typeof(RedemptionDetailsContentView), ["Free Fountain Drink", "Points needed: 200", $"Your points: {TestApp.Points()}"]),
         })
         {
             Shows(page, tab, ids);

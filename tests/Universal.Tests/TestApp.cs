@@ -74,6 +74,10 @@ public static class TestApp
         return shell;
     }
 
+    /// <summary>A member's points as the server has them now (Alice's by default): other tests spend them.</summary>
+    public static int Points(string cardNumber = "636326033300000011") =>
+        int.Parse(Universal.WebClients.SharedClient.GetCurrentPoints(cardNumber).GetAwaiter().GetResult());
+
     public static void Until(Func<bool> condition, int seconds = 10)
     {
         var watch = Stopwatch.StartNew();
