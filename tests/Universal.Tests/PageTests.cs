@@ -43,7 +43,7 @@ public class PageTests
         page.FindByName<CheckBox>("cbRememberMe").IsChecked = false; // STAY SIGNED IN: no login kept on the device
         Assert.False(vm.RememberMe);
         Touch.Tap(signIn);
-        TestApp.Until(() => shell.SignedIn && shell.CurrentPage is Home { HomeVM: { DisplayPoints: true } home } && home.HomeVM.CurrentPoints == TestApp.Points() });
+        TestApp.Until(() => shell.SignedIn && shell.CurrentPage is Home { HomeVM: { DisplayPoints: true } homeVm } && homeVm.CurrentPoints == TestApp.Points());
         Assert.False(invalid.IsVisible);
         Assert.Equal("Alice", shell.CardMemberUser.FirstName);
     }

@@ -31,6 +31,7 @@ public static class TestApp
     {
         DeviceFolder = Directory.CreateTempSubdirectory("universal-device-").FullName;
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", DeviceFolder);
+        Console.SetOut(new PrintedLines(Console.Out));
         Server = Server.Start();
         foreach (var setting in UrlSettings)
             Environment.SetEnvironmentVariable(setting, Server.BaseUrl);
@@ -77,6 +78,24 @@ public static class TestApp
     /// <summary>A member's points as the server has them now (Alice's by default): other tests spend them.</summary>
     public static int Points(string cardNumber = "636326033300000011") =>
         int.Parse(Universal.WebClients.SharedClient.GetCurrentPoints(cardNumber).GetAwaiter().GetResult());
+
+
+    static readonly List<string> _printed = new();
+
+    /// <summary>The lines the app printed in this process (the stand-ins' [toast], [alert], [navigate] ...), oldest first.</summary>
+    public static string[] Printed { get { lock (_printed) return _printed.ToArray(); } }
+
+    // Console.Out as it was, keeping a copy of each line written.
+    sealed class PrintedLines(TextWriter inner) : TextWriter
+    {
+        public override System.Text.Encoding Encoding => inner.Encoding;
+        public override void Write(char value) => inner.Write(value);
+        public override void WriteLine(string value)
+        {
+            lock (_printed) _printed.Add(value);
+            inner.WriteLine(value);
+        }
+    }
 
     public static void Until(Func<bool> condition, int seconds = 10)
     {

@@ -79,7 +79,7 @@ public partial class EditProfile : ContentPage
         EditProfileVM.EditUserProfile();
  
         bool signInNeeded = false;
-        if (_currentShell.CardMemberUser == null)
+        if (!_currentShell.SignedIn)
         {
             _currentShell.CardMemberUser = new CardMemberUser();
             signInNeeded = true;
