@@ -42,11 +42,12 @@ public class MoreVM: BaseVM
             while (tab is not null)
             {
                 TabItems.Add(tab);
-                tab = allSideTabs.FirstOrDefault(x => x.SortOrder == i + ++offset);
+                offset++;
+                tab = allSideTabs.FirstOrDefault(x => x.SortOrder == i + offset);
             }
 
-            var displayTab = allFrontTabs[i];
-            TabItems.Add(displayTab);
+            if (i < allFrontTabs.Count)
+                TabItems.Add(allFrontTabs[i]);
         }
 
         var remainingCustomAndStandardTabs = allFrontTabs.Skip(allSideTabs.Count);
