@@ -118,6 +118,7 @@ public abstract class BindableObject : INotifyPropertyChanged
     bool _contextSet;
     /// <summary>Properties an active trigger holds, with the value underneath (what code and bindings set meanwhile).</summary>
     Dictionary<string, (bool WasSet, object Value)> _held;
+    Dictionary<string, int> _holders; // how many triggers hold each property: the value underneath comes back when the last lets go
 
     public static readonly BindableProperty BindingContextProperty =
         BindableProperty.Create(nameof(BindingContext), typeof(object), typeof(BindableObject));
@@ -265,14 +266,16 @@ public abstract class BindableObject : INotifyPropertyChanged
     internal void HoldValue(BindableProperty property)
     {
         _held ??= new Dictionary<string, (bool, object)>();
+        _holders ??= new Dictionary<string, int>();
         if (!_held.ContainsKey(property.Key))
             _held[property.Key] = (IsSet(property), GetValue(property));
+        _holders[property.Key] = _holders.GetValueOrDefault(property.Key) + 1;
     }
 
     /// <summary>The trigger lets go: the value underneath comes back.</summary>
     internal void LetGo(BindableProperty property)
     {
-        if (_held == null || !_held.Remove(property.Key, out var under))
+        if (_held == null || !_held.ContainsKey(property.Key) || --_holders[property.Key] > 0 || !_held.Remove(property.Key, out var under))
             return;
         if (under.WasSet)
             SetValueBy(property, under.Value, SetOrigin.Style);

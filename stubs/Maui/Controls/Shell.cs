@@ -251,14 +251,20 @@ public class ShellContent : BaseShellItem
 
     internal Page ExistingPage => _page ?? Content as Page;
 
+    // Made once, also when the window showing the shell and a reader of Shell.CurrentPage on another thread ask together.
     internal Page GetOrCreatePage()
     {
-        if (_page != null)
+        lock (_creating)
+        {
+            if (_page != null)
+                return _page;
+            _page = Content as Page ?? ContentTemplate?.CreateContent() as Page;
+            Adopt(_page);
             return _page;
-        _page = Content as Page ?? ContentTemplate?.CreateContent() as Page;
-        Adopt(_page);
-        return _page;
+        }
     }
+
+    readonly object _creating = new();
 
     internal override IEnumerable<BindableObject> LogicalItems() =>
         _page == null ? base.LogicalItems() : base.LogicalItems().Append(_page);

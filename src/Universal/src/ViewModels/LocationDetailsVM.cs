@@ -89,7 +89,7 @@ public partial class LocationDetailsVM : BaseVM
 
         if (restaurants?.Length > 0)
         {
-            AvailableAmenities.Add(new Amenities() { AmenityType = "Restaurants", AmenitiesNames = restaurants, SortOrderName = "restaurants" });
+            AvailableAmenities.Add(new Amenities() { AmenityType = "Restaurants", AmenitiesNames = restaurants, SortOrderName = "restaurant" });
         }
 
         if (paymentMethods?.Length > 0)
