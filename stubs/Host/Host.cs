@@ -12,19 +12,15 @@ public sealed class Host
     public MainActivity Activity { get; private init; }
 
     /// <summary>Android starts the process: MainApplication makes the MauiApp and the App, then MainActivity.OnCreate runs
-    /// and opens the App's window.</summary>
-    public static Host Start()
+    /// and opens the App's window, on the main thread.</summary>
+    public static Host Start() => StandIn.UiThread.InvokeAsync(() =>
     {
-        StandIn.UiThread.Enter();
-        lock (StandIn.UiThread.Gate)
-        {
-            var application = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-            application.OnCreate();
-            var activity = new MainActivity();
-            activity.PerformCreate(null);
-            return new Host { Application = application, Activity = activity };
-        }
-    }
+        var application = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        application.OnCreate();
+        var activity = new MainActivity();
+        activity.PerformCreate(null);
+        return new Host { Application = application, Activity = activity };
+    }).GetAwaiter().GetResult();
 
     /// <summary>Firebase hands a push message's data to the app's messaging service.</summary>
     public static void Push(IDictionary<string, string> data) =>

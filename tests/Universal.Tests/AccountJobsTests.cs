@@ -69,10 +69,10 @@ public class AccountJobsTests : IDisposable
     static Home SignedOutAtHome()
     {
         while (MopupService.Instance.PopupStack.Count > 0)
-            MopupService.Instance.PopAsync();
+            TestApp.OnMainThread(() => MopupService.Instance.PopAsync()).Wait();
         if (Shell.SignedIn)
-            Shell.OnSignOut();
-        Shell.ClearNavigationStack();
+            TestApp.OnMainThread(Shell.OnSignOut);
+        TestApp.OnMainThread(Shell.ClearNavigationStack);
         TestApp.Until(() => SavedLogins().Count == 0);
         return On<Home>();
     }
@@ -105,8 +105,8 @@ public class AccountJobsTests : IDisposable
     static void Enter(SignIn page, string id, string password)
     {
         Settled(SignIn.SignInVM);
-        Named<Entry>(page, "eUsername").Text = id;
-        Named<Entry>(page, "ePassword").Text = password;
+        TestApp.OnMainThread(() => Named<Entry>(page, "eUsername").Text = id);
+        TestApp.OnMainThread(() => Named<Entry>(page, "ePassword").Text = password);
         Tap(page, "SIGN IN");
     }
 
@@ -127,7 +127,7 @@ public class AccountJobsTests : IDisposable
     static void Fill(Page page, params (string Entry, string Text)[] fields)
     {
         foreach (var (entry, text) in fields)
-            Named<Entry>(page, entry).Text = text;
+            TestApp.OnMainThread(() => Named<Entry>(page, entry).Text = text);
     }
 
     // Each test leaves the app as a guest on Home, as the other tests' start expects.
@@ -238,22 +238,22 @@ public class AccountJobsTests : IDisposable
         Tap(OpenSignIn(), "FORGOT PASSWORD");
         Assert.Equal(SharedClient._passwordManager + "RequestResetPasswordCodeByProgram?ProgramId=" + StaticUtilities.StaticProgramIdString, Url(On<Pages.WebView>()));
 
-        await Shell.GoToAsync("ForgotPassword");
+        await TestApp.OnMainThread(() => Shell.GoToAsync("ForgotPassword"));
         var page = On<ForgotPassword>();
         int printed = TestApp.Printed.Length, asked = Server.Received("SendForgotPasswordEmail").Count;
-        Named<Entry>(page, "cardNumber").Text = "61455";
+        TestApp.OnMainThread(() => Named<Entry>(page, "cardNumber").Text = "61455");
         Tap(page, "SEND");
         TestApp.Until(() => PrintedSince(printed).Contains("[toast] Please enter a valid Loyalty ID or Phone Number."));
         Assert.Equal(asked, Server.Received("SendForgotPasswordEmail").Count);
 
-        Named<Entry>(page, "cardNumber").Text = AlicePhone;
+        TestApp.OnMainThread(() => Named<Entry>(page, "cardNumber").Text = AlicePhone);
         Tap(page, "SEND");
         var sent = On<ForgotPasswordEmailSent>();
         Assert.Equal("Sent!", Named<Label>(sent, "lSent").Text);
         Assert.Contains("alice.walker@mail.example", Server.Outbox[^1]);
 
         StandIn.Touch.Tap(sent.GetVisualTreeDescendants().OfType<ImageButton>().First()); // back
-        Named<Entry>(On<ForgotPassword>(), "cardNumber").Text = "6145559999";
+        TestApp.OnMainThread(() => Named<Entry>(On<ForgotPassword>(), "cardNumber").Text = "6145559999");
         Tap(page, "SEND");
         TestApp.Until(() => Shell.CurrentPage is ForgotPasswordEmailSent other && other != sent);
         Assert.Equal("Attempt unsuccessful", Named<Label>(Shell.CurrentPage, "lSent").Text);

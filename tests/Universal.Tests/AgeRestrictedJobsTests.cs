@@ -24,7 +24,7 @@ public class AgeRestrictedJobsTests : IDisposable
     public AgeRestrictedJobsTests()
     {
         if (_shell.SignedIn)
-            _shell.OnSignOut();
+            TestApp.OnMainThread(_shell.OnSignOut);
         ResetBen();
     }
 
@@ -32,10 +32,10 @@ public class AgeRestrictedJobsTests : IDisposable
     {
         _printed.Dispose();
         if (_shell.SignedIn)
-            _shell.OnSignOut();
+            TestApp.OnMainThread(_shell.OnSignOut);
         ResetBen();
         while (MopupService.Instance.PopupStack.Count > 0)
-            MopupService.Instance.PopAsync().Wait();
+            TestApp.OnMainThread(() => MopupService.Instance.PopAsync()).Wait();
     }
 
     // Ben back to unverified: his server records (as a first check leaves them) at status 0, the device's values cleared.
@@ -51,7 +51,7 @@ public class AgeRestrictedJobsTests : IDisposable
     {
         var vm = new SignInVM { UserNameInput = card, PasswordInput = password };
         Assert.True(await vm.AuthenticateUser());
-        _shell.OnSignIn(vm.CardMemberUser);
+        TestApp.OnMainThread(() => _shell.OnSignIn(vm.CardMemberUser));
         TestApp.Until(() => _shell.SignedIn);
     }
 
@@ -71,7 +71,7 @@ public class AgeRestrictedJobsTests : IDisposable
     // Home's "Age Restricted Deals" tile, as the user taps it.
     async Task<AgeRestrictedAll> OpenHub()
     {
-        await _shell.GoToAsync("//Home");
+        await TestApp.OnMainThread(() => _shell.GoToAsync("//Home"));
         var home = Shows<Home>();
         TestApp.Until(() => !home.HomeVM.IsWorking);
         StandIn.Touch.Tap(Find<Grid>(home, g => g.StyleId == "gAgeRestricted"));
@@ -99,9 +99,9 @@ public class AgeRestrictedJobsTests : IDisposable
         TestApp.Until(() => MopupService.Instance.PopupStack.Count > before);
         var gate = MopupService.Instance.PopupStack.Last();
         var pickers = ((IVisualTreeElement)gate).GetVisualTreeDescendants().OfType<Picker>().ToList();
-        pickers[2].SelectedIndex = pickers[2].Items.IndexOf(birthDate.Year.ToString());
-        pickers[0].SelectedIndex = birthDate.Month - 1;
-        pickers[1].SelectedIndex = birthDate.Day - 1;
+        TestApp.OnMainThread(() => pickers[2].SelectedIndex = pickers[2].Items.IndexOf(birthDate.Year.ToString()));
+        TestApp.OnMainThread(() => pickers[0].SelectedIndex = birthDate.Month - 1);
+        TestApp.OnMainThread(() => pickers[1].SelectedIndex = birthDate.Day - 1);
         StandIn.Touch.Tap(ButtonOf(gate, "VIEW 21+ PROMOTIONS"));
     }
 
@@ -184,12 +184,12 @@ public class AgeRestrictedJobsTests : IDisposable
         ButtonOf(certify, "SUBMIT").SendClicked();
         Assert.NotNull(Error(certify, "Please check at least one tobacco offer\nPlease check consent box"));
 
-        boxes[1].IsChecked = true; // cigarettes
+        TestApp.OnMainThread(() => boxes[1].IsChecked = true); // cigarettes
         ButtonOf(certify, "SUBMIT").SendClicked();
         Assert.NotNull(Error(certify, "Please check consent box"));
         Assert.Same(certify, Top);
 
-        boxes.Last().IsChecked = true; // consent
+        TestApp.OnMainThread(() => boxes.Last().IsChecked = true); // consent
         ButtonOf(certify, "SUBMIT").SendClicked();
         Shows<TalrizoIdentityQuiz>();
         var saved = TestApp.Server.LastReceived<TalrizoEAIVCust>("UpdateTalrizoEAIVCustByModel");

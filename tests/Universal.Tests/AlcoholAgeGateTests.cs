@@ -9,9 +9,9 @@ public class AlcoholAgeGateTests
     {
         var date = new DateSelection();
         date.BuildControl();
-        date.p[2].SelectedIndex = date.p[2].Items.IndexOf(birthDate.Year.ToString());
-        date.p[0].SelectedIndex = birthDate.Month - 1;
-        date.p[1].SelectedIndex = birthDate.Day - 1;
+        TestApp.OnMainThread(() => date.p[2].SelectedIndex = date.p[2].Items.IndexOf(birthDate.Year.ToString()));
+        TestApp.OnMainThread(() => date.p[0].SelectedIndex = birthDate.Month - 1);
+        TestApp.OnMainThread(() => date.p[1].SelectedIndex = birthDate.Day - 1);
         return date;
     }
 
@@ -27,7 +27,7 @@ public class AlcoholAgeGateTests
     public void DayListFollowsThePickedMonth()
     {
         var date = Pick(new DateTime(2000, 1, 31));
-        date.p[0].SelectedIndex = 1;
+        TestApp.OnMainThread(() => date.p[0].SelectedIndex = 1);
         Assert.Equal(29, date.p[1].Items.Count);
         Assert.Equal(new DateTime(2000, 2, 29), date.selectedDate);
     }

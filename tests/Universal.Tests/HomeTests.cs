@@ -15,7 +15,7 @@ public class HomeTests
     public async Task HomeShowsTheMembersDealsPointsAndGreetingThenTheGuestsAfterSignOut()
     {
         var shell = TestApp.SignIn("636326033300000011", "Sunrise#2024");
-        await shell.GoToAsync("//Home");
+        await TestApp.OnMainThread(() => shell.GoToAsync("//Home"));
         var home = Assert.IsType<Home>(shell.CurrentPage);
         var vm = home.HomeVM;
         var greeting = home.GetVisualTreeDescendants().OfType<Label>().Single(l => l.StyleId == "lName");
@@ -28,7 +28,7 @@ public class HomeTests
         Assert.Contains(253, Ids(vm.DealsForMe));
         Assert.DoesNotContain(252, Ids(vm.DealsForMe)); // Ben's
 
-        shell.OnSignOut();
+        TestApp.OnMainThread(shell.OnSignOut);
 
         TestApp.Eventually(() => vm.CurrentPoints == 0 && greeting.Text == "Hello" && vm.MyTopDeals.Count == 3 && vm.DealsForMe.Count == 5);
         Assert.Equal([101, 201, 301], Ids(vm.MyTopDeals));

@@ -22,7 +22,7 @@ public class MoreJobsTests : IDisposable
         if (Shell.Current is AppShell shell)
         {
             SignOut(shell);
-            shell.ClearNavigationStack();
+            TestApp.OnMainThread(shell.ClearNavigationStack);
         }
     }
 
@@ -71,7 +71,7 @@ public class MoreJobsTests : IDisposable
         vm.PasswordInput = password;
         vm.RememberMe = false;
         Assert.True(await vm.AuthenticateUser());
-        Assert.True(await vm.CompleteSignIn());
+        await TestApp.OnMainThread(async () => Assert.True(await vm.CompleteSignIn()));
         Settled(shell.CardMemberUser.CardID);
     }
 
@@ -79,7 +79,7 @@ public class MoreJobsTests : IDisposable
     {
         if (!shell.SignedIn)
             return;
-        shell.OnSignOut();
+        TestApp.OnMainThread(shell.OnSignOut);
         Settled("0");
     }
 
@@ -104,8 +104,8 @@ public class MoreJobsTests : IDisposable
     // The More tab, its tiles loaded.
     static More OpenMore(AppShell shell)
     {
-        shell.ClearNavigationStack();
-        shell.GoToAsync("//More").Wait();
+        TestApp.OnMainThread(shell.ClearNavigationStack);
+        TestApp.OnMainThread(() => shell.GoToAsync("//More")).Wait();
         var more = Shown<More>(shell);
         TestApp.Until(() => ((MoreVM)more.BindingContext).TabItems.Count > 2 && !((MoreVM)more.BindingContext).IsWorking);
         return more;
@@ -123,7 +123,7 @@ public class MoreJobsTests : IDisposable
         TapTile(OpenMore(shell), "Loyalty Transactions");
         Assert.Contains("ATTENTION", printed.Wait(l => l.StartsWith("[popup]")));
         Assert.IsType<More>(shell.CurrentPage);
-        await MopupService.Instance.PopAsync();
+        await TestApp.OnMainThread(() => MopupService.Instance.PopAsync());
 
         await SignIn(shell, "636326033300000011", "Sunrise#2024");
         TapTile(OpenMore(shell), "Loyalty Transactions");
@@ -145,7 +145,7 @@ public class MoreJobsTests : IDisposable
 
         // The month of the one 40 days ago.
         var month = picker.ItemsSource.Cast<DateRange>().First(r => r.Contains(DateTime.Today.AddDays(-40)));
-        picker.SelectedIndex = picker.ItemsSource.IndexOf(month);
+        TestApp.OnMainThread(() => picker.SelectedIndex = picker.ItemsSource.IndexOf(month));
         TestApp.Until(() => vm.Transactions.Any(t => t.TransactionId == 70004) && !vm.IsWorking);
         Assert.Equal(dates.Where(d => month.Contains(d.date)).Select(d => d.id), vm.Transactions.Select(t => t.TransactionId));
         var row = Find<Border>(page, b => b.BindingContext is Transaction { TransactionId: 70004 });
@@ -158,7 +158,7 @@ public class MoreJobsTests : IDisposable
         Assert.Equal("Sample Rewards #1001 Downtown", details.TransactionDetailsVM.Store.LocationName);
         Find<Label>(details, l => l.Text?.EndsWith("5.12") == true);
 
-        picker.SelectedIndex = 0; // this month again: the VM, and its month, are kept for the next visit
+        TestApp.OnMainThread(() => picker.SelectedIndex = 0); // this month again: the VM, and its month, are kept for the next visit
     }
 
     [Fact]
@@ -176,7 +176,7 @@ public class MoreJobsTests : IDisposable
         printed.Wait(l => l == "[toast] Please enter a star rating, message, and a valid email for feedback.");
         Assert.Same(page, shell.CurrentPage);
 
-        Find<Editor>(page).Text = "Great coffee.";
+        TestApp.OnMainThread(() => Find<Editor>(page).Text = "Great coffee.");
         StandIn.Touch.Tap(submit);
         printed.Wait(l => l == "[toast] Thank you for your feedback.");
         TestApp.Until(() => TestApp.Server.Received("InsertEmail").Count == sent + 1);
@@ -268,9 +268,9 @@ public class MoreJobsTests : IDisposable
         try
         {
             OpenMore(shell);
-            await shell.GoToAsync("//Home");
+            await TestApp.OnMainThread(() => shell.GoToAsync("//Home"));
             SharedClient._secureWebApiUrl = stopped.BaseUrl;
-            await shell.GoToAsync("//More");
+            await TestApp.OnMainThread(() => shell.GoToAsync("//More"));
             var page = Shown<NoInternet>(shell);
 
             // Still down: the tab it goes back to checks again.

@@ -15,9 +15,9 @@ public class PageTests
     {
         var shell = TestApp.Shell;
         if (shell.SignedIn)
-            shell.OnSignOut();
-        await shell.GoToAsync("//Home");
-        await shell.GoToAsync("SignInRegisterBase");
+            TestApp.OnMainThread(shell.OnSignOut);
+        await TestApp.OnMainThread(() => shell.GoToAsync("//Home"));
+        await TestApp.OnMainThread(() => shell.GoToAsync("SignInRegisterBase"));
         Touch.Tap(shell.CurrentPage.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == "SIGN IN"));
         var page = Assert.IsType<SignIn>(shell.CurrentPage);
         var vm = SignIn.SignInVM;
@@ -25,8 +25,8 @@ public class PageTests
         var (user, password, invalid) = (page.FindByName<Entry>("eUsername"), page.FindByName<Entry>("ePassword"), page.FindByName<Label>("lInvalidLogin"));
         var signIn = page.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == "SIGN IN");
 
-        user.Text = "636326033300000011";
-        password.Text = "Wrong#2024";
+        TestApp.OnMainThread(() => user.Text = "636326033300000011");
+        TestApp.OnMainThread(() => password.Text = "Wrong#2024");
         Assert.Equal(("636326033300000011", "Wrong#2024"), (vm.UserNameInput, vm.PasswordInput));
         vm.PasswordInput = "Sunrise#2025";
         Assert.Equal("Sunrise#2025", password.Text);
@@ -39,8 +39,8 @@ public class PageTests
         Assert.False(shell.SignedIn);
         Assert.Same(page, shell.CurrentPage);
 
-        password.Text = "Sunrise#2024";
-        page.FindByName<CheckBox>("cbRememberMe").IsChecked = false; // STAY SIGNED IN: no login kept on the device
+        TestApp.OnMainThread(() => password.Text = "Sunrise#2024");
+        TestApp.OnMainThread(() => page.FindByName<CheckBox>("cbRememberMe").IsChecked = false); // STAY SIGNED IN: no login kept on the device
         Assert.False(vm.RememberMe);
         Touch.Tap(signIn);
         TestApp.Until(() => shell.SignedIn && shell.CurrentPage is Home { HomeVM: { DisplayPoints: true } homeVm } && homeVm.CurrentPoints == TestApp.Points());
@@ -52,14 +52,14 @@ public class PageTests
     public async Task RoutesOfTheNewPagesOpenThemAndGoBack()
     {
         var shell = TestApp.SignIn("636326033300000011", "Sunrise#2024");
-        await shell.GoToAsync("//Home");
+        await TestApp.OnMainThread(() => shell.GoToAsync("//Home"));
 
         foreach (var (route, type) in new[] { ("Transactions", typeof(Transactions)), ("TransactionDetails", typeof(TransactionDetails)),
             ("TalrizoAgeVerified", typeof(TalrizoAgeVerified)), ("AlcoholDeals", typeof(AlcoholDeals)), ("TobaccoOffers", typeof(TobaccoOffers)) })
         {
-            await shell.GoToAsync(route);
+            await TestApp.OnMainThread(() => shell.GoToAsync(route));
             Assert.IsType(type, shell.CurrentPage);
-            await shell.GoToAsync("..");
+            await TestApp.OnMainThread(() => shell.GoToAsync(".."));
             Assert.IsType<Home>(shell.CurrentPage);
         }
 
@@ -67,7 +67,7 @@ public class PageTests
         try
         {
             LoadedData.RequiredAppVersion = "99.0";
-            await shell.GoToAsync("UpdateNeeded");
+            await TestApp.OnMainThread(() => shell.GoToAsync("UpdateNeeded"));
             var page = Assert.IsType<UpdateNeeded>(shell.CurrentPage);
             TestApp.Until(() => page.FindByName<Label>("lblVersions").Text == "Installed version: 1.0.0\nRequired version: 99.0");
             Assert.Same(page, shell.CurrentPage);
@@ -76,7 +76,7 @@ public class PageTests
         {
             LoadedData.RequiredAppVersion = "1.0.0";
         }
-        await shell.GoToAsync("..");
+        await TestApp.OnMainThread(() => shell.GoToAsync(".."));
         Assert.IsType<Home>(shell.CurrentPage);
     }
 }

@@ -13,8 +13,8 @@ public class RegistrationTests
     public async Task InvalidFormsShowTheRuleBrokenAndSendNoRegistration()
     {
         var shell = TestApp.Shell;
-        await shell.GoToAsync("//Home");
-        await shell.GoToAsync("SignInRegisterBase");
+        await TestApp.OnMainThread(() => shell.GoToAsync("//Home"));
+        await TestApp.OnMainThread(() => shell.GoToAsync("SignInRegisterBase"));
         Touch.Tap(shell.CurrentPage.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == "REGISTER"));
         var page = Assert.IsType<Register>(shell.CurrentPage);
         var vm = page.RegisterVM;
@@ -44,6 +44,6 @@ public class RegistrationTests
         Assert.Equal("6145550101|1423", TestApp.Server.LastReceived<Dictionary<string, string>>("ValidateCustomerAlternateId")["alternateIdAndProgram"]);
         Assert.Equal(sent, TestApp.Server.Received("RegisterCustomer").Count);
         Assert.IsType<Register>(shell.CurrentPage);
-        await shell.GoToAsync("//Home");
+        await TestApp.OnMainThread(() => shell.GoToAsync("//Home"));
     }
 }

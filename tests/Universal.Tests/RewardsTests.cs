@@ -18,7 +18,7 @@ public class RewardsTests
     static async Task<Deals> OpenRewards()
     {
         var shell = TestApp.SignIn("636326033300000011", "Sunrise#2024");
-        await shell.GoToAsync("//Deals");
+        await TestApp.OnMainThread(() => shell.GoToAsync("//Deals"));
         return Assert.IsType<Deals>(shell.CurrentPage);
     }
 
@@ -48,7 +48,7 @@ public class RewardsTests
         Shows(page, "FOR ME", 251); // hers only, and not the alcohol one
         Shows(page, "DEALS", 101, 102, 301);
 
-        page.FindByName<Entry>("filterText").Text = "coffee";
+        TestApp.OnMainThread(() => page.FindByName<Entry>("filterText").Text = "coffee");
         Touch.Tap(page.FindByName<ImageButton>("btnSearchDeals"));
         Shows(page, null, 102);
 
@@ -85,7 +85,7 @@ public class RewardsTests
             var labels = shown.GetVisualTreeDescendants().OfType<Label>().Select(l => l.Text).ToList();
             Assert.All(texts, text => Assert.Contains(text, labels));
 
-            await shell.GoToAsync("..");
+            await TestApp.OnMainThread(() => shell.GoToAsync(".."));
             Assert.Same(page, shell.CurrentPage);
         }
     }

@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
 using Plugin.Maui.ScreenBrightness;
@@ -43,29 +44,6 @@ public class RewardsWalletJobsTests
         });
     }
 
-    // On the phone the app's code runs on one main thread, so the handlers that a sign-in or sign-out sets off (Home's,
-    // HomeVM's reload, the Rewards tab's) take turns. The stand-ins have no main thread: what is started here, and all it
-    // goes on with after each await, runs one piece at a time, as on the phone.
-    sealed class PhoneMainThread : SynchronizationContext
-    {
-        static readonly PhoneMainThread Context = new();
-
-        public override void Post(SendOrPostCallback d, object state) => ThreadPool.QueueUserWorkItem(_ => Run(() => d(state)));
-        public override void Send(SendOrPostCallback d, object state) => Run(() => d(state));
-        public override SynchronizationContext CreateCopy() => this;
-
-        public static void Run(Action action)
-        {
-            lock (StandIn.UiThread.Gate)
-            {
-                var outer = Current;
-                SetSynchronizationContext(Context);
-                try { action(); }
-                finally { SetSynchronizationContext(outer); }
-            }
-        }
-    }
-
     // Signs the member in as the sign-in page does (SignInVM), unless they are already; waits for the app's sign-in message.
     static async Task<AppShell> SignIn(string card, string password)
     {
@@ -74,17 +52,15 @@ public class RewardsWalletJobsTests
             return shell;
         Settle();
         if (shell.SignedIn)
-            PhoneMainThread.Run(shell.OnSignOut);
+            TestApp.OnMainThread(shell.OnSignOut);
         var done = false;
         var recipient = new object();
         WeakReferenceMessenger.Default.Register<SignInMessage>(recipient, (_, _) => done = true);
         try
         {
             var vm = new SignInVM { UserNameInput = card, PasswordInput = password };
-            Assert.True(await vm.AuthenticateUser());
-            Task<bool> signIn = null;
-            PhoneMainThread.Run(() => signIn = vm.CompleteSignIn());
-            Assert.True(await signIn);
+            Assert.True(await MainThread.InvokeOnMainThreadAsync(vm.AuthenticateUser));
+            Assert.True(await MainThread.InvokeOnMainThreadAsync(vm.CompleteSignIn));
             TestApp.Until(() => done);
             Settle();
         }
@@ -101,8 +77,8 @@ public class RewardsWalletJobsTests
     static async Task<T> Tab<T>(AppShell shell, string route) where T : Page
     {
         if (shell.CurrentPage is T)
-            await shell.GoToAsync(route == "Home" ? "//Wallet" : "//Home");
-        await shell.GoToAsync("//" + route);
+            await TestApp.OnMainThread(() => shell.GoToAsync(route == "Home" ? "//Wallet" : "//Home"));
+        await TestApp.OnMainThread(() => shell.GoToAsync("//" + route));
         return Assert.IsType<T>(shell.CurrentPage);
     }
 
@@ -141,14 +117,14 @@ public class RewardsWalletJobsTests
 
     static async Task Back(AppShell shell)
     {
-        await shell.Navigation.PopAsync();
+        await TestApp.OnMainThread(() => shell.Navigation.PopAsync());
         Settle();
     }
 
     static void SignOut(AppShell shell)
     {
         Settle();
-        PhoneMainThread.Run(shell.OnSignOut);
+        TestApp.OnMainThread(shell.OnSignOut);
         Settle();
     }
 
@@ -202,7 +178,7 @@ public class RewardsWalletJobsTests
         ChooseTab(page, "DEALS", d => d.DealType is DealTypes.PromoDeal or DealTypes.RebateDeal);
 
         var entry = All<Entry>(page).Single();
-        entry.Text = "coffee";
+        TestApp.OnMainThread(() => entry.Text = "coffee");
         entry.SendCompleted();
         TestApp.Until(() => page.DealsVM.CurrentItems.Count > 0 && page.DealsVM.CurrentItems.All(d => d.Title.Contains("Coffee", StringComparison.OrdinalIgnoreCase)));
         Assert.Contains("coffee", TestApp.Server.LastReceived("GetDeals"));
@@ -212,8 +188,8 @@ public class RewardsWalletJobsTests
         TestApp.Until(() => TestApp.Server.Received("GetDeals").Count > requests);
         Assert.Contains("2", TestApp.Server.LastReceived("GetDeals"));
 
-        entry.Text = "";
-        All<RefreshView>(page).Single().Command.Execute(null);
+        TestApp.OnMainThread(() => entry.Text = "");
+        TestApp.OnMainThread(() => All<RefreshView>(page).Single().Command.Execute(null));
         TestApp.Until(() => page.DealsVM.CurrentItems.Any(d => d.Id == 101));
         Assert.Contains(page.DealsVM.CurrentItems, d => d.Id == 301);
     }
@@ -286,7 +262,7 @@ public class RewardsWalletJobsTests
         var inserts = TestApp.Server.Received("InsertWalletPromotion").Count;
         StandIn.Touch.Tap(All<ImageButton>(All<DealContentView>(page).First(c => c.BindingContext is BaseDeal { Id: 102 })).Single(b => b.IsVisible));
         Assert.IsType<UniPopup>(MopupService.Instance.PopupStack.Last());
-        await MopupService.Instance.PopAsync();
+        await TestApp.OnMainThread(() => MopupService.Instance.PopAsync());
         Assert.Equal(inserts, TestApp.Server.Received("InsertWalletPromotion").Count);
     }
 

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using CommunityToolkit.Mvvm.Messaging;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Universal.Events;
 using Universal.ViewModels;
@@ -42,7 +43,6 @@ public static class TestApp
     {
         get
         {
-            StandIn.UiThread.Enter();
             _host ??= Host.Start();
             Until(() => Application.Current?.Windows.FirstOrDefault()?.Page is AppShell { CurrentPage: not null });
             return (AppShell)Application.Current.Windows[0].Page;
@@ -58,14 +58,15 @@ public static class TestApp
         if (shell.SignedIn && shell.CardMemberUser?.CardNumber == card)
             return shell;
         if (shell.SignedIn)
-            shell.OnSignOut();
+            OnMainThread(shell.OnSignOut);
         using var sent = new ManualResetEventSlim();
         var recipient = new object();
         WeakReferenceMessenger.Default.Register<SignInMessage>(recipient, (_, _) => sent.Set());
         try
         {
             var vm = new SignInVM { UserNameInput = card, PasswordInput = password, RememberMe = false };
-            if (!vm.AuthenticateUser().GetAwaiter().GetResult() || !vm.CompleteSignIn().GetAwaiter().GetResult() || !sent.Wait(10_000))
+            var signedIn = MainThread.InvokeOnMainThreadAsync(async () => await vm.AuthenticateUser() && await vm.CompleteSignIn());
+            if (!signedIn.GetAwaiter().GetResult() || !sent.Wait(10_000))
                 throw new InvalidOperationException($"{card} was not signed in");
         }
         finally
@@ -96,6 +97,11 @@ public static class TestApp
             inner.WriteLine(value);
         }
     }
+
+    /// <summary>Runs what a test does to the app on its main thread, as the phone runs it, and waits for it.</summary>
+    public static void OnMainThread(Action action) => StandIn.UiThread.Invoke(action);
+
+    public static Task OnMainThread(Func<Task> action) => MainThread.InvokeOnMainThreadAsync(action);
 
     public static void Until(Func<bool> condition, int seconds = 10)
     {

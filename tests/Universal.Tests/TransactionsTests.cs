@@ -25,8 +25,8 @@ public class TransactionsTests
     public async Task TransactionsShowTheCurrentMonthThenTheMonthChosen()
     {
         var shell = TestApp.SignIn("636326033300000011", "Sunrise#2024");
-        await shell.GoToAsync("//Home");
-        await shell.GoToAsync("Transactions");
+        await TestApp.OnMainThread(() => shell.GoToAsync("//Home"));
+        await TestApp.OnMainThread(() => shell.GoToAsync("Transactions"));
         var page = Assert.IsType<Transactions>(shell.CurrentPage);
         var vm = page.TransactionsVM;
         var picker = page.GetVisualTreeDescendants().OfType<Picker>().Single();
@@ -39,13 +39,13 @@ public class TransactionsTests
         Assert.True(picker.IsVisible);
         Shows(vm, In(thisMonth));
 
-        picker.SelectedIndex = 1;
+        TestApp.OnMainThread(() => picker.SelectedIndex = 1);
         Shows(vm, In(vm.DateRanges[1]));
         Assert.NotEmpty(In(vm.DateRanges[1]));
         Assert.Contains(vm.DateRanges[1].Start.ToString("yyyy-MM-dd"), TestApp.Server.LastReceived("GetTransactions"));
 
-        picker.SelectedIndex = 0;
+        TestApp.OnMainThread(() => picker.SelectedIndex = 0);
         Shows(vm, In(thisMonth));
-        await shell.GoToAsync("..");
+        await TestApp.OnMainThread(() => shell.GoToAsync(".."));
     }
 }

@@ -152,8 +152,8 @@ namespace Microsoft.Maui.Dispatching
         void Stop();
     }
 
-    /// <summary>One dispatcher for the whole stand-in: it runs an action on the calling thread (there is no UI thread);
-    /// delayed actions and timer ticks run on the thread pool.</summary>
+    /// <summary>One dispatcher for the whole stand-in: it runs actions, delayed actions and timer ticks on the main thread
+    /// (StandIn.UiThread).</summary>
     public sealed class Dispatcher : IDispatcher
     {
         static readonly Dispatcher Shared = new();
@@ -162,17 +162,20 @@ namespace Microsoft.Maui.Dispatching
 
         public static IDispatcher GetForCurrentThread() => Shared;
 
-        public bool IsDispatchRequired => false;
+        public bool IsDispatchRequired => !StandIn.UiThread.IsCurrent;
 
         public bool Dispatch(Action action)
         {
-            action();
+            if (IsDispatchRequired)
+                StandIn.UiThread.BeginInvoke(action);
+            else
+                action();
             return true;
         }
 
         public bool DispatchDelayed(TimeSpan delay, Action action)
         {
-            _ = Task.Delay(delay).ContinueWith(_ => action(), TaskScheduler.Default);
+            _ = Task.Delay(delay).ContinueWith(_ => StandIn.UiThread.BeginInvoke(action), TaskScheduler.Default);
             return true;
         }
 
@@ -191,7 +194,7 @@ namespace Microsoft.Maui.Dispatching
             {
                 Stop();
                 var period = IsRepeating ? Interval : System.Threading.Timeout.InfiniteTimeSpan;
-                _timer = new System.Threading.Timer(_ => OnTick(), null, Interval, period);
+                _timer = new System.Threading.Timer(_ => StandIn.UiThread.BeginInvoke(OnTick), null, Interval, period);
             }
 
             public void Stop()

@@ -16,39 +16,66 @@ public static class Log
     }
 }
 
-/// <summary>The phone's main thread runs one thing at a time: the host holds it while Android starts the app, and work
-/// handed to the main thread from other threads waits until then. What a thread that <see cref="Enter"/>s it starts
-/// keeps it after each await; an exception that would end the app on the phone is printed as "[crash] ..." instead.</summary>
+/// <summary>The phone's main thread: one thread that runs the work handed to it one piece at a time, in order. What it runs
+/// goes on there after each await; an exception that would end the app on the phone is printed as "[crash] ..." instead.</summary>
 public sealed class UiThread : SynchronizationContext
 {
-    public static readonly object Gate = new();
     static readonly UiThread Context = new();
+    static readonly System.Collections.Concurrent.BlockingCollection<Action> Work = new();
+    static readonly Thread Main = StartMain();
 
-    public static void Enter() => SetSynchronizationContext(Context);
-
-    public override void Post(SendOrPostCallback d, object state) => ThreadPool.QueueUserWorkItem(_ => Run(d, state));
-
-    public override void Send(SendOrPostCallback d, object state) => Run(d, state);
-
-    public override SynchronizationContext CreateCopy() => this;
-
-    static void Run(SendOrPostCallback d, object state)
+    static Thread StartMain()
     {
-        var previous = Current;
-        SetSynchronizationContext(Context);
+        var main = new Thread(() =>
+        {
+            SetSynchronizationContext(Context);
+            foreach (var work in Work.GetConsumingEnumerable())
+                work();
+        }) { IsBackground = true, Name = "main" };
+        main.Start();
+        return main;
+    }
+
+    public static bool IsCurrent => Thread.CurrentThread == Main;
+
+    /// <summary>Runs the action on the main thread later; what it throws is a crash.</summary>
+    public static void BeginInvoke(Action action) => Work.Add(() =>
+    {
         try
         {
-            d(state);
+            action();
         }
         catch (Exception e)
         {
             Log.Write($"[crash] {e.GetType().Name}: {e.Message}");
         }
-        finally
+    });
+
+    /// <summary>Runs the function on the main thread and hands back its result, or what it threw, to the caller.</summary>
+    public static Task<T> InvokeAsync<T>(Func<T> func)
+    {
+        if (IsCurrent)
         {
-            SetSynchronizationContext(previous);
+            try { return Task.FromResult(func()); }
+            catch (Exception e) { return Task.FromException<T>(e); }
         }
+        var result = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        Work.Add(() =>
+        {
+            try { result.SetResult(func()); }
+            catch (Exception e) { result.SetException(e); }
+        });
+        return result.Task;
     }
+
+    /// <summary>Runs the action on the main thread and waits for it (a caller on the main thread runs it at once).</summary>
+    public static void Invoke(Action action) => InvokeAsync(() => { action(); return true; }).GetAwaiter().GetResult();
+
+    public override void Post(SendOrPostCallback d, object state) => BeginInvoke(() => d(state));
+
+    public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
+
+    public override SynchronizationContext CreateCopy() => this;
 }
 
 /// <summary>Answers for alerts, action sheets, prompts (and the other dialogs the stand-ins show), taken in order.
@@ -77,10 +104,10 @@ public static class Dialogs
 }
 
 /// <summary>What a user's finger does to a view: a button is pressed, released and clicked; any other view runs its tap
-/// gesture recognizers. A disabled or invisible view ignores it.</summary>
+/// gesture recognizers, on the main thread. A disabled or invisible view ignores it.</summary>
 public static class Touch
 {
-    public static void Tap(VisualElement view)
+    public static void Tap(VisualElement view) => UiThread.Invoke(() =>
     {
         if (!view.IsEnabled || !view.IsVisible)
             return;
@@ -101,5 +128,5 @@ public static class Touch
                     tap.SendTapped(v);
                 break;
         }
-    }
+    });
 }
