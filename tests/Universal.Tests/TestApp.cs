@@ -19,9 +19,11 @@ namespace Universal.Tests;
 public static class TestApp
 {
     static readonly string[] UrlSettings = ["UNIVERSAL_API_URL", "UNIVERSAL_IMAGE_URL", "UNIVERSAL_PASSWORD_URL", "UNIVERSAL_IDENTITY_URL"];
-    static Host _host;
 
     public static Server Server { get; }
+
+    /// <summary>The app as the host started it (its Android activity).</summary>
+    public static Host Started { get; private set; }
     public static string DeviceFolder { get; }
 
     // Before any test touches the app: its settings and device folder are read once, at first use.
@@ -43,7 +45,7 @@ public static class TestApp
     {
         get
         {
-            _host ??= Host.Start();
+            Started ??= Host.Start();
             Until(() => Application.Current?.Windows.FirstOrDefault()?.Page is AppShell { CurrentPage: not null });
             return (AppShell)Application.Current.Windows[0].Page;
         }

@@ -1,0 +1,255 @@
+using Android.Content;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Mopups.Services;
+using Universal.Models;
+using Universal.Pages;
+using Universal.StandInHost;
+using Universal.ViewModels;
+using Xunit;
+
+namespace Universal.Tests;
+
+/// <summary>Issue 11, locations and notifications: the Locations tab (list, pins, search), a store's details, favourite
+/// stores, the notification list from Home's bell, a notification's details and its actions, dismissing one, a push
+/// message, and the notification settings.</summary>
+public class LocationAndNotificationJobsTests : IDisposable
+{
+    const string Alice = "636326033300000011", AlicePassword = "Sunrise#2024", DeviceLocation = "UNIVERSAL_DEVICE_LOCATION";
+
+    readonly int _printedBefore = TestApp.Printed.Length;
+
+    // Each test leaves the device where it was, no dialog answer or popup left, and the shell on its tabs' root pages.
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable(DeviceLocation, null);
+        StandIn.Dialogs.Clear();
+        while (MopupService.Instance.PopupStack.Count > 0)
+            TestApp.OnMainThread(() => MopupService.Instance.PopAsync()).Wait();
+        TestApp.OnMainThread(TestApp.Shell.ClearNavigationStack);
+    }
+
+    bool Printed(string line) => TestApp.Printed.Skip(_printedBefore).Contains(line);
+
+    static IEnumerable<T> All<T>(Element view) => ((IVisualTreeElement)view).GetVisualTreeDescendants().OfType<T>();
+
+    static T Shown<T>(AppShell shell) where T : Page
+    {
+        TestApp.Until(() => shell.CurrentPage is T);
+        return (T)shell.CurrentPage;
+    }
+
+    static ImageButton ImageButton(Element view, string file) =>
+        All<ImageButton>(view).First(b => b.Source is FileImageSource source && source.File.StartsWith(file));
+
+    // A row of a list: the tappable view bound to the item.
+    static View Row<T>(Element list, Func<T, bool> item) =>
+        All<View>(list).First(v => v.BindingContext is T bound && item(bound) && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+
+    // The Locations tab once the stores around the device are listed.
+    static async Task<(AppShell, Locations, LocationsVM)> OpenLocations(bool signedIn = true)
+    {
+        var shell = TestApp.Shell;
+        if (signedIn)
+            TestApp.SignIn(Alice, AlicePassword);
+        else if (shell.SignedIn)
+            TestApp.OnMainThread(shell.OnSignOut);
+        TestApp.Until(() => Utilities.LoadedData.initialLocations != null);
+        await TestApp.OnMainThread(() => shell.GoToAsync("//Home"));
+        await TestApp.OnMainThread(() => shell.GoToAsync("//Locations"));
+        var page = Shown<Locations>(shell);
+        var vm = (LocationsVM)page.BindingContext;
+        TestApp.Eventually(() => !vm.IsWorking && vm.Locations?.Count > 0);
+        return (shell, page, vm);
+    }
+
+    [Fact]
+    public async Task LocationsListAndPinTheStoresNearTheDeviceAndSearchByTextOrCurrentLocation()
+    {
+        var (_, page, vm) = await OpenLocations();
+        Assert.Equal("Downtown", vm.Locations[0].Nickname);
+        var map = All<Microsoft.Maui.Controls.Maps.Map>(page).Single();
+        TestApp.Eventually(() => map.Pins.Any(p => p.Label == "Downtown"), 15);
+
+        // The search box's return key: the stores of that city.
+        var filter = All<Entry>(page).Single();
+        TestApp.OnMainThread(() => { filter.Text = "Dublin"; filter.SendCompleted(); });
+        TestApp.Eventually(() => !vm.IsWorking && vm.Locations.Select(l => l.City).SequenceEqual(["Dublin"]));
+        Assert.Contains("\"keyword\":\"Dublin\"", TestApp.Server.LastReceived("GetLocations"));
+
+        // The search button with no text: the stores around where the device is now.
+        Environment.SetEnvironmentVariable(DeviceLocation, "39.101,-84.512");
+        TestApp.OnMainThread(() => filter.Text = "");
+        StandIn.Touch.Tap(ImageButton(page, "search_active"));
+        TestApp.Eventually(() => !vm.IsWorking && vm.Locations.Count > 1 && vm.Locations[0].Nickname == "Cincinnati");
+    }
+
+    [Fact]
+    public async Task StoreDetailsShowHoursAndAmenitiesThenCallAndGiveDirections()
+    {
+        var (shell, page, _) = await OpenLocations();
+        StandIn.Touch.Tap(Row<SyrenoAppLocation>(page, l => l.StoreId == 1001));
+        var details = Shown<LocationDetails>(shell);
+        var vm = details.FindByName<Pages.ContentViews.LocationDetailsContentView>("cvLocationDetails").LocationDetailsVM;
+        TestApp.Eventually(() => vm.NoAmenities != null); // set once the groups are ordered
+
+        // The groups in the configured order, each with its names as the store lists them.
+        Assert.Equal("Store Hours", vm.AvailableAmenities[0].AmenityType);
+        TestApp.Eventually(() => All<Label>(details).Any(l => l.Text == "Mon-Fri 5am-11pm") && All<Label>(details).Any(l => l.Text == "Deli"));
+        var groups = vm.AvailableAmenities.Select(a => a.SortOrderName).ToList();
+        Assert.Equal(6, groups.Count);
+        Assert.Equal(groups.OrderBy(Order), groups);
+
+        StandIn.Touch.Tap(All<Button>(details).Single(b => b.Text == vm.StoreDetail.Phone1));
+        StandIn.Touch.Tap(ImageButton(details, "getdirections"));
+        TestApp.Until(() => Printed($"[phone dialer] {vm.StoreDetail.Phone1}") && TestApp.Printed.Skip(_printedBefore).Any(l => l.StartsWith("[map] Sample Rewards #1001 Downtown at 39.9625,-83.0007")));
+        Assert.Contains("555", vm.StoreDetail.Phone1);
+    }
+
+    static int Order(string sortName) => Utilities.LoadedData.AmenitiesSortOrder.ToLower().Split('|').ToList().IndexOf(sortName) is var i and >= 0 ? i : int.MaxValue;
+
+    [Fact]
+    public async Task HeartOfAStoreMakesItAFavouriteOnTheServerAndTheDeviceThenUnmakesIt()
+    {
+        var (shell, page, vm) = await OpenLocations();
+        bool Favourite() => shell.WalletLocations.Any(l => l.StoreId == 1002) && App.WalletRepository.GetLocations().Any(l => l.StoreId == 1002)
+            && vm.FavoriteLocations.Any(l => l.StoreId == 1002);
+        Assert.False(Favourite());
+
+        var row = All<View>(page).First(v => v.BindingContext is SyrenoAppLocation { StoreId: 1002 } && All<ImageButton>(v).Any());
+        StandIn.Touch.Tap(ImageButton(row, "favorite_"));
+        TestApp.Until(() => Favourite() && TestApp.Server.LastReceived("InsertWalletStore") is { } sent && sent.Contains("\"storeId\":1002"));
+        Assert.True(vm.Locations.Single(l => l.StoreId == 1002).IsFavorite);
+
+        StandIn.Touch.Tap(ImageButton(row, "favorite_"));
+        TestApp.Until(() => !Favourite() && TestApp.Server.LastReceived("DeleteWalletStore") is { } sent && sent.Contains("\"storeId\":1002"));
+        Assert.False(vm.Locations.Single(l => l.StoreId == 1002).IsFavorite);
+    }
+
+    [Fact]
+    public async Task GuestsHeartAsksToSignInAndSavesNothing()
+    {
+        var (_, page, _) = await OpenLocations(signedIn: false);
+        var inserts = TestApp.Server.Received("InsertWalletStore").Count;
+        var row = All<View>(page).First(v => v.BindingContext is SyrenoAppLocation { StoreId: 1002 } && All<ImageButton>(v).Any());
+        StandIn.Touch.Tap(ImageButton(row, "favorite_"));
+        TestApp.Until(() => MopupService.Instance.PopupStack.Count > 0);
+        Assert.Equal(inserts, TestApp.Server.Received("InsertWalletStore").Count);
+    }
+
+    // Home's bell, tapped: the notifications of the device and its member, as the server sent them.
+    static Notifications OpenNotifications(AppShell shell)
+    {
+        TestApp.OnMainThread(() => shell.GoToAsync("//Home")).Wait();
+        var home = Shown<Home>(shell);
+        var bell = All<Image>((Element)Shell.GetTitleView(home)).Single(i => i.GestureRecognizers.Count > 0);
+        StandIn.Touch.Tap(bell);
+        var page = Shown<Notifications>(shell);
+        TestApp.Eventually(() => !page.NotificationsVM.IsWorking && page.NotificationsVM.Notifications != null);
+        return page;
+    }
+
+    static List<string> Titles(Notifications page) => page.NotificationsVM.Notifications.Select(n => n.Title).ToList();
+
+    [Fact]
+    public void BellListsTheMembersNotificationsNewestFirstAndAGuestIsAskedToSignIn()
+    {
+        var shell = TestApp.SignIn(Alice, AlicePassword);
+        var page = OpenNotifications(shell);
+        var titles = Titles(page);
+        Assert.Equal(["New P+ offers", "A coupon just for you", "Energy drinks: 2 for $4"], titles.Where(t => t is "New P+ offers" or "A coupon just for you" or "Energy drinks: 2 for $4"));
+        Assert.Contains(TestApp.Server.LastReceived("GetNotifications"), TestApp.Server.Received("GetNotifications"));
+
+        TestApp.OnMainThread(shell.OnSignOut);
+        page = OpenNotifications(shell);
+        Assert.Equal("No active notifications. Please sign in to view.", page.FindByName<Label>("lEmptyViewMessage").Text);
+    }
+
+    // Taps the notification's row in the list: it is marked read and its details open with the deal loaded.
+    NotificationDetails Read(AppShell shell, int id)
+    {
+        var list = OpenNotifications(shell);
+        StandIn.Touch.Tap(Row<Notification>(list, n => n.NotificationId == id));
+        var details = Shown<NotificationDetails>(shell);
+        TestApp.Eventually(() => details.NotificationDetailsVM.Notification?.NotificationId == id);
+        TestApp.Until(() => App.NotificationRepository.GetNotifications().Single(n => n.NotificationId == id).Active == false);
+        return details;
+    }
+
+    [Fact]
+    public void ReadNotificationOpensItsDealOrUsesItsCoupon()
+    {
+        var shell = TestApp.SignIn(Alice, AlicePassword);
+        var deal = Read(shell, 9002);
+        var dealButton = deal.FindByName<Button>("btnNotificationDeal");
+        TestApp.Eventually(() => dealButton.IsVisible && deal.NotificationDetailsVM.NotificationDeal?.Id == 101);
+        StandIn.Touch.Tap(dealButton);
+        TestApp.Until(() => shell.Navigation.NavigationStack.LastOrDefault() is DealDetails { Deal.Id: 101 });
+
+        var coupon = Read(shell, 9003);
+        var couponButton = coupon.FindByName<Button>("btnNotificationCoupon");
+        TestApp.Eventually(() => couponButton.IsVisible);
+        StandIn.Touch.Tap(couponButton);
+        TestApp.Until(() => MopupService.Instance.PopupStack.Count > 0);
+        StandIn.Touch.Tap(All<Button>(MopupService.Instance.PopupStack[^1]).Single(b => b.Text == "USE COUPON"));
+        TestApp.Until(() => TestApp.Server.LastReceived("ProprietaryUseCoupon") is { } used && used.Contains("201")
+            && shell.Navigation.NavigationStack.LastOrDefault() is DealDetails { Deal.Id: 201 });
+    }
+
+    [Fact]
+    public void PPlusNotificationOpensTheMembersPPlusOffer()
+    {
+        var shell = TestApp.SignIn(Alice, AlicePassword);
+        var details = Read(shell, 9004);
+        var pPlus = details.FindByName<Button>("btnPPlusCoupon");
+        TestApp.Eventually(() => pPlus.IsVisible && details.NotificationDetailsVM.PPlus != null);
+        StandIn.Touch.Tap(pPlus);
+        TestApp.Until(() => shell.Navigation.NavigationStack.LastOrDefault() is PPlusDetails or TobaccoOffers);
+        Assert.Contains(TestApp.Server.Received("UpdateDigitalDataReportingInformation"), e => e.Contains("NotificationDetails"));
+    }
+
+    [Fact]
+    public void TrashDismissesANotificationOnlyOnceConfirmed()
+    {
+        var shell = TestApp.SignIn(Alice, AlicePassword);
+        var page = OpenNotifications(shell);
+        Button Trash() => All<Button>(page).First(b => b.BindingContext is Notification { NotificationId: 9001 });
+
+        StandIn.Dialogs.Enqueue(false);
+        StandIn.Touch.Tap(Trash());
+        TestApp.Until(() => Printed("[alert] Delete Notification: Are you sure? [Yes|No] -> No"));
+        Assert.Contains("Welcome to Sample Rewards", Titles(page));
+
+        StandIn.Dialogs.Enqueue(true);
+        StandIn.Touch.Tap(Trash());
+        TestApp.Eventually(() => !Titles(page).Contains("Welcome to Sample Rewards"));
+        Assert.DoesNotContain(App.NotificationRepository.GetNotifications(), n => n.NotificationId == 9001);
+        Assert.DoesNotContain("Welcome to Sample Rewards", Titles(OpenNotifications(shell)));
+    }
+
+    [Fact]
+    public void PushMessageIsShownAndItsTapOpensTheNotificationList()
+    {
+        var shell = TestApp.SignIn(Alice, AlicePassword);
+        Host.Push(new Dictionary<string, string> { ["title"] = "Quiet", ["body"] = "not shown", ["message"] = "not shown", ["messageOnly"] = "Y" });
+        Host.Push(new Dictionary<string, string> { ["title"] = "A coupon just for you", ["body"] = "50 cents off", ["message"] = "50 cents off any fountain drink." });
+        TestApp.Until(() => Printed("[notification] A coupon just for you: 50 cents off"));
+        Assert.False(Printed("[notification] Quiet: not shown"));
+
+        TestApp.OnMainThread(() => TestApp.Started.Activity.PerformNewIntent(new Intent().PutExtra("FromNotification", true)));
+        var page = Shown<Notifications>(shell);
+        TestApp.Eventually(() => Titles(page).Contains("A coupon just for you"));
+    }
+
+    [Fact]
+    public void NotificationSettingsOpenTheAppsSettings()
+    {
+        var shell = TestApp.SignIn(Alice, AlicePassword);
+        TestApp.OnMainThread(() => shell.GoToAsync("Profile")).Wait();
+        var profile = Shown<Profile>(shell);
+        StandIn.Touch.Tap(All<Label>(profile).Single(l => l.Text == "Notification Settings"));
+        var settings = Shown<NotificationSettings>(shell);
+        StandIn.Touch.Tap(settings.FindByName<Button>("btnSettings"));
+        TestApp.Until(() => TestApp.Printed.Skip(_printedBefore).Any(l => l.StartsWith("[app settings]")));
+    }
+}
