@@ -73,6 +73,7 @@ public class AccountJobsTests : IDisposable
         if (Shell.SignedIn)
             TestApp.OnMainThread(Shell.OnSignOut);
         TestApp.OnMainThread(Shell.ClearNavigationStack);
+        TestApp.OnMainThread(() => Shell.GoToAsync("//Home")).Wait();
         TestApp.Until(() => SavedLogins().Count == 0);
         return On<Home>();
     }

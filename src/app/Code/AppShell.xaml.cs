@@ -534,15 +534,15 @@ public partial class AppShell : Shell
 
         try
         {
-            var devices = App.DeviceLoyaltyMemberRepo.GetDeviceLoyaltyMemberAsync().GetAwaiter().GetResult();
-            App.DeviceLoyaltyMemberRepo.DeleteDeviceLoyaltyMemberAsync(devices[0]);
-
             if (!App.DeviceSpecRepo.TryGetDeviceSpecValue("UserEAIVStatus", out string userEAIVStatus))
             {
                 userEAIVStatus = string.Empty;
             }
 
             ClearEAIVFields(userEAIVStatus);
+
+            var devices = App.DeviceLoyaltyMemberRepo.GetDeviceLoyaltyMemberAsync().GetAwaiter().GetResult();
+            App.DeviceLoyaltyMemberRepo.DeleteDeviceLoyaltyMemberAsync(devices[0]);
         }
         catch (Exception ex)
         {

@@ -1,0 +1,136 @@
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Mopups.Services;
+using Newtonsoft.Json;
+using Universal.Models;
+using Universal.Pages;
+using Universal.ViewModels;
+using Xunit;
+
+namespace Universal.Tests;
+
+/// <summary>
+/// Tobacco brand offers (issue 12): the manufacturer digital coupons from the age-restricted hub (J35) and the P+
+/// personalised offer on Home (J38). Each test starts signed out or as Ben, who is not age verified; Alice is verified in
+/// the seed. The brand pages and store choosers of J36/J37 have no caller in the program (README).
+/// </summary>
+public class TobaccoBrandJobsTests : IDisposable
+{
+    const string AliceCard = "636326033300000011", BenCard = "636326033300000029";
+    readonly AppShell _shell = TestApp.Shell;
+
+    public TobaccoBrandJobsTests()
+    {
+        if (_shell.SignedIn)
+            TestApp.OnMainThread(_shell.OnSignOut);
+    }
+
+    public void Dispose()
+    {
+        if (_shell.SignedIn)
+            TestApp.OnMainThread(_shell.OnSignOut);
+        while (MopupService.Instance.PopupStack.Count > 0)
+            TestApp.OnMainThread(() => MopupService.Instance.PopAsync()).Wait();
+    }
+
+    Page Top => _shell.Navigation.NavigationStack.LastOrDefault() ?? _shell.CurrentPage;
+
+    T Shows<T>() where T : Page
+    {
+        TestApp.Until(() => Top is T);
+        return (T)Top;
+    }
+
+    static T Find<T>(Element root, Func<T, bool> match) where T : Element =>
+        ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<T>().First(match);
+
+    async Task<Home> OpenHome()
+    {
+        await TestApp.OnMainThread(() => _shell.GoToAsync("//Home"));
+        var home = Shows<Home>();
+        TestApp.Until(() => !home.HomeVM.IsWorking);
+        return home;
+    }
+
+    // Home's "Age Restricted Deals" tile.
+    async Task<AgeRestrictedAll> OpenHub()
+    {
+        StandIn.Touch.Tap(Find<Grid>(await OpenHome(), g => g.StyleId == "gAgeRestricted"));
+        return Shows<AgeRestrictedAll>();
+    }
+
+    async Task TapDigitalCoupons() => StandIn.Touch.Tap(Find<Button>(await OpenHub(), b => b.Text == "Digital Coupons"));
+
+    static List<DigitalDataReportingInfo> DigitalEvents(int from) =>
+        TestApp.Server.Received("UpdateDigitalDataReportingInformation").Skip(from).Select(JsonConvert.DeserializeObject<DigitalDataReportingInfo>).ToList();
+
+    static int EventCount => TestApp.Server.Received("UpdateDigitalDataReportingInformation").Count;
+
+    [Fact]
+    public async Task DigitalCouponsOpenTheBrandSitesForAVerifiedMember()
+    {
+        int events = EventCount, printed = TestApp.Printed.Length;
+        StandIn.Touch.Tap(Find<Grid>(await OpenHome(), g => g.StyleId == "gAgeRestricted"));
+        TestApp.Until(() => TestApp.Printed.Skip(printed).Any(l => l.StartsWith("[popup] UniPopup: Attention | Please sign in"))); // signed out
+        TestApp.SignIn(AliceCard, "Sunrise#2024");
+        await TapDigitalCoupons();
+        var deals = Shows<TobaccoManufacturerDeals>();
+        TestApp.Until(() => DigitalEvents(events).Count(e => e.Event == "Impression" && e.EventLocation == "TobaccoManufacturerDeals") == 3); // brands loaded
+
+        StandIn.Touch.Tap(Find<ImageButton>(deals, b => b.AutomationId == "marlboro"));
+        TestApp.Until(() => TestApp.Printed.Skip(printed).Any(l => l.StartsWith("[launcher]")));
+        StandIn.Touch.Tap(Find<ImageButton>(deals, b => b.AutomationId == "camel"));
+        TestApp.Until(() => TestApp.Printed.Skip(printed).Count(l => l.StartsWith("[launcher]")) == 2);
+        Assert.Equal(["[launcher] https://oda.talrizo.example/rdcapp/index.html?&brand=marlboro&lat=&lon=&color=&loyalty_id=636326033300000011&subscription-key=oda-key-rdc1&access-token=token-rdc1",
+                      "[launcher] https://camel.brands.example/?RBDSCode=RB1431&lid=636326033300000011&optIn=Y"],
+            TestApp.Printed.Skip(printed).Where(l => l.StartsWith("[launcher]")));
+        TestApp.Until(() => DigitalEvents(events).Count(e => e.EventLocation == "TobaccoManufacturerDeals") == 4);
+        var sent = DigitalEvents(events).Where(e => e.EventLocation == "TobaccoManufacturerDeals").Select(e => $"{e.Event} {e.BrandName} {e.PatronPointsLoyaltyId}");
+        Assert.Equal(["Click MARLBORO " + AliceCard, "Impression COPENHAGEN " + AliceCard, "Impression MARLBORO " + AliceCard, "Impression SKOAL " + AliceCard], sent.Order());
+    }
+
+    [Fact]
+    public async Task DigitalCouponsSendAnUnverifiedMemberToVerifyEvenRightAfterAVerifiedOneSignedOut()
+    {
+        TestApp.SignIn(BenCard, "Maple#7788");
+        await TapDigitalCoupons();
+        Assert.Equal("TobaccoManufacturerDeals", ((AgeVerifyVM)Shows<AgeVerifyStageOne>().BindingContext).DestinationPage);
+
+        TestApp.SignIn(AliceCard, "Sunrise#2024");
+        await TapDigitalCoupons();
+        Shows<TobaccoManufacturerDeals>();
+        TestApp.Until(() => App.DeviceSpecRepo.TryGetDeviceSpecValue("UserEAIVStatus", out var kept) && kept == "3"); // the hub keeps her status on the phone
+
+        TestApp.SignIn(BenCard, "Maple#7788"); // Alice signs out first; she did not keep her login
+        await TapDigitalCoupons();
+        Shows<AgeVerifyStageOne>();
+        int printed = TestApp.Printed.Length;
+        StandIn.Touch.Tap(Find<Button>(await OpenHub(), b => b.Text == "Additional Deals" && b.CommandParameter == null)); // alcohol
+        TestApp.Until(() => TestApp.Printed.Skip(printed).Any(l => l.StartsWith("[popup] UniPopup: AGE VERIFY")));
+        Assert.IsType<AgeRestrictedAll>(Top);
+    }
+
+    [Fact]
+    public async Task PPlusTileOpensTheServersOfferForAVerifiedMemberAndStaysHiddenFromTheNextUnverifiedOne()
+    {
+        var tile = Find<Border>(await OpenHome(), b => b.StyleId == "bPPlus");
+        TestApp.Until(() => !tile.IsVisible); // signed out
+
+        TestApp.SignIn(AliceCard, "Sunrise#2024");
+        await OpenHome();
+        TestApp.Until(() => tile.IsVisible);
+        int events = EventCount;
+        StandIn.Touch.Tap((Grid)tile.Content);
+        var html = ((HtmlWebViewSource)Find<Microsoft.Maui.Controls.WebView>(Shows<PPlusDetails>(), _ => true).Source).Html;
+        Assert.Equal("<div><h3>Your P+ offers</h3><p>Save $1.00 on any Marlboro pack this week.</p></div>", html);
+        TestApp.Until(() => DigitalEvents(events).Any(e => e.Event == "Click"));
+        Assert.Equal(("Home", "61", "P+", AliceCard), DigitalEvents(events).Single(e => e.Event == "Click") is var c ? (c.EventLocation, c.OfferId, c.OfferTypeDescription, c.PatronPointsLoyaltyId) : default);
+
+        // Ben on the same phone once Alice signed out: no tile, and no offer asked for him.
+        int assets = TestApp.Server.Received("GetTalrizoDigitalAssetByCardNumber").Count;
+        TestApp.SignIn(BenCard, "Maple#7788");
+        var home = await OpenHome();
+        Assert.False(Find<Border>(home, b => b.StyleId == "bPPlus").IsVisible);
+        Assert.DoesNotContain(TestApp.Server.Received("GetTalrizoDigitalAssetByCardNumber").Skip(assets), body => body.Contains(BenCard));
+    }
+}
