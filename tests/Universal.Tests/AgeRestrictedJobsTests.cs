@@ -55,27 +55,16 @@ public class AgeRestrictedJobsTests : IDisposable
         TestApp.Until(() => _shell.SignedIn);
     }
 
-    Page Top => _shell.Navigation.NavigationStack.LastOrDefault() ?? _shell.CurrentPage;
-
-    T Shows<T>() where T : Page
-    {
-        TestApp.Until(() => Top is T);
-        return (T)Top;
-    }
-
-    static T Find<T>(Element root, Func<T, bool> match) where T : Element =>
-        ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<T>().First(match);
-
-    static Button ButtonOf(Element root, string text) => Find<Button>(root, b => b.Text == text);
+    static Button ButtonOf(Element root, string text) => TestApp.Find<Button>(root, b => b.Text == text);
 
     // Home's "Age Restricted Deals" tile, as the user taps it.
     async Task<AgeRestrictedAll> OpenHub()
     {
         await TestApp.OnMainThread(() => _shell.GoToAsync("//Home"));
-        var home = Shows<Home>();
+        var home = TestApp.Shows<Home>();
         TestApp.Until(() => !home.HomeVM.IsWorking);
-        StandIn.Touch.Tap(Find<Grid>(home, g => g.StyleId == "gAgeRestricted"));
-        return _shell.SignedIn ? Shows<AgeRestrictedAll>() : null;
+        StandIn.Touch.Tap(TestApp.Find<Grid>(home, g => g.StyleId == "gAgeRestricted"));
+        return _shell.SignedIn ? TestApp.Shows<AgeRestrictedAll>() : null;
     }
 
     [Fact]
@@ -87,7 +76,7 @@ public class AgeRestrictedJobsTests : IDisposable
         await SignIn(BenCard, "Maple#7788");
         var hub = await OpenHub();
         Assert.True(ButtonOf(hub, "Digital Coupons").IsVisible);
-        Assert.True(Find<Button>(hub, b => (string)b.CommandParameter == "Additional Deals").IsVisible);
+        Assert.True(TestApp.Find<Button>(hub, b => (string)b.CommandParameter == "Additional Deals").IsVisible);
         Assert.Equal(2, ((IVisualTreeElement)hub).GetVisualTreeDescendants().OfType<Button>().Count(b => b.Text == "Additional Deals" && b.IsVisible));
     }
 
@@ -95,7 +84,7 @@ public class AgeRestrictedJobsTests : IDisposable
     void AnswerAlcoholGate(AgeRestrictedAll hub, DateTime birthDate)
     {
         int before = MopupService.Instance.PopupStack.Count;
-        StandIn.Touch.Tap(Find<Button>(hub, b => b.Text == "Additional Deals" && b.CommandParameter == null));
+        StandIn.Touch.Tap(TestApp.Find<Button>(hub, b => b.Text == "Additional Deals" && b.CommandParameter == null));
         TestApp.Until(() => MopupService.Instance.PopupStack.Count > before);
         var gate = MopupService.Instance.PopupStack.Last();
         var pickers = ((IVisualTreeElement)gate).GetVisualTreeDescendants().OfType<Picker>().ToList();
@@ -113,12 +102,12 @@ public class AgeRestrictedJobsTests : IDisposable
 
         AnswerAlcoholGate(hub, DateTime.Today.AddYears(-21).AddDays(1));
         TestApp.Until(() => _printed.Has("[toast] Unable to age verify for Alcohol promotions."));
-        Assert.Same(hub, Top);
+        Assert.Same(hub, TestApp.Top);
         Assert.False(App.DeviceSpecRepo.TryGetDeviceSpecValue("AlcoholAgeVerified", out var verified) && verified == "YES");
 
         AnswerAlcoholGate(hub, new DateTime(1992, 9, 30));
         Assert.True(_printed.Has("[toast] You have been age verified for Alcohol promotions."));
-        var deals = Shows<AlcoholDeals>();
+        var deals = TestApp.Shows<AlcoholDeals>();
         var vm = (AlcoholDealsVM)deals.BindingContext;
         TestApp.Until(() => vm.AlcoholDeals?.Count > 0 && !vm.IsWorking);
         Assert.Equal([103, 106, 205, 303, 404, 505], vm.AlcoholDeals.Select(d => d.Id).Order());
@@ -129,14 +118,14 @@ public class AgeRestrictedJobsTests : IDisposable
     async Task<AgeVerifyStageOne> OpenIdentityForm()
     {
         var hub = await OpenHub();
-        StandIn.Touch.Tap(Find<Button>(hub, b => (string)b.CommandParameter == "Additional Deals"));
-        return Shows<AgeVerifyStageOne>();
+        StandIn.Touch.Tap(TestApp.Find<Button>(hub, b => (string)b.CommandParameter == "Additional Deals"));
+        return TestApp.Shows<AgeVerifyStageOne>();
     }
 
     static void Submit(AgeVerifyStageOne form, string birthDate, string ssn4)
     {
-        Find<Entry>(form, e => e.Placeholder == "Birth Date").Text = birthDate;
-        Find<Entry>(form, e => e.Placeholder == "****").Text = ssn4;
+        TestApp.Find<Entry>(form, e => e.Placeholder == "Birth Date").Text = birthDate;
+        TestApp.Find<Entry>(form, e => e.Placeholder == "****").Text = ssn4;
         ButtonOf(form, "SUBMIT").SendClicked();
     }
 
@@ -158,11 +147,11 @@ public class AgeRestrictedJobsTests : IDisposable
 
         Submit(form, "09/29/1992", "2607");
         TestApp.Until(() => Error(form, "Unable to verify with information provided.") != null);
-        Assert.Same(form, Top);
+        Assert.Same(form, TestApp.Top);
         Assert.Equal("0", StaticUtilities.GetCYROTOREaivStatus(_shell));
 
         Submit(form, "09/30/1992", "2607");
-        Shows<TalrizoCertify>();
+        TestApp.Shows<TalrizoCertify>();
         Assert.Equal(1, TestApp.Server.LastReceived<TalrizoEAIVCust>("UpdateTalrizoEAIVCustByModel").eaiv_status);
         Assert.Equal((5002, 1), TestApp.Server.LastReceived<CyrotorAgeVerificationCust>("UpdateCyrotorAgeVerificationCustByModel") is var c ? (c.card_id, c.age_verification_status) : default);
     }
@@ -172,7 +161,7 @@ public class AgeRestrictedJobsTests : IDisposable
     {
         await SignIn(BenCard, "Maple#7788");
         Submit(await OpenIdentityForm(), "09/30/1992", "2607");
-        return Shows<TalrizoCertify>();
+        return TestApp.Shows<TalrizoCertify>();
     }
 
     [Fact]
@@ -187,11 +176,11 @@ public class AgeRestrictedJobsTests : IDisposable
         TestApp.OnMainThread(() => boxes[1].IsChecked = true); // cigarettes
         ButtonOf(certify, "SUBMIT").SendClicked();
         Assert.NotNull(Error(certify, "Please check consent box"));
-        Assert.Same(certify, Top);
+        Assert.Same(certify, TestApp.Top);
 
         TestApp.OnMainThread(() => boxes.Last().IsChecked = true); // consent
         ButtonOf(certify, "SUBMIT").SendClicked();
-        Shows<TalrizoIdentityQuiz>();
+        TestApp.Shows<TalrizoIdentityQuiz>();
         var saved = TestApp.Server.LastReceived<TalrizoEAIVCust>("UpdateTalrizoEAIVCustByModel");
         Assert.Equal((2, "7262", "MOBILE"), (saved.eaiv_status, saved.tobaccoResponses, saved.channel));
     }
@@ -199,7 +188,7 @@ public class AgeRestrictedJobsTests : IDisposable
     // Picks the choice shown with this text.
     static void Choose(Page quiz, string choice)
     {
-        var label = Find<Label>(quiz, l => l.Text == choice);
+        var label = TestApp.Find<Label>(quiz, l => l.Text == choice);
         var row = (Grid)label.Parent;
         row.Children.OfType<RadioButton>().Single(r => Grid.GetRow(r) == Grid.GetRow(label)).IsChecked = true;
     }
@@ -211,7 +200,7 @@ public class AgeRestrictedJobsTests : IDisposable
         var boxes = ((IVisualTreeElement)certify).GetVisualTreeDescendants().OfType<CheckBox>().ToList();
         (boxes[1].IsChecked, boxes.Last().IsChecked) = (true, true);
         ButtonOf(certify, "SUBMIT").SendClicked();
-        var quiz = Shows<TalrizoIdentityQuiz>();
+        var quiz = TestApp.Shows<TalrizoIdentityQuiz>();
         TestApp.Until(() => ((IVisualTreeElement)quiz).GetVisualTreeDescendants().OfType<Label>().Any(l => l.Text == "Marisol Ortiz"));
 
         ButtonOf(quiz, "SUBMIT").SendClicked();
@@ -220,17 +209,17 @@ public class AgeRestrictedJobsTests : IDisposable
             Choose(quiz, choice);
         ButtonOf(quiz, "SUBMIT").SendClicked();
         TestApp.Until(() => Error(quiz, "Unable to verify identity") != null);
-        Assert.Same(quiz, Top);
+        Assert.Same(quiz, TestApp.Top);
 
         // Back through the hub, which sends a member who certified (status 2) straight to a new quiz.
         var hub = await OpenHub();
-        StandIn.Touch.Tap(Find<Button>(hub, b => (string)b.CommandParameter == "Additional Deals"));
-        quiz = Shows<TalrizoIdentityQuiz>();
+        StandIn.Touch.Tap(TestApp.Find<Button>(hub, b => (string)b.CommandParameter == "Additional Deals"));
+        quiz = TestApp.Shows<TalrizoIdentityQuiz>();
         TestApp.Until(() => ((IVisualTreeElement)quiz).GetVisualTreeDescendants().OfType<Label>().Any(l => l.Text == "Marisol Ortiz"));
         foreach (var choice in new[] { "Marisol Ortiz", "Olentangy Foods", "Dayton" })
             Choose(quiz, choice);
         ButtonOf(quiz, "SUBMIT").SendClicked();
-        Shows<TobaccoOffers>();
+        TestApp.Shows<TobaccoOffers>();
         Assert.Equal(3, TestApp.Server.LastReceived<TalrizoEAIVCust>("UpdateTalrizoEAIVCustByModel").eaiv_status);
         Assert.True(App.DeviceSpecRepo.TryGetDeviceSpecValue("AlcoholAgeVerified", out var alcohol) && alcohol == "YES");
     }
@@ -241,9 +230,9 @@ public class AgeRestrictedJobsTests : IDisposable
         Assert.Null(await OpenHub()); // signed out: asked to sign in first
         await SignIn("636326033300000011", "Sunrise#2024"); // Alice, verified in the seed
         var hub = await OpenHub();
-        StandIn.Touch.Tap(Find<Button>(hub, b => (string)b.CommandParameter == "Additional Deals"));
+        StandIn.Touch.Tap(TestApp.Find<Button>(hub, b => (string)b.CommandParameter == "Additional Deals"));
 
-        var vm = (TobaccoDealsVM)Shows<TobaccoOffers>().BindingContext;
+        var vm = (TobaccoDealsVM)TestApp.Shows<TobaccoOffers>().BindingContext;
         TestApp.Until(() => vm._allDealsSorted.Count > 0 && !vm.LoadingDeals);
         var shown = vm._allDealsSorted.Values.SelectMany(d => d).Select(d => d.Id).ToList();
         Assert.Superset(new HashSet<int> { 104, 105, 203, 302, 351, 352 }, shown.ToHashSet());

@@ -42,9 +42,17 @@ public class LocationAndNotificationJobsTests : IDisposable
     static ImageButton ImageButton(Element view, string file) =>
         All<ImageButton>(view).First(b => b.Source is FileImageSource source && source.File.StartsWith(file));
 
+    // The first view found once the list shows it.
+    static V Shown<V>(Func<V> find) where V : class
+    {
+        V found = null;
+        TestApp.Eventually(() => (found = find()) != null);
+        return found;
+    }
+
     // A row of a list: the tappable view bound to the item.
-    static View Row<T>(Element list, Func<T, bool> item) =>
-        All<View>(list).First(v => v.BindingContext is T bound && item(bound) && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+    static View Row<T>(Element list, Func<T, bool> item) => Shown(() =>
+        All<View>(list).FirstOrDefault(v => v.BindingContext is T bound && item(bound) && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()));
 
     // The Locations tab once the stores around the device are listed.
     static async Task<(AppShell, Locations, LocationsVM)> OpenLocations(bool signedIn = true)
@@ -116,7 +124,7 @@ public class LocationAndNotificationJobsTests : IDisposable
             && vm.FavoriteLocations.Any(l => l.StoreId == 1002);
         Assert.False(Favourite());
 
-        var row = All<View>(page).First(v => v.BindingContext is SyrenoAppLocation { StoreId: 1002 } && All<ImageButton>(v).Any());
+        var row = Shown(() => All<View>(page).FirstOrDefault(v => v.BindingContext is SyrenoAppLocation { StoreId: 1002 } && All<ImageButton>(v).Any()));
         StandIn.Touch.Tap(ImageButton(row, "favorite_"));
         TestApp.Until(() => Favourite() && TestApp.Server.LastReceived("InsertWalletStore") is { } sent && sent.Contains("\"storeId\":1002"));
         Assert.True(vm.Locations.Single(l => l.StoreId == 1002).IsFavorite);
@@ -131,7 +139,7 @@ public class LocationAndNotificationJobsTests : IDisposable
     {
         var (_, page, _) = await OpenLocations(signedIn: false);
         var inserts = TestApp.Server.Received("InsertWalletStore").Count;
-        var row = All<View>(page).First(v => v.BindingContext is SyrenoAppLocation { StoreId: 1002 } && All<ImageButton>(v).Any());
+        var row = Shown(() => All<View>(page).FirstOrDefault(v => v.BindingContext is SyrenoAppLocation { StoreId: 1002 } && All<ImageButton>(v).Any()));
         StandIn.Touch.Tap(ImageButton(row, "favorite_"));
         TestApp.Until(() => MopupService.Instance.PopupStack.Count > 0);
         Assert.Equal(inserts, TestApp.Server.Received("InsertWalletStore").Count);
@@ -213,7 +221,7 @@ public class LocationAndNotificationJobsTests : IDisposable
     {
         var shell = TestApp.SignIn(Alice, AlicePassword);
         var page = OpenNotifications(shell);
-        Button Trash() => All<Button>(page).First(b => b.BindingContext is Notification { NotificationId: 9001 });
+        Button Trash() => Shown(() => All<Button>(page).FirstOrDefault(b => b.BindingContext is Notification { NotificationId: 9001 }));
 
         StandIn.Dialogs.Enqueue(false);
         StandIn.Touch.Tap(Trash());

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using CommunityToolkit.Mvvm.Messaging;
+using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Universal.Events;
@@ -99,6 +100,19 @@ public static class TestApp
             inner.WriteLine(value);
         }
     }
+
+    /// <summary>The page on top: the last one pushed, else the shell's current page.</summary>
+    public static Page Top => Shell.Navigation.NavigationStack.LastOrDefault() ?? Shell.CurrentPage;
+
+    /// <summary>Waits until the page on top is a T.</summary>
+    public static T Shows<T>() where T : Page
+    {
+        Until(() => Top is T);
+        return (T)Top;
+    }
+
+    public static T Find<T>(Element root, Func<T, bool> match) where T : Element =>
+        ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<T>().First(match);
 
     /// <summary>Runs what a test does to the app on its main thread, as the phone runs it, and waits for it.</summary>
     public static void OnMainThread(Action action) => StandIn.UiThread.Invoke(action);

@@ -33,21 +33,10 @@ public class TobaccoBrandJobsTests : IDisposable
             TestApp.OnMainThread(() => MopupService.Instance.PopAsync()).Wait();
     }
 
-    Page Top => _shell.Navigation.NavigationStack.LastOrDefault() ?? _shell.CurrentPage;
-
-    T Shows<T>() where T : Page
-    {
-        TestApp.Until(() => Top is T);
-        return (T)Top;
-    }
-
-    static T Find<T>(Element root, Func<T, bool> match) where T : Element =>
-        ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<T>().First(match);
-
     async Task<Home> OpenHome()
     {
         await TestApp.OnMainThread(() => _shell.GoToAsync("//Home"));
-        var home = Shows<Home>();
+        var home = TestApp.Shows<Home>();
         TestApp.Until(() => !home.HomeVM.IsWorking);
         return home;
     }
@@ -55,11 +44,11 @@ public class TobaccoBrandJobsTests : IDisposable
     // Home's "Age Restricted Deals" tile.
     async Task<AgeRestrictedAll> OpenHub()
     {
-        StandIn.Touch.Tap(Find<Grid>(await OpenHome(), g => g.StyleId == "gAgeRestricted"));
-        return Shows<AgeRestrictedAll>();
+        StandIn.Touch.Tap(TestApp.Find<Grid>(await OpenHome(), g => g.StyleId == "gAgeRestricted"));
+        return TestApp.Shows<AgeRestrictedAll>();
     }
 
-    async Task TapDigitalCoupons() => StandIn.Touch.Tap(Find<Button>(await OpenHub(), b => b.Text == "Digital Coupons"));
+    async Task TapDigitalCoupons() => StandIn.Touch.Tap(TestApp.Find<Button>(await OpenHub(), b => b.Text == "Digital Coupons"));
 
     static List<DigitalDataReportingInfo> DigitalEvents(int from) =>
         TestApp.Server.Received("UpdateDigitalDataReportingInformation").Skip(from).Select(JsonConvert.DeserializeObject<DigitalDataReportingInfo>).ToList();
@@ -70,16 +59,16 @@ public class TobaccoBrandJobsTests : IDisposable
     public async Task DigitalCouponsOpenTheBrandSitesForAVerifiedMember()
     {
         int events = EventCount, printed = TestApp.Printed.Length;
-        StandIn.Touch.Tap(Find<Grid>(await OpenHome(), g => g.StyleId == "gAgeRestricted"));
+        StandIn.Touch.Tap(TestApp.Find<Grid>(await OpenHome(), g => g.StyleId == "gAgeRestricted"));
         TestApp.Until(() => TestApp.Printed.Skip(printed).Any(l => l.StartsWith("[popup] UniPopup: Attention | Please sign in"))); // signed out
         TestApp.SignIn(AliceCard, "Sunrise#2024");
         await TapDigitalCoupons();
-        var deals = Shows<TobaccoManufacturerDeals>();
+        var deals = TestApp.Shows<TobaccoManufacturerDeals>();
         TestApp.Until(() => DigitalEvents(events).Count(e => e.Event == "Impression" && e.EventLocation == "TobaccoManufacturerDeals") == 3); // brands loaded
 
-        StandIn.Touch.Tap(Find<ImageButton>(deals, b => b.AutomationId == "marlboro"));
+        StandIn.Touch.Tap(TestApp.Find<ImageButton>(deals, b => b.AutomationId == "marlboro"));
         TestApp.Until(() => TestApp.Printed.Skip(printed).Any(l => l.StartsWith("[launcher]")));
-        StandIn.Touch.Tap(Find<ImageButton>(deals, b => b.AutomationId == "camel"));
+        StandIn.Touch.Tap(TestApp.Find<ImageButton>(deals, b => b.AutomationId == "camel"));
         TestApp.Until(() => TestApp.Printed.Skip(printed).Count(l => l.StartsWith("[launcher]")) == 2);
         Assert.Equal(["[launcher] https://oda.talrizo.example/rdcapp/index.html?&brand=marlboro&lat=&lon=&color=&loyalty_id=636326033300000011&subscription-key=oda-key-rdc1&access-token=token-rdc1",
                       "[launcher] https://camel.brands.example/?RBDSCode=RB1431&lid=636326033300000011&optIn=Y"],
@@ -94,26 +83,26 @@ public class TobaccoBrandJobsTests : IDisposable
     {
         TestApp.SignIn(BenCard, "Maple#7788");
         await TapDigitalCoupons();
-        Assert.Equal("TobaccoManufacturerDeals", ((AgeVerifyVM)Shows<AgeVerifyStageOne>().BindingContext).DestinationPage);
+        Assert.Equal("TobaccoManufacturerDeals", ((AgeVerifyVM)TestApp.Shows<AgeVerifyStageOne>().BindingContext).DestinationPage);
 
         TestApp.SignIn(AliceCard, "Sunrise#2024");
         await TapDigitalCoupons();
-        Shows<TobaccoManufacturerDeals>();
+        TestApp.Shows<TobaccoManufacturerDeals>();
         TestApp.Until(() => App.DeviceSpecRepo.TryGetDeviceSpecValue("UserEAIVStatus", out var kept) && kept == "3"); // the hub keeps her status on the phone
 
         TestApp.SignIn(BenCard, "Maple#7788"); // Alice signs out first; she did not keep her login
         await TapDigitalCoupons();
-        Shows<AgeVerifyStageOne>();
+        TestApp.Shows<AgeVerifyStageOne>();
         int printed = TestApp.Printed.Length;
-        StandIn.Touch.Tap(Find<Button>(await OpenHub(), b => b.Text == "Additional Deals" && b.CommandParameter == null)); // alcohol
+        StandIn.Touch.Tap(TestApp.Find<Button>(await OpenHub(), b => b.Text == "Additional Deals" && b.CommandParameter == null)); // alcohol
         TestApp.Until(() => TestApp.Printed.Skip(printed).Any(l => l.StartsWith("[popup] UniPopup: AGE VERIFY")));
-        Assert.IsType<AgeRestrictedAll>(Top);
+        Assert.IsType<AgeRestrictedAll>(TestApp.Top);
     }
 
     [Fact]
     public async Task PPlusTileOpensTheServersOfferForAVerifiedMemberAndStaysHiddenFromTheNextUnverifiedOne()
     {
-        var tile = Find<Border>(await OpenHome(), b => b.StyleId == "bPPlus");
+        var tile = TestApp.Find<Border>(await OpenHome(), b => b.StyleId == "bPPlus");
         TestApp.Until(() => !tile.IsVisible); // signed out
 
         TestApp.SignIn(AliceCard, "Sunrise#2024");
@@ -121,7 +110,7 @@ public class TobaccoBrandJobsTests : IDisposable
         TestApp.Until(() => tile.IsVisible);
         int events = EventCount;
         StandIn.Touch.Tap((Grid)tile.Content);
-        var html = ((HtmlWebViewSource)Find<Microsoft.Maui.Controls.WebView>(Shows<PPlusDetails>(), _ => true).Source).Html;
+        var html = ((HtmlWebViewSource)TestApp.Find<Microsoft.Maui.Controls.WebView>(TestApp.Shows<PPlusDetails>(), _ => true).Source).Html;
         Assert.Equal("<div><h3>Your P+ offers</h3><p>Save $1.00 on any Marlboro pack this week.</p></div>", html);
         TestApp.Until(() => DigitalEvents(events).Any(e => e.Event == "Click"));
         Assert.Equal(("Home", "61", "P+", AliceCard), DigitalEvents(events).Single(e => e.Event == "Click") is var c ? (c.EventLocation, c.OfferId, c.OfferTypeDescription, c.PatronPointsLoyaltyId) : default);
@@ -130,7 +119,7 @@ public class TobaccoBrandJobsTests : IDisposable
         int assets = TestApp.Server.Received("GetTalrizoDigitalAssetByCardNumber").Count;
         TestApp.SignIn(BenCard, "Maple#7788");
         var home = await OpenHome();
-        Assert.False(Find<Border>(home, b => b.StyleId == "bPPlus").IsVisible);
+        Assert.False(TestApp.Find<Border>(home, b => b.StyleId == "bPPlus").IsVisible);
         Assert.DoesNotContain(TestApp.Server.Received("GetTalrizoDigitalAssetByCardNumber").Skip(assets), body => body.Contains(BenCard));
     }
 }
