@@ -166,10 +166,7 @@ namespace Microsoft.Maui.Dispatching
 
         public bool Dispatch(Action action)
         {
-            if (IsDispatchRequired)
-                StandIn.UiThread.BeginInvoke(action);
-            else
-                action();
+            Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(action);
             return true;
         }
 

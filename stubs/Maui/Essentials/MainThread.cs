@@ -13,7 +13,7 @@ public static class MainThread
             StandIn.UiThread.BeginInvoke(action);
     }
 
-    public static Task InvokeOnMainThreadAsync(Action action) => StandIn.UiThread.InvokeAsync(() => { action(); return true; });
+    public static Task InvokeOnMainThreadAsync(Action action) => StandIn.UiThread.InvokeAsync(action);
 
     public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func) => StandIn.UiThread.InvokeAsync(func);
 

@@ -68,8 +68,10 @@ public sealed class UiThread : SynchronizationContext
         return result.Task;
     }
 
+    public static Task InvokeAsync(Action action) => InvokeAsync(() => { action(); return true; });
+
     /// <summary>Runs the action on the main thread and waits for it (a caller on the main thread runs it at once).</summary>
-    public static void Invoke(Action action) => InvokeAsync(() => { action(); return true; }).GetAwaiter().GetResult();
+    public static void Invoke(Action action) => InvokeAsync(action).GetAwaiter().GetResult();
 
     public override void Post(SendOrPostCallback d, object state) => BeginInvoke(() => d(state));
 
