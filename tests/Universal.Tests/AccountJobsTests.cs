@@ -21,12 +21,6 @@ public class AccountJobsTests : IDisposable
     static AppShell Shell => TestApp.Shell;
     static Server Server => TestApp.Server;
 
-    static T On<T>() where T : Page
-    {
-        TestApp.Until(() => Shell.CurrentPage is T);
-        return (T)Shell.CurrentPage;
-    }
-
     static T Named<T>(Element page, string name) where T : Element => page.FindByName<T>(name);
 
     static T Find<T>(Element view, Func<T, bool> match) where T : Element =>
@@ -50,8 +44,8 @@ public class AccountJobsTests : IDisposable
     static EditProfile OpenEditProfile(string id, string password)
     {
         Tap(OpenProfile(id, password), "Personal Information");
-        Tap(On<PersonalInfo>(), "EDIT");
-        return On<EditProfile>();
+        Tap(TestApp.Shows<PersonalInfo>(), "EDIT");
+        return TestApp.Shows<EditProfile>();
     }
 
     // The popup's button (UniPopup, on top of the popup stack).
@@ -75,7 +69,7 @@ public class AccountJobsTests : IDisposable
         TestApp.OnMainThread(Shell.ClearNavigationStack);
         TestApp.OnMainThread(() => Shell.GoToAsync("//Home")).Wait();
         TestApp.Until(() => SavedLogins().Count == 0);
-        return On<Home>();
+        return TestApp.Shows<Home>();
     }
 
     // A page ignores taps while its view-model works (its spinner shows): wait until it has settled.
@@ -92,7 +86,7 @@ public class AccountJobsTests : IDisposable
     {
         Settled(home.HomeVM);
         StandIn.Touch.Tap(home.GetVisualTreeDescendants().OfType<ImageButton>().First());
-        return On<T>();
+        return TestApp.Shows<T>();
     }
 
     static SignInRegisterBase OpenSignInOrRegister() => TapProfileIcon<SignInRegisterBase>(SignedOutAtHome());
@@ -100,7 +94,7 @@ public class AccountJobsTests : IDisposable
     static SignIn OpenSignIn()
     {
         Tap(OpenSignInOrRegister(), "SIGN IN");
-        return On<SignIn>();
+        return TestApp.Shows<SignIn>();
     }
 
     static void Enter(SignIn page, string id, string password)
@@ -181,7 +175,7 @@ public class AccountJobsTests : IDisposable
     public void RegisterNewCardMemberWhoCanThenSignIn()
     {
         Tap(OpenSignInOrRegister(), "REGISTER");
-        var page = On<Register>();
+        var page = TestApp.Shows<Register>();
         int registered = Server.Received("RegisterCustomer").Count;
         Fill(page, ("eFirstName", "Dana"), ("ePhoneNumber", "6145550177"), ("eEmail", "dana.reyes@mail.example"), ("eAddress", "5 Pine St"), ("eCity", "Columbus"),
             ("eState", "OH"), ("eZip", "43215"), ("eBDMonth", "7"), ("eBDDay", "14"), ("ePassword", "Garden#4242"), ("ePasswordConfirm", "Garden#4242"));
@@ -204,7 +198,7 @@ public class AccountJobsTests : IDisposable
 
         // A card without a customer record signs in and is sent on to complete its registration.
         Enter(OpenSignIn(), "636326033300000045", "Anything#1");
-        Assert.Equal("636326033300000045", On<Register>().RegisterVM.CardNumber);
+        Assert.Equal("636326033300000045", TestApp.Shows<Register>().RegisterVM.CardNumber);
         Assert.False(Shell.SignedIn);
     }
 
@@ -212,7 +206,7 @@ public class AccountJobsTests : IDisposable
     public void CarlaWithoutLastNameCompletesHerProfileAtFirstSignIn()
     {
         Enter(OpenSignIn(), "6145550103", "Harbor#3030");
-        var page = On<EditProfile>();
+        var page = TestApp.Shows<EditProfile>();
         Assert.Equal(("7003", "6145550103", true), (page.EditProfileVM.Profile.CustID, page.EditProfileVM.PhoneNumber, page.EditProfileVM.ShowPasswordFields));
         Fill(page, ("eFirstName", "Carla"), ("eEmailAddress", "carla.diaz@mail.example"), ("eAddress", "7 Lake Rd"), ("eCity", "Columbus"), ("eState", "OH"),
             ("eZip", "43206"), ("eBDMonth", "3"), ("eBDDay", "9"), ("ePassword", "Harbor#3030"), ("ePasswordConfirm", "Harbor#3030"));
@@ -237,10 +231,10 @@ public class AccountJobsTests : IDisposable
     public async Task ForgotPasswordOpensTheResetPageOrSendsTheEmail()
     {
         Tap(OpenSignIn(), "FORGOT PASSWORD");
-        Assert.Equal(SharedClient._passwordManager + "RequestResetPasswordCodeByProgram?ProgramId=" + StaticUtilities.StaticProgramIdString, Url(On<Pages.WebView>()));
+        Assert.Equal(SharedClient._passwordManager + "RequestResetPasswordCodeByProgram?ProgramId=" + StaticUtilities.StaticProgramIdString, Url(TestApp.Shows<Pages.WebView>()));
 
         await TestApp.OnMainThread(() => Shell.GoToAsync("ForgotPassword"));
-        var page = On<ForgotPassword>();
+        var page = TestApp.Shows<ForgotPassword>();
         int printed = TestApp.Printed.Length, asked = Server.Received("SendForgotPasswordEmail").Count;
         TestApp.OnMainThread(() => Named<Entry>(page, "cardNumber").Text = "61455");
         Tap(page, "SEND");
@@ -249,12 +243,12 @@ public class AccountJobsTests : IDisposable
 
         TestApp.OnMainThread(() => Named<Entry>(page, "cardNumber").Text = AlicePhone);
         Tap(page, "SEND");
-        var sent = On<ForgotPasswordEmailSent>();
+        var sent = TestApp.Shows<ForgotPasswordEmailSent>();
         Assert.Equal("Sent!", Named<Label>(sent, "lSent").Text);
         Assert.Contains("alice.walker@mail.example", Server.Outbox[^1]);
 
         StandIn.Touch.Tap(sent.GetVisualTreeDescendants().OfType<ImageButton>().First()); // back
-        TestApp.OnMainThread(() => Named<Entry>(On<ForgotPassword>(), "cardNumber").Text = "6145559999");
+        TestApp.OnMainThread(() => Named<Entry>(TestApp.Shows<ForgotPassword>(), "cardNumber").Text = "6145559999");
         Tap(page, "SEND");
         TestApp.Until(() => Shell.CurrentPage is ForgotPasswordEmailSent other && other != sent);
         Assert.Equal("Attempt unsuccessful", Named<Label>(Shell.CurrentPage, "lSent").Text);
@@ -268,7 +262,7 @@ public class AccountJobsTests : IDisposable
             (Named<Label>(profile, "lblProfileName").Text, Named<Label>(profile, "lblProfileEmail").Text, Named<Label>(profile, "lblProfilePhone").Text));
 
         Tap(profile, "Personal Information");
-        var shown = On<PersonalInfo>().GetVisualTreeDescendants().OfType<Label>().Select(l => l.Text).ToList();
+        var shown = TestApp.Shows<PersonalInfo>().GetVisualTreeDescendants().OfType<Label>().Select(l => l.Text).ToList();
         Assert.Equal(["Alice Walker", "alice.walker@mail.example", "(614) 555-0101", "April 12"], shown.Intersect(["Alice Walker", "alice.walker@mail.example", "(614) 555-0101", "April 12"]));
     }
 
@@ -284,7 +278,7 @@ public class AccountJobsTests : IDisposable
 
         Fill(page, ("eFirstName", "Ben"), ("eEmailAddress", "ben.o@mail.example"));
         Tap(page, "UPDATE");
-        var info = On<PersonalInfo>();
+        var info = TestApp.Shows<PersonalInfo>();
         var update = Last("UpdateCustomer");
         Assert.Equal(("7002", "ben.o@mail.example"), ((string)update["custId"], (string)update["profile"]["Email"]));
         Assert.Equal("ben.o@mail.example", Shell.CardMemberUser.Email);
@@ -301,7 +295,7 @@ public class AccountJobsTests : IDisposable
 
         // Ben's e-mail as the seed has it, for the other tests.
         Tap(info, "EDIT");
-        Fill(page = On<EditProfile>(), ("eEmailAddress", "ben.ortiz@mail.example"));
+        Fill(page = TestApp.Shows<EditProfile>(), ("eEmailAddress", "ben.ortiz@mail.example"));
         Tap(page, "UPDATE");
         TestApp.Until(() => Shell.CardMemberUser.Email == "ben.ortiz@mail.example");
     }
@@ -312,7 +306,7 @@ public class AccountJobsTests : IDisposable
         var page = OpenEditProfile(AlicePhone, AlicePassword);
         Assert.True(Named<Button>(page, "btnChangePassword").IsVisible);
         Tap(page, "CHANGE PASSWORD");
-        Assert.Equal(SharedClient._passwordManager + $"RequestResetPasswordCode?CardNumber={AliceCard}&PhoneNumber={AlicePhone}", Url(On<Pages.WebView>()));
+        Assert.Equal(SharedClient._passwordManager + $"RequestResetPasswordCode?CardNumber={AliceCard}&PhoneNumber={AlicePhone}", Url(TestApp.Shows<Pages.WebView>()));
     }
 
     [Fact]

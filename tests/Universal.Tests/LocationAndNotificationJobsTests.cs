@@ -33,12 +33,6 @@ public class LocationAndNotificationJobsTests : IDisposable
 
     static IEnumerable<T> All<T>(Element view) => ((IVisualTreeElement)view).GetVisualTreeDescendants().OfType<T>();
 
-    static T Shown<T>(AppShell shell) where T : Page
-    {
-        TestApp.Until(() => shell.CurrentPage is T);
-        return (T)shell.CurrentPage;
-    }
-
     static ImageButton ImageButton(Element view, string file) =>
         All<ImageButton>(view).First(b => b.Source is FileImageSource source && source.File.StartsWith(file));
 
@@ -54,6 +48,10 @@ public class LocationAndNotificationJobsTests : IDisposable
     static View Row<T>(Element list, Func<T, bool> item) => Shown(() =>
         All<View>(list).FirstOrDefault(v => v.BindingContext is T bound && item(bound) && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()));
 
+    // A store's row in the list shown, with its heart.
+    static View StoreRow(Locations page, int storeId) => Shown(() =>
+        All<View>(page).FirstOrDefault(v => v.BindingContext is SyrenoAppLocation location && location.StoreId == storeId && All<ImageButton>(v).Any()));
+
     // The Locations tab once the stores around the device are listed.
     static async Task<(AppShell, Locations, LocationsVM)> OpenLocations(bool signedIn = true)
     {
@@ -65,7 +63,7 @@ public class LocationAndNotificationJobsTests : IDisposable
         TestApp.Until(() => Utilities.LoadedData.initialLocations != null);
         await TestApp.OnMainThread(() => shell.GoToAsync("//Home"));
         await TestApp.OnMainThread(() => shell.GoToAsync("//Locations"));
-        var page = Shown<Locations>(shell);
+        var page = TestApp.Shows<Locations>();
         var vm = (LocationsVM)page.BindingContext;
         TestApp.Eventually(() => !vm.IsWorking && vm.Locations?.Count > 0);
         return (shell, page, vm);
@@ -95,9 +93,9 @@ public class LocationAndNotificationJobsTests : IDisposable
     [Fact]
     public async Task StoreDetailsShowHoursAndAmenitiesThenCallAndGiveDirections()
     {
-        var (shell, page, _) = await OpenLocations();
+        var (_, page, _) = await OpenLocations();
         StandIn.Touch.Tap(Row<SyrenoAppLocation>(page, l => l.StoreId == 1001));
-        var details = Shown<LocationDetails>(shell);
+        var details = TestApp.Shows<LocationDetails>();
         var vm = details.FindByName<Pages.ContentViews.LocationDetailsContentView>("cvLocationDetails").LocationDetailsVM;
         TestApp.Eventually(() => vm.NoAmenities != null); // set once the groups are ordered
 
@@ -124,7 +122,7 @@ public class LocationAndNotificationJobsTests : IDisposable
             && vm.FavoriteLocations.Any(l => l.StoreId == 1002);
         Assert.False(Favourite());
 
-        var row = Shown(() => All<View>(page).FirstOrDefault(v => v.BindingContext is SyrenoAppLocation { StoreId: 1002 } && All<ImageButton>(v).Any()));
+        var row = StoreRow(page, 1002);
         StandIn.Touch.Tap(ImageButton(row, "favorite_"));
         TestApp.Until(() => Favourite() && TestApp.Server.LastReceived("InsertWalletStore") is { } sent && sent.Contains("\"storeId\":1002"));
         Assert.True(vm.Locations.Single(l => l.StoreId == 1002).IsFavorite);
@@ -139,7 +137,7 @@ public class LocationAndNotificationJobsTests : IDisposable
     {
         var (_, page, _) = await OpenLocations(signedIn: false);
         var inserts = TestApp.Server.Received("InsertWalletStore").Count;
-        var row = Shown(() => All<View>(page).FirstOrDefault(v => v.BindingContext is SyrenoAppLocation { StoreId: 1002 } && All<ImageButton>(v).Any()));
+        var row = StoreRow(page, 1002);
         StandIn.Touch.Tap(ImageButton(row, "favorite_"));
         TestApp.Until(() => MopupService.Instance.PopupStack.Count > 0);
         Assert.Equal(inserts, TestApp.Server.Received("InsertWalletStore").Count);
@@ -149,10 +147,10 @@ public class LocationAndNotificationJobsTests : IDisposable
     static Notifications OpenNotifications(AppShell shell)
     {
         TestApp.OnMainThread(() => shell.GoToAsync("//Home")).Wait();
-        var home = Shown<Home>(shell);
+        var home = TestApp.Shows<Home>();
         var bell = All<Image>((Element)Shell.GetTitleView(home)).Single(i => i.GestureRecognizers.Count > 0);
         StandIn.Touch.Tap(bell);
-        var page = Shown<Notifications>(shell);
+        var page = TestApp.Shows<Notifications>();
         TestApp.Eventually(() => !page.NotificationsVM.IsWorking && page.NotificationsVM.Notifications != null);
         return page;
     }
@@ -166,7 +164,7 @@ public class LocationAndNotificationJobsTests : IDisposable
         var page = OpenNotifications(shell);
         var titles = Titles(page);
         Assert.Equal(["New P+ offers", "A coupon just for you", "Energy drinks: 2 for $4"], titles.Where(t => t is "New P+ offers" or "A coupon just for you" or "Energy drinks: 2 for $4"));
-        Assert.Contains(TestApp.Server.LastReceived("GetNotifications"), TestApp.Server.Received("GetNotifications"));
+        Assert.NotEmpty(TestApp.Server.Received("GetNotifications"));
 
         TestApp.OnMainThread(shell.OnSignOut);
         page = OpenNotifications(shell);
@@ -178,7 +176,7 @@ public class LocationAndNotificationJobsTests : IDisposable
     {
         var list = OpenNotifications(shell);
         StandIn.Touch.Tap(Row<Notification>(list, n => n.NotificationId == id));
-        var details = Shown<NotificationDetails>(shell);
+        var details = TestApp.Shows<NotificationDetails>();
         TestApp.Eventually(() => details.NotificationDetailsVM.Notification?.NotificationId == id);
         TestApp.Until(() => App.NotificationRepository.GetNotifications().Single(n => n.NotificationId == id).Active == false);
         return details;
@@ -192,7 +190,7 @@ public class LocationAndNotificationJobsTests : IDisposable
         var dealButton = deal.FindByName<Button>("btnNotificationDeal");
         TestApp.Eventually(() => dealButton.IsVisible && deal.NotificationDetailsVM.NotificationDeal?.Id == 101);
         StandIn.Touch.Tap(dealButton);
-        TestApp.Until(() => shell.Navigation.NavigationStack.LastOrDefault() is DealDetails { Deal.Id: 101 });
+        TestApp.Until(() => TestApp.Top is DealDetails { Deal.Id: 101 });
 
         var coupon = Read(shell, 9003);
         var couponButton = coupon.FindByName<Button>("btnNotificationCoupon");
@@ -201,7 +199,7 @@ public class LocationAndNotificationJobsTests : IDisposable
         TestApp.Until(() => MopupService.Instance.PopupStack.Count > 0);
         StandIn.Touch.Tap(All<Button>(MopupService.Instance.PopupStack[^1]).Single(b => b.Text == "USE COUPON"));
         TestApp.Until(() => TestApp.Server.LastReceived("ProprietaryUseCoupon") is { } used && used.Contains("201")
-            && shell.Navigation.NavigationStack.LastOrDefault() is DealDetails { Deal.Id: 201 });
+            && TestApp.Top is DealDetails { Deal.Id: 201 });
     }
 
     [Fact]
@@ -212,7 +210,7 @@ public class LocationAndNotificationJobsTests : IDisposable
         var pPlus = details.FindByName<Button>("btnPPlusCoupon");
         TestApp.Eventually(() => pPlus.IsVisible && details.NotificationDetailsVM.PPlus != null);
         StandIn.Touch.Tap(pPlus);
-        TestApp.Until(() => shell.Navigation.NavigationStack.LastOrDefault() is PPlusDetails or TobaccoOffers);
+        TestApp.Until(() => TestApp.Top is PPlusDetails or TobaccoOffers);
         Assert.Contains(TestApp.Server.Received("UpdateDigitalDataReportingInformation"), e => e.Contains("NotificationDetails"));
     }
 
@@ -245,7 +243,7 @@ public class LocationAndNotificationJobsTests : IDisposable
         Assert.False(Printed("[notification] Quiet: not shown"));
 
         TestApp.OnMainThread(() => TestApp.Started.Activity.PerformNewIntent(new Intent().PutExtra("FromNotification", true)));
-        var page = Shown<Notifications>(shell);
+        var page = TestApp.Shows<Notifications>();
         TestApp.Eventually(() => Titles(page).Contains("A coupon just for you"));
     }
 
@@ -254,9 +252,9 @@ public class LocationAndNotificationJobsTests : IDisposable
     {
         var shell = TestApp.SignIn(Alice, AlicePassword);
         TestApp.OnMainThread(() => shell.GoToAsync("Profile")).Wait();
-        var profile = Shown<Profile>(shell);
+        var profile = TestApp.Shows<Profile>();
         StandIn.Touch.Tap(All<Label>(profile).Single(l => l.Text == "Notification Settings"));
-        var settings = Shown<NotificationSettings>(shell);
+        var settings = TestApp.Shows<NotificationSettings>();
         StandIn.Touch.Tap(settings.FindByName<Button>("btnSettings"));
         TestApp.Until(() => TestApp.Printed.Skip(_printedBefore).Any(l => l.StartsWith("[app settings]")));
     }

@@ -55,12 +55,6 @@ public class MoreJobsTests : IDisposable
     static T Find<T>(Element root, Func<T, bool> match = null) where T : Element =>
         ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<T>().First(match ?? (_ => true));
 
-    static T Shown<T>(AppShell shell) where T : Page
-    {
-        TestApp.Until(() => shell.CurrentPage is T);
-        return (T)shell.CurrentPage;
-    }
-
     // Signs in through the sign-in page's VM, as its Sign In button does.
     static async Task SignIn(AppShell shell, string card, string password)
     {
@@ -106,7 +100,7 @@ public class MoreJobsTests : IDisposable
     {
         TestApp.OnMainThread(shell.ClearNavigationStack);
         TestApp.OnMainThread(() => shell.GoToAsync("//More")).Wait();
-        var more = Shown<More>(shell);
+        var more = TestApp.Shows<More>();
         TestApp.Until(() => ((MoreVM)more.BindingContext).TabItems.Count > 2 && !((MoreVM)more.BindingContext).IsWorking);
         return more;
     }
@@ -127,7 +121,7 @@ public class MoreJobsTests : IDisposable
 
         await SignIn(shell, "636326033300000011", "Sunrise#2024");
         TapTile(OpenMore(shell), "Loyalty Transactions");
-        var page = Shown<Transactions>(shell);
+        var page = TestApp.Shows<Transactions>();
         var vm = page.TransactionsVM;
         TestApp.Until(() => vm.Transactions.Count > 0 && !vm.IsWorking);
 
@@ -152,7 +146,7 @@ public class MoreJobsTests : IDisposable
         Find<Label>(row, l => l.Text == "Sample Rewards #1001 Downtown");
 
         StandIn.Touch.Tap(row);
-        var details = Shown<TransactionDetails>(shell);
+        var details = TestApp.Shows<TransactionDetails>();
         TestApp.Until(() => details.TransactionDetailsVM.TransactionDetails?.Count == 2);
         Assert.Contains("70004", TestApp.Server.LastReceived("GetTransactionDetails"));
         Assert.Equal("Sample Rewards #1001 Downtown", details.TransactionDetailsVM.Store.LocationName);
@@ -167,7 +161,7 @@ public class MoreJobsTests : IDisposable
         var shell = TestApp.Shell;
         using var printed = new Printed();
         TapTile(OpenMore(shell), "Feedback");
-        var page = Shown<Feedback>(shell);
+        var page = TestApp.Shows<Feedback>();
         var sent = TestApp.Server.Received("InsertEmail").Count;
         var submit = Find<Button>(page, b => b.Text == "Submit Feedback");
         Find<Entry>(page, e => e.Placeholder == "Email").Text = "walker@mail.com";
@@ -193,7 +187,7 @@ public class MoreJobsTests : IDisposable
         var shell = TestApp.Shell;
         using var printed = new Printed();
         TapTile(OpenMore(shell), "Help");
-        var page = Shown<Help>(shell);
+        var page = TestApp.Shows<Help>();
 
         StandIn.Touch.Tap(Find<Button>(page, b => b.Text == "1-800-555-0100"));
         printed.Wait(l => l == "[phone dialer] 1-800-555-0100");
@@ -202,7 +196,7 @@ public class MoreJobsTests : IDisposable
         Assert.Contains("Universal App Help | Device ID: ", printed.Wait(l => l.StartsWith("[email] to help@rewards.example: ")));
 
         StandIn.Touch.Tap(Find<Button>(page, b => b.Text == "FAQ"));
-        Shown<FAQ>(shell);
+        TestApp.Shows<FAQ>();
         printed.Wait(l => l == "[webview] https://www.rewards.example/faq");
     }
 
@@ -212,7 +206,7 @@ public class MoreJobsTests : IDisposable
         var shell = TestApp.Shell;
         using var printed = new Printed();
         TapTile(OpenMore(shell), "Terms and Conditions");
-        Shown<TermsAndConditions>(shell);
+        TestApp.Shows<TermsAndConditions>();
         printed.Wait(l => l == "[webview] https://www.rewards.example/terms");
     }
 
@@ -271,16 +265,16 @@ public class MoreJobsTests : IDisposable
             await TestApp.OnMainThread(() => shell.GoToAsync("//Home"));
             SharedClient._secureWebApiUrl = stopped.BaseUrl;
             await TestApp.OnMainThread(() => shell.GoToAsync("//More"));
-            var page = Shown<NoInternet>(shell);
+            var page = TestApp.Shows<NoInternet>();
 
             // Still down: the tab it goes back to checks again.
             StandIn.Touch.Tap(Find<Image>(page, i => i.GestureRecognizers.Count > 0));
             TestApp.Until(() => printed.Lines.Count(l => l == "[navigate] NoInternet") == 2);
-            page = Shown<NoInternet>(shell);
+            page = TestApp.Shows<NoInternet>();
 
             SharedClient._secureWebApiUrl = api;
             StandIn.Touch.Tap(Find<Image>(page, i => i.GestureRecognizers.Count > 0));
-            Shown<More>(shell);
+            TestApp.Shows<More>();
             Thread.Sleep(500);
             Assert.IsType<More>(shell.CurrentPage);
         }
