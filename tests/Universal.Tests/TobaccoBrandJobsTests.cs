@@ -102,18 +102,22 @@ public class TobaccoBrandJobsTests : IDisposable
     [Fact]
     public async Task PPlusTileOpensTheServersOfferForAVerifiedMemberAndStaysHiddenFromTheNextUnverifiedOne()
     {
-        var tile = TestApp.Find<Border>(await OpenHome(), b => b.StyleId == "bPPlus");
-        TestApp.Until(() => !tile.IsVisible); // signed out
-
-        TestApp.SignIn(AliceCard, "Sunrise#2024");
-        await OpenHome();
-        TestApp.Until(() => tile.IsVisible);
+        // Alice signed in, once Home has shown her tile (its P+ impression sent): a sign-out in the middle of Home's P+
+        // lookup could let that lookup show the tile after it.
         int events = EventCount;
+        TestApp.SignIn(AliceCard, "Sunrise#2024");
+        var tile = TestApp.Find<Border>(await OpenHome(), b => b.StyleId == "bPPlus");
+        TestApp.Until(() => tile.IsVisible && DigitalEvents(events).Any(e => e.Event == "Impression" && e.EventLocation == "Home"));
+        events = EventCount;
         StandIn.Touch.Tap((Grid)tile.Content);
         var html = ((HtmlWebViewSource)TestApp.Find<Microsoft.Maui.Controls.WebView>(TestApp.Shows<PPlusDetails>(), _ => true).Source).Html;
         Assert.Equal("<div><h3>Your P+ offers</h3><p>Save $1.00 on any Marlboro pack this week.</p></div>", html);
         TestApp.Until(() => DigitalEvents(events).Any(e => e.Event == "Click"));
         Assert.Equal(("Home", "61", "P+", AliceCard), DigitalEvents(events).Single(e => e.Event == "Click") is var c ? (c.EventLocation, c.OfferId, c.OfferTypeDescription, c.PatronPointsLoyaltyId) : default);
+
+        TestApp.OnMainThread(_shell.OnSignOut);
+        await OpenHome();
+        TestApp.Until(() => !tile.IsVisible); // signed out
 
         // Ben on the same phone once Alice signed out: no tile, and no offer asked for him.
         int assets = TestApp.Server.Received("GetTalrizoDigitalAssetByCardNumber").Count;
