@@ -36,10 +36,11 @@ public partial class Locations : ContentPage
 
 	private static AppShell _currentShell => Shell.Current as AppShell;
 
-	public Locations(LocationsVM locationsVM)
+	public Locations(LocationsVM locationsVM, LocationDetailsVM locationDetailsVM)
 	{
 		InitializeComponent();
 		BindingContext = locationsVM;
+		cvLocationDetails.LocationDetailsVM = locationDetailsVM;
 		cvHeader.SetVM(new LocationHeaderContentVM(), Enums.TabTypes.Locations.Map | Enums.TabTypes.Locations.List | Enums.TabTypes.Locations.Favorites);
 		WeakReferenceMessenger.Default.Register<SelectedTabMessage<Enums.TabTypes.Locations>>(this, HandleSelectedTabMessage);
         WeakReferenceMessenger.Default.Register<string, string>(this, "ShowDetailsTapped", (opt, val) =>
@@ -304,6 +305,7 @@ public partial class Locations : ContentPage
 
 	private void OnMarkerClicked(object? sender, PinClickedEventArgs e)
 	{
+		cvLocationDetails.SetLocation((SyrenoAppLocation)((Pin)sender).BindingContext);
 		ShowLocationDetails(1000);
 	}
     
@@ -351,6 +353,8 @@ public partial class Locations : ContentPage
 		rvLists.IsEnabled = rvLists.IsVisible = cvLocationsList.IsVisible = tab == Enums.TabTypes.Locations.List;
 		cvFavoriteLocationsList.IsVisible = tab == Enums.TabTypes.Locations.Favorites;
 		cvLocationDetails.IsEnabled = cvLocationDetails.IsVisible = false;
+		if (map.IsVisible)
+			UpdatePinLayout();
 	}
 
 	[RelayCommand]

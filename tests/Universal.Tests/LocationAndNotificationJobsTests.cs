@@ -88,6 +88,20 @@ public class LocationAndNotificationJobsTests : IDisposable
         TestApp.OnMainThread(() => filter.Text = "");
         StandIn.Touch.Tap(ImageButton(page, "search_active"));
         TestApp.Eventually(() => !vm.IsWorking && vm.Locations.Count > 1 && vm.Locations[0].Nickname == "Cincinnati");
+
+        // LIST, the search button with text: the stores that match it, also once the search by location it starts is done.
+        StandIn.Touch.Tap(All<Button>(page).Single(b => b.Text == "LIST"));
+        TestApp.OnMainThread(() => filter.Text = "Dublin");
+        StandIn.Touch.Tap(ImageButton(page, "search_active"));
+        TestApp.Until(() => !vm.LoadLocationsByCurrentLocationCommand.IsRunning && !vm.LoadLocationsByFilterCommand.IsRunning);
+        Assert.Equal(["Dublin"], vm.Locations.Select(l => l.City));
+
+        // MAP pins the stores found; a pin's card shows its store.
+        StandIn.Touch.Tap(All<Button>(page).Single(b => b.Text == "MAP"));
+        TestApp.Eventually(() => map.Pins.Select(p => p.Label).SequenceEqual(["Dublin"]));
+        TestApp.OnMainThread(() => map.Pins[0].SendMarkerClick());
+        var card = All<Pages.ContentViews.LocationDetailsContentView>(page).Single();
+        TestApp.Eventually(() => card.IsVisible && All<Label>(card).Any(l => l.Text == "Sample Rewards #1004 Dublin") && All<Label>(card).Any(l => l.Text == "Mon-Sun 5am-12am"));
     }
 
     [Fact]

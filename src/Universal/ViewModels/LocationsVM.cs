@@ -40,6 +40,9 @@ public partial class LocationsVM : BaseVM
 
     private SearchFor _searchFor = SearchFor.LocationsList;
 
+    // The searches of the server begun; the list shows the stores of the last one (a button runs its command, then its handler).
+    private int _searches;
+
     public LocationsVM()
     {
         if (LoadedData.initialLocations is not null)
@@ -65,6 +68,7 @@ public partial class LocationsVM : BaseVM
     [RelayCommand]
     private async Task LoadLocationsByCurrentLocation()
     {
+        var search = ++_searches;
         IsWorking = true;
 
         try
@@ -78,7 +82,8 @@ public partial class LocationsVM : BaseVM
             LoadedData.userLocation ??= new Microsoft.Maui.Devices.Sensors.Location(0, 0);
 
             LoadedData.initialLocations = await GetLocations(string.Empty);
-            Locations = new ObservableCollection<SyrenoAppLocation>(LoadedData.initialLocations);
+            if (search == _searches)
+                Locations = new ObservableCollection<SyrenoAppLocation>(LoadedData.initialLocations);
             SyncFavoriteLocations();
         }
         catch (Exception ex)
@@ -112,8 +117,10 @@ public partial class LocationsVM : BaseVM
             }
             else
             {
+                var search = filter.Length > 0 ? ++_searches : _searches;
                 var locations = filter.Length > 0 ? await GetLocations(filter) : LoadedData.initialLocations ?? [];
-                Locations = new ObservableCollection<SyrenoAppLocation>(locations);
+                if (search == _searches)
+                    Locations = new ObservableCollection<SyrenoAppLocation>(locations);
                 SyncFavoriteLocations();
             }
         }

@@ -98,12 +98,12 @@ namespace Microsoft.Maui.Controls
         public event EventHandler Pressed;
         public event EventHandler Released;
 
-        /// <summary>What a click does: raises Clicked and runs Command with CommandParameter.</summary>
+        /// <summary>What a click does: runs Command with CommandParameter, then raises Clicked, as MAUI does.</summary>
         public void SendClicked()
         {
-            Clicked?.Invoke(this, EventArgs.Empty);
             if (Command?.CanExecute(CommandParameter) == true)
                 Command.Execute(CommandParameter);
+            Clicked?.Invoke(this, EventArgs.Empty);
         }
 
         public void SendPressed() => Pressed?.Invoke(this, EventArgs.Empty);
@@ -132,12 +132,12 @@ namespace Microsoft.Maui.Controls
         public event EventHandler Pressed;
         public event EventHandler Released;
 
-        /// <summary>What a click does: raises Clicked and runs Command with CommandParameter.</summary>
+        /// <summary>What a click does: runs Command with CommandParameter, then raises Clicked, as MAUI does.</summary>
         public void SendClicked()
         {
-            Clicked?.Invoke(this, EventArgs.Empty);
             if (Command?.CanExecute(CommandParameter) == true)
                 Command.Execute(CommandParameter);
+            Clicked?.Invoke(this, EventArgs.Empty);
         }
 
         public void SendPressed() => Pressed?.Invoke(this, EventArgs.Empty);

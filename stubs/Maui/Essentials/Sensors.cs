@@ -89,10 +89,11 @@ public static class Geolocation
     {
         public Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Current());
 
+        /// <summary>A fresh fix comes later, as a device's does, never within the caller's own step.</summary>
         public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken)
         {
             cancelToken.ThrowIfCancellationRequested();
-            return Task.FromResult(Current());
+            return Task.Run(Current);
         }
     }
 }
