@@ -276,11 +276,11 @@ public class AccountJobsTests : IDisposable
         TestApp.Until(() => PrintedSince(printed).Contains("[toast] First Name is Required."));
         Assert.Same(page, Shell.CurrentPage);
 
-        Fill(page, ("eFirstName", "Ben"), ("eEmailAddress", "ben.o@mail.example"));
+        Fill(page, ("eFirstName", "Ben"), ("eEmailAddress", "ben.o@mail.example"), ("eAddress", "48 Elm Court"));
         Tap(page, "UPDATE");
         var info = TestApp.Shows<PersonalInfo>();
         var update = Last("UpdateCustomer");
-        Assert.Equal(("7002", "ben.o@mail.example"), ((string)update["custId"], (string)update["profile"]["Email"]));
+        Assert.Equal(("7002", "ben.o@mail.example", "48 Elm Court"), ((string)update["custId"], (string)update["profile"]["Email"], (string)update["profile"]["Address"]));
         Assert.Equal("ben.o@mail.example", Shell.CardMemberUser.Email);
         Assert.Contains(info.GetVisualTreeDescendants().OfType<Label>(), l => l.Text == "ben.o@mail.example");
 
@@ -293,11 +293,12 @@ public class AccountJobsTests : IDisposable
         Assert.Single(SavedLogins());
         App.InitialLoadCardMemberUser = atStart;
 
-        // Ben's e-mail as the seed has it, for the other tests.
+        // EDIT again shows the edited address; Ben's e-mail and address as the seed has them, for the other tests.
         Tap(info, "EDIT");
-        Fill(page = TestApp.Shows<EditProfile>(), ("eEmailAddress", "ben.ortiz@mail.example"));
+        Assert.Equal("48 Elm Court", Named<Entry>(page = TestApp.Shows<EditProfile>(), "eAddress").Text);
+        Fill(page, ("eEmailAddress", "ben.ortiz@mail.example"), ("eAddress", "22 Oak Ave"));
         Tap(page, "UPDATE");
-        TestApp.Until(() => Shell.CardMemberUser.Email == "ben.ortiz@mail.example");
+        TestApp.Until(() => Shell.CardMemberUser.Email == "ben.ortiz@mail.example" && (string)Last("UpdateCustomer")["profile"]["Address"] == "22 Oak Ave");
     }
 
     [Fact]

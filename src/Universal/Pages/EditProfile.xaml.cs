@@ -94,6 +94,7 @@ public partial class EditProfile : ContentPage
 
                 _currentShell.CardMemberUser.FirstName = EditProfileVM.FirstName;
                 _currentShell.CardMemberUser.LastName = EditProfileVM.LastName;
+                _currentShell.CardMemberUser.Address1 = EditProfileVM.Address;
                 _currentShell.CardMemberUser.City = EditProfileVM.City;
                 _currentShell.CardMemberUser.Email = EditProfileVM.Email;
                 _currentShell.CardMemberUser.State = EditProfileVM.State;
