@@ -9,6 +9,9 @@ public partial class Transactions : ContentPage
 {
     private static AppShell _currentShell => Shell.Current as AppShell;
 
+    // The member of the last visit: a member's first visit after signing in starts at this month.
+    private static CardMemberUser _lastMember;
+
     public TransactionsVM TransactionsVM { get; private set; }
 
     // Sent by Profile; TransactionsVM reads the member from AppShell.CardMemberUser, which is the same one.
@@ -17,6 +20,10 @@ public partial class Transactions : ContentPage
     public Transactions(TransactionsVM vm)
     {
         InitializeComponent();
+
+        if (_lastMember != _currentShell?.CardMemberUser)
+            vm.SelectedDateRange = null;
+        _lastMember = _currentShell?.CardMemberUser;
 
         BindingContext = TransactionsVM = vm;
 
