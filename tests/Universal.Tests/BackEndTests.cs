@@ -21,7 +21,7 @@ public class BackEndTests
         Assert.Equal(Color.FromArgb("#F1C232"), LoadedData.HeaderButtonColor);
         Assert.Equal([18], LoadedData.ValidCardLengths);
         Assert.Equal("https://www.rewards.example/terms", LoadedData.TermsUrl);
-        Assert.Equal("https://vroom.delivery.example/order?store=samplerewards", LoadedData.MoreLinksUrlVroomDelivery);
+        Assert.Equal("https://vroom.delivery.example/order", LoadedData.MoreLinksUrlVroomDelivery);
         Assert.Equal("camel|newport|vuse", LoadedData.TobaccoPromotionBrandsCYROTOR);
         Assert.True(LoadedData.EaivSettings.HasITG);
         Assert.Equal(2, LoadedData.HelpResponseDays);
