@@ -151,8 +151,19 @@ public class MoreJobsTests : IDisposable
         Assert.Contains("70004", TestApp.Server.LastReceived("GetTransactionDetails"));
         Assert.Equal("Sample Rewards #1001 Downtown", details.TransactionDetailsVM.Store.LocationName);
         Find<Label>(details, l => l.Text?.EndsWith("5.12") == true);
+        // Its lines: description, quantity, amount.
+        TestApp.Eventually(() => details.GetVisualTreeDescendants().OfType<Label>().Select(l => l.Text).Where(t => t is "Coffee 20 oz" or "Donut" || t?.EndsWith("1.96") == true).Count() == 3);
 
-        TestApp.OnMainThread(() => picker.SelectedIndex = 0); // this month again: the VM, and its month, are kept for the next visit
+        // Ben, signed in after Alice chose that month, starts at this month.
+        SignOut(shell);
+        await SignIn(shell, "636326033300000029", "Maple#7788");
+        int Asked() => TestApp.Server.Received("GetTransactions").Count(r => r.Contains("5002"));
+        var asked = Asked();
+        TapTile(OpenMore(shell), "Loyalty Transactions");
+        vm = TestApp.Shows<Transactions>().TransactionsVM;
+        TestApp.Until(() => Asked() >= asked + 2 && !vm.IsWorking); // the earliest transaction, then the month's
+        Assert.Equal(new DateRange(), vm.SelectedDateRange);
+        Assert.Equal(new DateRange().Contains(DateTime.Today.AddDays(-5)) ? [70010] : [], vm.Transactions.Select(t => t.TransactionId));
     }
 
     [Fact]
@@ -246,7 +257,7 @@ public class MoreJobsTests : IDisposable
         // Vroom: the store's source, the device's place and the member's delivery token.
         TapTile(more, "Vroom Delivery");
         var vroom = printed.Wait(l => l.StartsWith("[launcher] https://vroom.delivery.example/"));
-        Assert.Contains("source=samplerewards&latitude=39.9612000&longitude=-82.9988000", vroom);
+        Assert.StartsWith("[launcher] https://vroom.delivery.example/order?source=samplerewards&latitude=39.9612000&longitude=-82.9988000&", vroom);
         Assert.EndsWith($"&pp_sso_token=vroom-5001-{DateTime.Today:yyyyMMdd}", vroom);
         Assert.Contains("636326033300000011", TestApp.Server.LastReceived("GetDeliveryToken"));
     }
