@@ -24,6 +24,8 @@ public class HomeTests
         TestApp.Eventually(() => vm.CurrentPoints == TestApp.Points() && vm.DisplayPoints && greeting.Text == "Hi, Alice!" && vm.MyTopDeals.Count == 5
             && vm.DealsForMe.Any(d => d.Id == 303) && vm.DealsForMe.Any(d => d.Id == 251 && d.IsFavorite));
         Assert.Equal([101, 103, 104, 201, 301], Ids(vm.MyTopDeals));
+        // The carousel's empty view, "Loading top deals...", shows only while it has no deals.
+        TestApp.Eventually(() => !home.GetVisualTreeDescendants().OfType<Label>().Any(l => l.StyleId == "lblLoadingTopDeals"));
         Assert.Equal([true, false, false, true, false], vm.MyTopDeals.OrderBy(d => d.Id).Select(d => d.IsFavorite));
         Assert.Contains(253, Ids(vm.DealsForMe));
         Assert.DoesNotContain(252, Ids(vm.DealsForMe)); // Ben's

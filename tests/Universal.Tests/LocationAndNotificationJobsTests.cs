@@ -82,6 +82,10 @@ public class LocationAndNotificationJobsTests : IDisposable
         TestApp.OnMainThread(() => { filter.Text = "Dublin"; filter.SendCompleted(); });
         TestApp.Eventually(() => !vm.IsWorking && vm.Locations.Select(l => l.City).SequenceEqual(["Dublin"]));
         Assert.Contains("\"keyword\":\"Dublin\"", TestApp.Server.LastReceived("GetLocations"));
+        // No store matches: the list shows its empty view, a text.
+        TestApp.OnMainThread(() => { filter.Text = "Zzyzx"; filter.SendCompleted(); });
+        TestApp.Eventually(() => All<Label>(All<CollectionView>(page).Single(c => c.ItemsSource == vm.Locations && vm.Locations.Count == 0))
+            .Any(l => l.Text == "Loading Locations..."));
 
         // The search button with no text: the stores around where the device is now.
         Environment.SetEnvironmentVariable(DeviceLocation, "39.101,-84.512");

@@ -61,14 +61,10 @@ public abstract class ItemsView : View
     public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ItemsView), null,
         propertyChanged: (b, _, _) => ((ItemsView)b).Realize());
     public static readonly BindableProperty EmptyViewProperty = BindableProperty.Create(nameof(EmptyView), typeof(object), typeof(ItemsView), null,
-        propertyChanged: (b, o, n) =>
-        {
-            var view = (ItemsView)b;
-            view.Release(o as Element);
-            view.Adopt(n as Element);
-        });
+        propertyChanged: (b, _, _) => ((ItemsView)b).ShowEmptyView());
 
     readonly List<View> _itemViews = new();
+    View _emptyView; // on screen only while the list has no items: EmptyView, a string one as a Label
     NotifyCollectionChangedEventHandler _collectionHandler;
 
     public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
@@ -117,21 +113,30 @@ public abstract class ItemsView : View
         foreach (var old in _itemViews)
             Release(old);
         _itemViews.Clear();
-        if (ItemsSource == null)
-            return;
-        foreach (var item in ItemsSource.Cast<object>().ToList())
+        foreach (var item in ItemsSource?.Cast<object>().ToList() ?? [])
         {
             var view = ItemTemplate?.CreateContent() as View ?? new Label { Text = item?.ToString() };
             view.BindingContext = item;
             _itemViews.Add(view);
             Adopt(view);
         }
+        ShowEmptyView();
+    }
+
+    void ShowEmptyView()
+    {
+        var shown = _itemViews.Count > 0 || EmptyView == null ? null : EmptyView as View ?? new Label { Text = EmptyView.ToString() };
+        if (ReferenceEquals(shown, _emptyView))
+            return;
+        Release(_emptyView);
+        _emptyView = shown;
+        Adopt(shown);
     }
 
     internal override IEnumerable<BindableObject> LogicalItems()
     {
         var items = base.LogicalItems().Concat(_itemViews);
-        return EmptyView is Element empty ? items.Append(empty) : items;
+        return _emptyView != null ? items.Append(_emptyView) : items;
     }
 }
 
