@@ -219,9 +219,15 @@ public class AgeRestrictedJobsTests : IDisposable
         foreach (var choice in new[] { "Marisol Ortiz", "Olentangy Foods", "Dayton" })
             Choose(quiz, choice);
         ButtonOf(quiz, "SUBMIT").SendClicked();
-        TestApp.Shows<TobaccoOffers>();
+        var offers = TestApp.Shows<TobaccoOffers>();
         Assert.Equal(3, TestApp.Server.LastReceived<TalrizoEAIVCust>("UpdateTalrizoEAIVCustByModel").eaiv_status);
         Assert.True(App.DeviceSpecRepo.TryGetDeviceSpecValue("AlcoholAgeVerified", out var alcohol) && alcohol == "YES");
+
+        // The first load sets the list of the first tab twice at once, off the main thread: each deal shows once.
+        var vm = (TobaccoDealsVM)offers.BindingContext;
+        var list = (CollectionView)TestApp.Find<RefreshView>(offers, _ => true).Content;
+        TestApp.Eventually(() => vm.CurrentItems?.Count > 0 && list.ItemsSource == vm.CurrentItems
+            && ((IVisualTreeElement)list).GetVisualChildren().Select(row => ((View)row).BindingContext).SequenceEqual(vm.CurrentItems));
     }
 
     [Fact]

@@ -28,7 +28,7 @@ public class PageTests
         TestApp.OnMainThread(() => user.Text = "636326033300000011");
         TestApp.OnMainThread(() => password.Text = "Wrong#2024");
         Assert.Equal(("636326033300000011", "Wrong#2024"), (vm.UserNameInput, vm.PasswordInput));
-        vm.PasswordInput = "Sunrise#2025";
+        TestApp.OnMainThread(() => vm.PasswordInput = "Sunrise#2025");
         Assert.Equal("Sunrise#2025", password.Text);
         Assert.False(invalid.IsVisible);
 

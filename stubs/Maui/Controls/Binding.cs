@@ -1,4 +1,5 @@
-// Stand-in for Microsoft.Maui.Controls' bindings (path on the BindingContext or Source, followed, two-way), value converters and commands.
+// Stand-in for Microsoft.Maui.Controls' bindings (path on the BindingContext or Source, followed on the main thread, two-way), value
+// converters and commands.
 using System.Collections;
 using System.ComponentModel;
 using System.Globalization;
@@ -309,7 +310,13 @@ internal sealed class BindingExpression
             if (expression._writingBack && ReferenceEquals(npc, expression._leafOwner))
                 return;
             if (name == null || string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == name || (name == "Item" && e.PropertyName == "Item[]"))
-                expression.Apply();
+            {
+                // A change raised on another thread is applied on the main thread.
+                if (expression._target.Dispatcher.IsDispatchRequired)
+                    expression._target.Dispatcher.Dispatch(expression.Apply);
+                else
+                    expression.Apply();
+            }
         };
         npc.PropertyChanged += handler;
         _subscriptions.Add((npc, handler));
