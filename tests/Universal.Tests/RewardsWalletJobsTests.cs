@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
 using Mopups.Services;
 using Plugin.Maui.ScreenBrightness;
 using Universal.Enums;
@@ -351,6 +352,10 @@ public class RewardsWalletJobsTests
         var view = All<ClubDetailsContentView>(OpenFromRewards(shell, page, 401)).Single();
 
         Assert.Equal([true, true, true, false, false], All<Microsoft.Maui.Controls.Shapes.Ellipse>(view).Select(e => (bool)e.BindingContext));
+        // A mark made is filled by its trigger's {DynamicResource PPDark} (the brand's colour); the others stay white.
+        var dark = (Color)Application.Current.Resources["PPDark"];
+        Assert.NotEqual(Colors.White, dark);
+        Assert.Equal([dark, dark, dark, Colors.White, Colors.White], All<Microsoft.Maui.Controls.Shapes.Ellipse>(view).Select(e => ((SolidColorBrush)e.Fill).Color));
         Assert.Contains(All<HorizontalStackLayout>(view), h => string.Join(" ", h.Children.OfType<Label>().Select(l => l.Text)) == "3 of 5");
         await Back(shell);
     }

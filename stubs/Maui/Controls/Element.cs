@@ -23,7 +23,7 @@ namespace Microsoft.Maui.Controls
         static readonly List<WeakReference<Element>> DynamicUsers = new();
 
         Element _parent;
-        Dictionary<BindableProperty, string> _dynamicResources;
+        Dictionary<BindableProperty, (string Key, SetOrigin Origin)> _dynamicResources;
         readonly List<BindableObject> _attachedChildren = new();
 
         static Element() => ResourceDictionary.ValueChanged += OnResourceChanged;
@@ -62,14 +62,17 @@ namespace Microsoft.Maui.Controls
             throw new InvalidOperationException("This element is not in a namescope");
         }
 
-        public void SetDynamicResource(BindableProperty property, string key)
+        public void SetDynamicResource(BindableProperty property, string key) => SetDynamicResource(property, key, SetOrigin.Binding);
+
+        /// <summary>A style's or trigger's setter sets its resource as that setter does (over the value a trigger holds).</summary>
+        internal void SetDynamicResource(BindableProperty property, string key, SetOrigin origin)
         {
-            _dynamicResources ??= new Dictionary<BindableProperty, string>();
+            _dynamicResources ??= new Dictionary<BindableProperty, (string, SetOrigin)>();
             if (_dynamicResources.Count == 0)
                 lock (DynamicUsers)
                     DynamicUsers.Add(new WeakReference<Element>(this));
-            _dynamicResources[property] = key;
-            ApplyDynamicResource(property, key);
+            _dynamicResources[property] = (key, origin);
+            ApplyDynamicResource(property, key, origin);
         }
 
         public void RemoveDynamicResource(BindableProperty property) => _dynamicResources?.Remove(property);
@@ -138,10 +141,10 @@ namespace Microsoft.Maui.Controls
 
         IVisualTreeElement IVisualTreeElement.GetVisualParent() => Parent;
 
-        void ApplyDynamicResource(BindableProperty property, string key)
+        void ApplyDynamicResource(BindableProperty property, string key, SetOrigin origin)
         {
             if (TryFindResource(key, out var value) && TypeConversion.TryConvert(value, property.ReturnType, out var converted))
-                SetValueBy(property, converted, SetOrigin.Binding);
+                SetValueBy(property, converted, origin);
         }
 
         static void RefreshDynamicResources(BindableObject node)
@@ -149,8 +152,8 @@ namespace Microsoft.Maui.Controls
             if (node is not Element e)
                 return;
             if (e._dynamicResources is { Count: > 0 })
-                foreach (var (property, key) in e._dynamicResources.ToList())
-                    e.ApplyDynamicResource(property, key);
+                foreach (var (property, (key, origin)) in e._dynamicResources.ToList())
+                    e.ApplyDynamicResource(property, key, origin);
             foreach (var child in e.LogicalItems().ToList())
                 RefreshDynamicResources(child);
         }
@@ -167,9 +170,9 @@ namespace Microsoft.Maui.Controls
             }
             foreach (var e in live)
                 if (e._dynamicResources != null)
-                    foreach (var (property, k) in e._dynamicResources.ToList())
+                    foreach (var (property, (k, origin)) in e._dynamicResources.ToList())
                         if (key == null || k == key)
-                            e.ApplyDynamicResource(property, k);
+                            e.ApplyDynamicResource(property, k, origin);
         }
     }
 
@@ -281,7 +284,7 @@ namespace Microsoft.Maui.Controls
                     target.SetBinding(Property, binding, SetOrigin.Style);
                     break;
                 case DynamicResource dynamic when target is Element element:
-                    element.SetDynamicResource(Property, dynamic.Key);
+                    element.SetDynamicResource(Property, dynamic.Key, SetOrigin.Style);
                     break;
                 default:
                     if (TypeConversion.TryConvert(Value, Property.ReturnType, out var value))
@@ -418,6 +421,8 @@ namespace Microsoft.Maui.Controls
                 {
                     if (setter.Value is BindingBase)
                         target.RemoveBinding(setter.Property);
+                    if (setter.Value is DynamicResource && target is Element element)
+                        element.RemoveDynamicResource(setter.Property);
                     target.LetGo(setter.Property);
                 }
             }
