@@ -1,5 +1,5 @@
 // Stand-in for the Android host: what Android does when the app starts (the Application, then the launcher Activity),
-// and Firebase's part of a push message; then the app runs until stopped.
+// Firebase's part of a push message and the user's tap on a notification; then the app runs until stopped.
 using Android.Runtime;
 using Firebase.Messaging;
 using Universal.Platforms.Android;
@@ -26,10 +26,14 @@ public sealed class Host
     public static void Push(IDictionary<string, string> data) =>
         new AppFirebaseMessagingService().OnMessageReceived(new RemoteMessage(data));
 
-    /// <summary>Starts the app and keeps it running; each line "push title|message" on standard input is a push message.</summary>
+    /// <summary>The user taps the notification shown last: Android hands its intent to MainActivity.</summary>
+    public void Tap() => StandIn.Touch.TapNotification(Activity);
+
+    /// <summary>Starts the app and keeps it running; each line "push title|message" on standard input is a push message,
+    /// a line "tap" taps the notification shown last.</summary>
     public static void Main()
     {
-        Start();
+        var host = Start();
         var stopped = new ManualResetEventSlim();
         Console.CancelKeyPress += (_, e) => { e.Cancel = true; stopped.Set(); };
         AppDomain.CurrentDomain.ProcessExit += (_, _) => stopped.Set();
@@ -43,6 +47,8 @@ public sealed class Host
                 var message = parts.Length > 1 ? parts[1] : parts[0];
                 Push(new Dictionary<string, string> { ["title"] = parts[0], ["body"] = message, ["message"] = message });
             }
+            else if (line == "tap")
+                host.Tap();
         }
 
         stopped.Wait();

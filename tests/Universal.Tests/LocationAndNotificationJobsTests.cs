@@ -1,4 +1,3 @@
-using Android.Content;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
@@ -260,7 +259,7 @@ public class LocationAndNotificationJobsTests : IDisposable
         TestApp.Until(() => Printed("[notification] A coupon just for you: 50 cents off"));
         Assert.False(Printed("[notification] Quiet: not shown"));
 
-        TestApp.OnMainThread(() => TestApp.Started.Activity.PerformNewIntent(new Intent().PutExtra("FromNotification", true)));
+        TestApp.Started.Tap(); // the host's "tap": the notification's intent goes to MainActivity
         var page = TestApp.Shows<Notifications>();
         TestApp.Eventually(() => Titles(page).Contains("A coupon just for you"));
     }

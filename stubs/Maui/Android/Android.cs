@@ -1,5 +1,6 @@
 // Stand-in for the Android.* bindings of .NET for Android (Mono.Android) that src/Universal/Platforms/Android calls.
-// The app, activity and service classes, intents, notifications (Notify prints the title and text), the build and
+// The app, activity and service classes, intents, notifications (Notify prints the title and text and keeps the
+// notification with its content intent, which StandIn.Touch.TapNotification hands on), the build and
 // settings of a stand-in Pixel 8 on Android 14 (API 34), and the manifest attributes with their named properties.
 using Android.Content;
 using Android.Content.PM;
@@ -219,25 +220,32 @@ namespace Android.App
 
     public sealed class PendingIntent : Java.Lang.Object
     {
-        PendingIntent() { }
+        PendingIntent(Intent intent) => Intent = intent;
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new();
+        /// <summary>What Android hands the activity when the pending intent is sent.</summary>
+        internal Intent Intent { get; }
+
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new(intent);
     }
 
     public class Notification : Java.Lang.Object
     {
-        internal Notification(string title, string text)
+        internal Notification(string title, string text, PendingIntent contentIntent)
         {
             Title = title;
             Text = text;
+            ContentIntent = contentIntent;
         }
 
         internal string Title { get; }
         internal string Text { get; }
+        /// <summary>What a tap on the notification sends.</summary>
+        internal PendingIntent ContentIntent { get; }
 
         public class Builder : Java.Lang.Object
         {
             string _title, _text;
+            PendingIntent _contentIntent;
 
             public Builder(Context context) { }
 
@@ -246,7 +254,12 @@ namespace Android.App
             public Builder SetWhen(long when) => this;
             public Builder SetShowWhen(bool show) => this;
             public Builder SetAutoCancel(bool autoCancel) => this;
-            public Builder SetContentIntent(PendingIntent intent) => this;
+
+            public Builder SetContentIntent(PendingIntent intent)
+            {
+                _contentIntent = intent;
+                return this;
+            }
 
             public Builder SetContentTitle(string title)
             {
@@ -260,7 +273,7 @@ namespace Android.App
                 return this;
             }
 
-            public Notification Build() => new(_title, _text);
+            public Notification Build() => new(_title, _text, _contentIntent);
         }
     }
 
@@ -282,8 +295,14 @@ namespace Android.App
         /// <summary>Channels only group notifications on the phone: nothing to keep here.</summary>
         public void CreateNotificationChannel(NotificationChannel channel) { }
 
+        /// <summary>The notification shown last, which a tap reaches.</summary>
+        internal Notification Last { get; private set; }
+
         /// <summary>The notification shows in the status bar: printed here.</summary>
-        public void Notify(int id, Notification notification) =>
+        public void Notify(int id, Notification notification)
+        {
+            Last = notification;
             StandIn.Log.Write($"[notification] {notification.Title}: {notification.Text}");
+        }
     }
 }

@@ -31,6 +31,7 @@ namespace AndroidX.Core.App
         public class Builder : Java.Lang.Object
         {
             string _title, _text;
+            PendingIntent _contentIntent;
 
             public Builder(Context context, string channelId) { }
 
@@ -39,9 +40,14 @@ namespace AndroidX.Core.App
             public Builder SetWhen(long when) => this;
             public Builder SetShowWhen(bool show) => this;
             public Builder SetAutoCancel(bool autoCancel) => this;
-            public Builder SetContentIntent(PendingIntent intent) => this;
             public Builder SetPriority(int priority) => this;
             public Builder SetColor(int argb) => this;
+
+            public Builder SetContentIntent(PendingIntent intent)
+            {
+                _contentIntent = intent;
+                return this;
+            }
 
             public Builder SetContentTitle(string title)
             {
@@ -55,7 +61,7 @@ namespace AndroidX.Core.App
                 return this;
             }
 
-            public Notification Build() => new(_title, _text);
+            public Notification Build() => new(_title, _text, _contentIntent);
         }
     }
 }

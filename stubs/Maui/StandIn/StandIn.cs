@@ -1,4 +1,5 @@
-// Stand-in only (no MAUI counterpart): what the stand-ins print, the answers a test queues for dialogs, and a user's tap.
+// Stand-in only (no MAUI counterpart): what the stand-ins print, the answers a test queues for dialogs, and a user's tap
+// (on a view or a notification).
 using Microsoft.Maui.Controls;
 
 namespace StandIn;
@@ -131,4 +132,12 @@ public static class Touch
                 break;
         }
     });
+
+    /// <summary>A tap on the notification shown last: Android hands its content intent to the activity, which runs already
+    /// and is single-top (MainActivity), through OnNewIntent on the main thread. No notification shown, nothing happens.</summary>
+    public static void TapNotification(Android.App.Activity activity)
+    {
+        if (Android.App.NotificationManager.Shared.Last?.ContentIntent is { } sent)
+            UiThread.Invoke(() => activity.PerformNewIntent(sent.Intent));
+    }
 }
