@@ -219,11 +219,14 @@ public class AgeRestrictedJobsTests : IDisposable
         foreach (var choice in new[] { "Marisol Ortiz", "Olentangy Foods", "Dayton" })
             Choose(quiz, choice);
         ButtonOf(quiz, "SUBMIT").SendClicked();
-        var offers = TestApp.Shows<TobaccoOffers>();
+        TestApp.Shows<TobaccoOffers>();
         Assert.Equal(3, TestApp.Server.LastReceived<TalrizoEAIVCust>("UpdateTalrizoEAIVCustByModel").eaiv_status);
         Assert.True(App.DeviceSpecRepo.TryGetDeviceSpecValue("AlcoholAgeVerified", out var alcohol) && alcohol == "YES");
 
-        // The first load sets the list of the first tab twice at once, off the main thread: each deal shows once.
+        // A new page with a new VM, as NotificationDetails pushes it (the route's VM is shared and loads once): its first
+        // load sets the list of the first tab twice at once, off the main thread; each deal shows once.
+        await TestApp.OnMainThread(() => TestApp.Shell.Navigation.PushAsync(new TobaccoOffers(new TobaccoDealsVM()), true));
+        var offers = TestApp.Shows<TobaccoOffers>();
         var vm = (TobaccoDealsVM)offers.BindingContext;
         var list = (CollectionView)TestApp.Find<RefreshView>(offers, _ => true).Content;
         TestApp.Eventually(() => vm.CurrentItems?.Count > 0 && list.ItemsSource == vm.CurrentItems
