@@ -36,11 +36,11 @@ public partial class Locations : ContentPage
 
 	private static AppShell _currentShell => Shell.Current as AppShell;
 
-	public Locations(LocationsVM locationsVM, LocationDetailsVM locationDetailsVM)
+	public Locations(LocationsVM locationsVM)
 	{
 		InitializeComponent();
 		BindingContext = locationsVM;
-		cvLocationDetails.LocationDetailsVM = locationDetailsVM;
+		cvLocationDetails.LocationDetailsVM = new LocationDetailsVM(); // the pin's card, apart from the LocationDetails page's
 		cvHeader.SetVM(new LocationHeaderContentVM(), Enums.TabTypes.Locations.Map | Enums.TabTypes.Locations.List | Enums.TabTypes.Locations.Favorites);
 		WeakReferenceMessenger.Default.Register<SelectedTabMessage<Enums.TabTypes.Locations>>(this, HandleSelectedTabMessage);
         WeakReferenceMessenger.Default.Register<string, string>(this, "ShowDetailsTapped", (opt, val) =>
