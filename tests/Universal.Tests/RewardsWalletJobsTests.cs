@@ -185,7 +185,9 @@ public class RewardsWalletJobsTests
         Assert.Contains("coffee", TestApp.Server.LastReceived("GetDeals"));
 
         var requests = TestApp.Server.Received("GetDeals").Count;
-        All<CollectionView>(page).Single(c => c.ItemsSource == page.DealsVM.CurrentItems).SendRemainingItemsThresholdReached();
+        CollectionView list = null; // bound on the main thread once the list is set
+        TestApp.Eventually(() => (list = All<CollectionView>(page).SingleOrDefault(c => c.ItemsSource == page.DealsVM.CurrentItems)) != null);
+        list.SendRemainingItemsThresholdReached();
         TestApp.Until(() => TestApp.Server.Received("GetDeals").Count > requests);
         Assert.Contains("2", TestApp.Server.LastReceived("GetDeals"));
 

@@ -111,8 +111,9 @@ public static class TestApp
         return (T)Top;
     }
 
+    // Walked on the main thread, which changes the tree.
     public static T Find<T>(Element root, Func<T, bool> match) where T : Element =>
-        ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<T>().First(match);
+        StandIn.UiThread.InvokeAsync(() => ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<T>().First(match)).GetAwaiter().GetResult();
 
     /// <summary>Runs what a test does to the app on its main thread, as the phone runs it, and waits for it.</summary>
     public static void OnMainThread(Action action) => StandIn.UiThread.Invoke(action);
