@@ -163,6 +163,8 @@ public class LocationAndNotificationJobsTests : IDisposable
     // Home's bell, tapped: the notifications of the device and its member, as the server sent them.
     static Notifications OpenNotifications(AppShell shell)
     {
+        if (shell.SignedIn) // the bell's list is what Home's sign-in fetched: opened once it is there, as a user who sees the badge
+            TestApp.Until(() => shell.Notifications?.Count > 0);
         TestApp.OnMainThread(() => shell.GoToAsync("//Home")).Wait();
         var home = TestApp.Shows<Home>();
         var bell = All<Image>((Element)Shell.GetTitleView(home)).Single(i => i.GestureRecognizers.Count > 0);
