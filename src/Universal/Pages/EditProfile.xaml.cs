@@ -76,7 +76,7 @@ public partial class EditProfile : ContentPage
     {
         btnSave.Text = "UPDATING...";
         btnSave.IsEnabled = false;
-        EditProfileVM.EditUserProfile();
+        await EditProfileVM.EditUserProfile();
  
         bool signInNeeded = false;
         if (!_currentShell.SignedIn)

@@ -73,7 +73,7 @@ public partial class EditProfileVM : BaseVM
     /// <summary>
     /// Checks the form and saves it; the outcome is in <see cref="ErrorMessage"/>.
     /// </summary>
-    public void EditUserProfile()
+    public async Task EditUserProfile()
     {
         ErrorMessage = string.Empty;
 
@@ -106,7 +106,7 @@ public partial class EditProfileVM : BaseVM
                 return;
             }
 
-            if (!SharedClient.UpdateCustomer(Profile?.CustID, input).GetAwaiter().GetResult())
+            if (!await SharedClient.UpdateCustomer(Profile?.CustID, input))
             {
                 ErrorMessage = "Unable to update your information, Contact Support";
             }
