@@ -100,22 +100,29 @@ public partial class NotificationDetailsVM: BaseVM
 
     public async void UseCoupon()
     {
-        var deviceId = _currentShell.DeviceId;
-        if (!int.TryParse(_currentShell.CardMemberUser.CardID, out int cardId))
+        try
         {
-            cardId = 0;
+            var deviceId = _currentShell.DeviceId;
+            if (!int.TryParse(_currentShell.CardMemberUser.CardID, out int cardId))
+            {
+                cardId = 0;
+            }
+
+            var usage = new CouponUsageProprietary
+            {
+                CardId = cardId,
+                DeviceId = deviceId,
+                PromotionId = NotificationDeal.Id,
+                AccountId = StaticUtilities.StaticAccountIdInt,
+                UsedDate = DateTime.Now,
+            };
+
+            await SharedClient.ProprietaryUseCoupon(usage);
         }
-
-        var usage = new CouponUsageProprietary
+        catch (Exception e)
         {
-            CardId = cardId,
-            DeviceId = deviceId,
-            PromotionId = NotificationDeal.Id,
-            AccountId = StaticUtilities.StaticAccountIdInt,
-            UsedDate = DateTime.Now,
-        };
-
-        await SharedClient.ProprietaryUseCoupon(usage);
+            StaticUtilities.DebugMessage(e);
+        }
     }
 
     public void SetNotification(Notification notification)
