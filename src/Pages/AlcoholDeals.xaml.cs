@@ -16,8 +16,8 @@ public partial class AlcoholDeals : ContentPage
         BindingContext = AlcoholDealsVM = vm;
 
         // Keep the wallet marks in step with the wallet (the deal cards and the details page send these).
-        WeakReferenceMessenger.Default.Register<AddDealToSavedDealsMessage>(this, (r, m) => AlcoholDealsVM.ToggleSavedDeal(m.Deal.Id, true));
-        WeakReferenceMessenger.Default.Register<RemoveDealFromSavedDealsMessage>(this, (r, m) => AlcoholDealsVM.ToggleSavedDeal(m.Id, false));
+        WeakReferenceMessenger.Default.Register<AddDealToSavedDealsMessage>(this, (r, m) => AlcoholDealsVM.ToggleSavedDeal(m.Deal.Id, m.Deal.DealType, true));
+        WeakReferenceMessenger.Default.Register<RemoveDealFromSavedDealsMessage>(this, (r, m) => AlcoholDealsVM.ToggleSavedDeal(m.Id, m.DealType, false));
         WeakReferenceMessenger.Default.Register<SignOutMessage>(this, (r, m) => AlcoholDealsVM.ClearFavorites());
     }
 

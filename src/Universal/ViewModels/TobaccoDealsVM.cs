@@ -391,7 +391,7 @@ namespace Universal.ViewModels
             RefreshBusy = true;
             RefreshBusy = false;
         }
-        public void ToggleSavedDeal(int? promoId, bool isFavorite)
+        public void ToggleSavedDeal(int? promoId, Enums.DealTypes dealType, bool isFavorite)
         {
             if (promoId is null or <= 0)
             {
@@ -401,7 +401,7 @@ namespace Universal.ViewModels
             {
                 foreach (var keyValuePair in _allDealsSorted)
                 {
-                    var tabDeal = keyValuePair.Value.SingleOrDefault(x => x.Id == promoId);
+                    var tabDeal = keyValuePair.Value.SingleOrDefault(x => x.Id == promoId && x.DealType == dealType);
                     if (tabDeal is not null)
                     {
                         tabDeal.IsFavorite = isFavorite;
@@ -411,7 +411,7 @@ namespace Universal.ViewModels
             });
             Task.Run(() =>
             {
-                var currentTabDeal = CurrentItems.SingleOrDefault(x => x.Id == promoId);
+                var currentTabDeal = CurrentItems.SingleOrDefault(x => x.Id == promoId && x.DealType == dealType);
                 if (currentTabDeal is not null)
                 {
                     currentTabDeal.IsFavorite = isFavorite;
@@ -440,20 +440,22 @@ namespace Universal.ViewModels
             WeakReferenceMessenger.Default.Unregister<AddDealToSavedDealsMessage>(this);
             WeakReferenceMessenger.Default.Unregister<RemoveDealFromSavedDealsMessage>(this);
             WeakReferenceMessenger.Default.Unregister<SelectedGenericTabMessage<TabTypes.GenericTabs>>(this);
+            WeakReferenceMessenger.Default.Unregister<SignOutMessage>(this);
         }
         public void RegisterMessages()
         {
             WeakReferenceMessenger.Default.Register<AddDealToSavedDealsMessage>(this, HandleAddToWalletDealsMessage);
             WeakReferenceMessenger.Default.Register<RemoveDealFromSavedDealsMessage>(this, HandleRemoveFromSavedDealsMessage);
             WeakReferenceMessenger.Default.Register<SelectedGenericTabMessage<TabTypes.GenericTabs>>(this, HandleSelectedGenericTabMessage);
+            WeakReferenceMessenger.Default.Register<SignOutMessage>(this, HandleSignOutMessage);
         }
         private void HandleRemoveFromSavedDealsMessage(object recipient, RemoveDealFromSavedDealsMessage message)
         {
-            ToggleSavedDeal(message.Id, false);
+            ToggleSavedDeal(message.Id, message.DealType, false);
         }
         private void HandleAddToWalletDealsMessage(object recipient, AddDealToSavedDealsMessage message)
         {
-            ToggleSavedDeal(message.Deal.Id, true);
+            ToggleSavedDeal(message.Deal.Id, message.Deal.DealType, true);
         }
         private void HandleSignOutMessage(object recipient, SignOutMessage message)
         {

@@ -266,12 +266,12 @@ namespace Universal.ViewModels
             RefreshBusy = false;
         }
 
-        public void ToggleSavedDeal(int? promoId, bool isFavorite)
+        public void ToggleSavedDeal(int? promoId, DealTypes dealType, bool isFavorite)
         {
             if (promoId == null || promoId <= 0)
                 return;
 
-            var item = AlcoholDeals.SingleOrDefault(x => x.Id == promoId);
+            var item = AlcoholDeals.SingleOrDefault(x => x.Id == promoId && x.DealType == dealType);
             if (item != null)
             {
                 item.IsFavorite = isFavorite;
