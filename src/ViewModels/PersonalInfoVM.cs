@@ -1,3 +1,4 @@
+using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Universal.Models;
 using Universal.Utilities;
@@ -32,11 +33,11 @@ namespace Universal.ViewModels
 
                 if (c.Birthdate.Length <= 5)
                 {
-                    bday = Convert.ToDateTime(c.Birthdate + "/1904");
+                    bday = Convert.ToDateTime(c.Birthdate + "/1904", CultureInfo.InvariantCulture);
                 }
                 else
                 {
-                    bday = Convert.ToDateTime(c.Birthdate);
+                    bday = Convert.ToDateTime(c.Birthdate, CultureInfo.InvariantCulture);
                 }
 
                 if (bday.Year != 1001)
