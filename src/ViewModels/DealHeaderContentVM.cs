@@ -126,12 +126,13 @@ namespace Universal.ViewModels
 				maintabs.Add(new(TabTypes.Deals.Deals));
 				if (tabTypeMask.HasFlag(TabTypes.Deals.Coupons))
 					maintabs.Add(new(TabTypes.Deals.Coupons));
-				if (tabTypeMask.HasFlag(TabTypes.Deals.ForMeDeals))
+				if (tabTypeMask.HasFlag(TabTypes.Deals.ForMeDeals) && !LoadedData.ExcludeSyrenoPromotions)
 					maintabs.Add(new(TabTypes.Deals.ForMeDeals));
 			}
 
 			this.MainTabs = maintabs.ToArray();
 			this.SubTabs = subtabs.ToArray();
+			this.SelectedSubTab = null;
 			this.MainTabsCount = Math.Max(this.MainTabs.Length, 1);
 			this.SubTabsCount = Math.Max(this.SubTabs.Length, 1);
 		}
