@@ -101,14 +101,15 @@ public partial class HomeVM : BaseVM
 		_ = _LoadData();
     }
 
-    public void LoadDataSynchronously()
+    public async void LoadDataSynchronously()
     {
 		_isLoaded = true;
 
 		try
         {
 			Has21Plus = Utilities.StaticUtilities.Has21Plus();
-			Task.WhenAll(LoadTopDeals(), LoadDealsForMe()).ContinueWith(x => { SyncFavoriteDeals(); });
+			await Task.WhenAll(LoadTopDeals(), LoadDealsForMe());
+			SyncFavoriteDeals();
 		}
 		catch (Exception ex)
 		{
@@ -125,12 +126,19 @@ public partial class HomeVM : BaseVM
 
 		await Task.Delay(1);
 
-		await Task.WhenAll(LoadTopDeals(), LoadDealsForMe());
+		try
+		{
+			await Task.WhenAll(LoadTopDeals(), LoadDealsForMe());
 
-		SyncFavoriteDeals();
+			SyncFavoriteDeals();
+			_isLoaded = true;
+		}
+		catch (Exception ex)
+		{
+			Utilities.StaticUtilities.DebugMessage(ex);
+		}
 
 		RefreshBusy = false;
-		_isLoaded = true;
 	}
 
 	public async Task UpdatePointsAndNotifications(bool signedIn)
