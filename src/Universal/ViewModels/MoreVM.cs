@@ -36,7 +36,8 @@ public class MoreVM: BaseVM
         var allFrontTabs = predefinedFrontTabs.Concat(customFrontTabs).ToList();
 
         int offset = 1;
-        for (int i = 0; i < allSideTabs.Count; i++)
+        int slots = allSideTabs.Count + allFrontTabs.Count;
+        for (int i = 0; i < slots; i++)
         {
             var tab = allSideTabs.FirstOrDefault(x => x.SortOrder == i + offset);
             while (tab is not null)
@@ -50,7 +51,7 @@ public class MoreVM: BaseVM
                 TabItems.Add(allFrontTabs[i]);
         }
 
-        var remainingCustomAndStandardTabs = allFrontTabs.Skip(allSideTabs.Count);
+        var remainingCustomAndStandardTabs = allFrontTabs.Skip(slots);
         foreach (var tab in remainingCustomAndStandardTabs)
         {
             TabItems.Add(tab);
@@ -98,7 +99,7 @@ public class MoreVM: BaseVM
             {
                 var customSplit = customLink.Split("|");
                 customSplit = customSplit.Where(l => !string.IsNullOrWhiteSpace(l)).ToArray();
-                if (!string.IsNullOrEmpty(customSplit[1]))
+                if (customSplit.Length > 1 && !string.IsNullOrEmpty(customSplit[1]))
                 {
                     retVal.Add(WebsiteTab(customSplit[0], customSplit[1], "more_button_website", sort));
                     if (sort > 0)
