@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Universal.Enums;
 using Universal.Models;
@@ -109,7 +110,7 @@ namespace Universal.ViewModels
             //This name is suffixed to the promo name of fuel deals when queued. It is used to indicate if a wallet deal contains a fuel deal.
             var fuelPromotionName = "RPFFD";
             var promoId = BaseDeal.Id.ToString();
-            var walletDeal = (await SharedClient.GetQueuedDeals(StaticUtilities.StaticAccountIdInt)).FirstOrDefault(x => x.PromotionName.Contains(promoId));
+            var walletDeal = (await SharedClient.GetQueuedDeals(StaticUtilities.StaticAccountIdInt)).FirstOrDefault(x => Regex.IsMatch(x.PromotionName, $@"(?<!\d){promoId}(?!\d)"));
 
             if(walletDeal != null)
             {
