@@ -99,8 +99,9 @@ public partial class DealsVM : BaseVM
         {
             foreach (var tab in _listTabs.Where(x => CurrentTab.Value.HasFlag(x) && _pages.ContainsKey(x)))
             {
+                var list = _lists[tab];
                 var more = await LoadList(tab, _pages[tab] + 1);
-                if (more.Count == 0)
+                if (more.Count == 0 || list != _lists.GetValueOrDefault(tab))
                     continue;
 
                 _pages[tab]++;

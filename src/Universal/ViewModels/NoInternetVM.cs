@@ -27,7 +27,7 @@ public class NoInternetVM: BaseVM
         if (_currentShell is not null)
             await _currentShell.LoadConfigurationAttributes();
         IsWorking = false;
-        if (_currentShell._ConfigurationsLoadedSuccessfully)
+        if (_currentShell?._ConfigurationsLoadedSuccessfully == true)
         {
             return true;
         }

@@ -35,7 +35,7 @@ public partial class LocationDetailsVM : BaseVM
             int.TryParse(_currentShell.CardMemberUser?.CardID, out var userCardId);
             StoreDetail = await SharedClient.GetStoreDetailsByStoreId(Location.StoreId, userCardId);
 
-            if (!string.IsNullOrEmpty(StoreDetail.Phone1))
+            if (!string.IsNullOrEmpty(StoreDetail?.Phone1))
             {
                 StoreDetail.Phone1 = StaticUtilities.FormatPhoneNumber(StoreDetail.Phone1);
             }

@@ -69,7 +69,7 @@ public partial class GenericDealHeaderContentVM : ObservableObject
 
         int index = 0;
         int totalTabs = tabs.Count;
-        int rowCount = (tabs.Count + maxPerRow - 1) / maxPerRow;
+        int rowCount = Math.Min((tabs.Count + maxPerRow - 1) / maxPerRow, 3);
         int baseCount = tabs.Count / rowCount;
         int remainder = tabs.Count % rowCount;
 
@@ -99,6 +99,7 @@ public partial class GenericDealHeaderContentVM : ObservableObject
                 break;
 
         }
+        RowTwoTabs = RowThreeTabs = null;
         RowOneTabs = tabs.GetRange(index, RowOneTabsCount).ToArray();
         index += RowOneTabsCount;
         if (RowTwoTabsCount > 0)
