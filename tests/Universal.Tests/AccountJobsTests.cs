@@ -1,6 +1,9 @@
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
+using System.Globalization;
+using System.Net;
+using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
 using Universal.Pages;
 using Universal.SqliteEntities;
@@ -264,6 +267,93 @@ public class AccountJobsTests : IDisposable
         Tap(profile, "Personal Information");
         var shown = TestApp.Shows<PersonalInfo>().GetVisualTreeDescendants().OfType<Label>().Select(l => l.Text).ToList();
         Assert.Equal(["Alice Walker", "alice.walker@mail.example", "(614) 555-0101", "April 12"], shown.Intersect(["Alice Walker", "alice.walker@mail.example", "(614) 555-0101", "April 12"]));
+    }
+
+    [Fact]
+    public void PersonalInfoReadsTheMonthFirstBirthdateOnADayFirstDevice()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+        try
+        {
+            string Birthday(string birthdate) =>
+                new PersonalInfoVM(new Models.CardMemberUser { FirstName = "ben", LastName = "ortiz", PhoneNumber = "6145550102", Birthdate = birthdate }).Birthday;
+            Assert.Equal(("September 30", "April 12"), (Birthday("9/30/1992 12:00:00 AM"), Birthday("04/12")));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    // The server through a network that holds the answer to one call until released; the other calls pass at once.
+    sealed class HeldCall : IDisposable
+    {
+        readonly HttpListener _listener = new();
+        readonly TaskCompletionSource _released = new();
+        public string Url { get; }
+        public bool Held { get; private set; }
+
+        public HeldCall(string server, string method)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+            probe.Stop();
+            _listener.Prefixes.Add(Url);
+            _listener.Start();
+            var client = new HttpClient();
+            _ = Task.Run(async () =>
+            {
+                while (_listener.IsListening)
+                {
+                    var context = await _listener.GetContextAsync();
+                    _ = Task.Run(async () =>
+                    {
+                        var path = context.Request.Url.AbsolutePath;
+                        if (path.EndsWith("/" + method))
+                        {
+                            Held = true;
+                            await _released.Task;
+                        }
+                        using var answer = await client.PostAsync(server.TrimEnd('/') + path, new StreamContent(context.Request.InputStream));
+                        await answer.Content.CopyToAsync(context.Response.OutputStream);
+                        context.Response.Close();
+                    });
+                }
+            });
+        }
+
+        public void Release() => _released.TrySetResult();
+
+        public void Dispose()
+        {
+            Release();
+            _listener.Close();
+        }
+    }
+
+    [Fact]
+    public void SavingTheProfileLeavesTheAppRespondingWhileTheServerAnswers()
+    {
+        var page = OpenEditProfile("636326033300000029", "Maple#7788");
+        var api = SharedClient._secureWebApiUrl;
+        var updates = Server.Received("UpdateCustomer").Count;
+        using var network = new HeldCall(api, "UpdateCustomer");
+        try
+        {
+            SharedClient._secureWebApiUrl = network.Url;
+            StandIn.UiThread.BeginInvoke(() => Tap(page, "UPDATE"));
+            TestApp.Until(() => network.Held);
+            Assert.True(StandIn.UiThread.InvokeAsync(() => true).Wait(5_000)); // the main thread is free while the save waits
+        }
+        finally
+        {
+            network.Release();
+            SharedClient._secureWebApiUrl = api;
+        }
+        TestApp.Shows<PersonalInfo>();
+        Assert.Equal(updates + 1, Server.Received("UpdateCustomer").Count);
     }
 
     [Fact]

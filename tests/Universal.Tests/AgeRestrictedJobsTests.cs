@@ -114,6 +114,16 @@ public class AgeRestrictedJobsTests : IDisposable
         Assert.NotNull(TestApp.Server.LastReceived("GetAgeRestrictedDeals"));
     }
 
+    [Fact]
+    public void AlcoholCouponSavedMarksItAloneNotTheDealWithItsId()
+    {
+        var deal = new Deal { Id = 7, DealType = Enums.DealTypes.PromoDeal };
+        var coupon = new Coupon { Id = 7, DealType = Enums.DealTypes.Coupons };
+        var vm = new AlcoholDealsVM { AlcoholDeals = [deal, coupon] };
+        vm.ToggleSavedDeal(7, Enums.DealTypes.Coupons, true);
+        Assert.Equal((false, true), (deal.IsFavorite, coupon.IsFavorite));
+    }
+
     // The tobacco "Additional Deals" button; unverified, it opens the identity form filled from the profile.
     async Task<AgeVerifyStageOne> OpenIdentityForm()
     {

@@ -2,6 +2,8 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Universal.Models;
 using Universal.Pages;
+using Universal.ViewModels;
+using Universal.WebClients;
 using Xunit;
 
 namespace Universal.Tests;
@@ -36,5 +38,31 @@ public class HomeTests
         Assert.Equal([101, 201, 301], Ids(vm.MyTopDeals));
         Assert.Equal([101, 102, 201, 202, 301], Ids(vm.DealsForMe));
         Assert.All(vm.MyTopDeals.Concat(vm.DealsForMe), d => Assert.False(d.IsFavorite));
+    }
+
+    // BaseVM's own mark that the data is loaded.
+    static bool Loaded(HomeVM vm) => (bool)typeof(BaseVM).GetProperty("_isLoaded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(vm);
+
+    [Fact]
+    public async Task HomeDealsThatFailToLoadAreLoadedAgainLater()
+    {
+        _ = TestApp.Shell;
+        var vm = new HomeVM();
+        var stopped = Universal.StandInServer.Server.Start();
+        stopped.Stop();
+        var api = SharedClient._secureWebApiUrl;
+        try
+        {
+            SharedClient._secureWebApiUrl = stopped.BaseUrl;
+            await TestApp.OnMainThread(vm.RefreshData);
+            Assert.False(vm.RefreshBusy || Loaded(vm));
+
+            TestApp.OnMainThread(vm.LoadDataSynchronously);
+            TestApp.Until(() => !Loaded(vm));
+        }
+        finally
+        {
+            SharedClient._secureWebApiUrl = api;
+        }
     }
 }

@@ -222,6 +222,16 @@ public class LocationAndNotificationJobsTests : IDisposable
     }
 
     [Fact]
+    public void CouponUseThatFailsDoesNotEndTheApp()
+    {
+        TestApp.SignIn(Alice, AlicePassword);
+        var vm = new NotificationDetailsVM(); // its deal not loaded
+        TestApp.OnMainThread(vm.UseCoupon);
+        TestApp.OnMainThread(() => { }); // what the main thread was handed meanwhile has run
+        Assert.DoesNotContain(TestApp.Printed.Skip(_printedBefore), l => l.StartsWith("[crash]"));
+    }
+
+    [Fact]
     public void PPlusNotificationOpensTheMembersPPlusOffer()
     {
         var shell = TestApp.SignIn(Alice, AlicePassword);

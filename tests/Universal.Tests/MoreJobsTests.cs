@@ -6,6 +6,7 @@ using Mopups.Services;
 using Universal.Models;
 using Universal.Pages;
 using Universal.StandInServer;
+using Universal.Utilities;
 using Universal.ViewModels;
 using Universal.WebClients;
 using Xunit;
@@ -260,6 +261,26 @@ public class MoreJobsTests : IDisposable
         Assert.StartsWith("[launcher] https://vroom.delivery.example/order?source=samplerewards&latitude=39.9612000&longitude=-82.9988000&", vroom);
         Assert.EndsWith($"&pp_sso_token=vroom-5001-{DateTime.Today:yyyyMMdd}", vroom);
         Assert.Contains("636326033300000011", TestApp.Server.LastReceived("GetDeliveryToken"));
+    }
+
+    [Fact]
+    public async Task ALinkSortedThirdAmongUnsortedTilesIsThird()
+    {
+        _ = TestApp.Shell;
+        var sorts = typeof(LoadedData).GetProperties().Where(p => p.Name.StartsWith("MoreLinksSort")).ToDictionary(p => p, p => p.GetValue(null));
+        try
+        {
+            foreach (var sort in sorts.Keys)
+                sort.SetValue(null, sort.Name == nameof(LoadedData.MoreLinksSortWebsite) ? 3 : 0);
+            var vm = new MoreVM();
+            await TestApp.OnMainThread(vm.LoadData);
+            Assert.Equal(2, vm.TabItems.ToList().FindIndex(t => t.DisplayText == "Website"));
+        }
+        finally
+        {
+            foreach (var (sort, value) in sorts)
+                sort.SetValue(null, value);
+        }
     }
 
     [Fact]

@@ -63,6 +63,23 @@ public class RewardsTests
     }
 
     [Fact]
+    public void TabsLoadedAgainAfterASubTabWasChosenStillOpenAllDeals()
+    {
+        _ = TestApp.Shell;
+        var mask = Enums.TabTypes.Deals.AllDeals | Enums.TabTypes.Deals.Deals | Enums.TabTypes.Deals.Coupons | Enums.TabTypes.Deals.Clubs;
+        var header = new DealHeaderContentVM();
+        TestApp.OnMainThread(() =>
+        {
+            header.LoadTabs(mask);
+            header.SelectTab("ALL DEALS");
+            header.SelectSubTab("COUPONS");
+            header.LoadTabs(mask);
+            header.SelectTab("ALL DEALS");
+        });
+        Assert.Equal(("ALL DEALS", "DEALS"), (header.SelectedTab.DisplayText, header.SelectedSubTab.DisplayText));
+    }
+
+    [Fact]
     public async Task DealDetailsShowsTheClubOrTheRedemptionView()
     {
         var page = await OpenRewards();

@@ -346,6 +346,15 @@ public class RewardsWalletJobsTests
     }
 
     [Fact]
+    public async Task InstantRedemptionFindsItsOwnQueuedDealNotOneWhoseNameHoldsItsId()
+    {
+        await SignInAlice();
+        static Task<Deal> Queued(int id) => new RedemptionDetailsContentVM(new Redemption { Id = id, ImageSource = "redeem.png" }).GetInstantRedemptionDeal();
+        Assert.Equal(451, (await Queued(501))?.Id); // QUEUED-501
+        Assert.Null(await Queued(50));
+    }
+
+    [Fact]
     public async Task ClubDetailsShowTheMembersProgress()
     {
         var shell = await SignInAlice();
