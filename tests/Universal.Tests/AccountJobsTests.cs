@@ -334,7 +334,7 @@ public class AccountJobsTests : IDisposable
     }
 
     [Fact]
-    public void SavingTheProfileLeavesTheAppRespondingWhileTheServerAnswers()
+    public async Task SavingTheProfileLeavesTheAppRespondingWhileTheServerAnswers()
     {
         var page = OpenEditProfile("636326033300000029", "Maple#7788");
         var api = SharedClient._secureWebApiUrl;
@@ -345,7 +345,7 @@ public class AccountJobsTests : IDisposable
             SharedClient._secureWebApiUrl = network.Url;
             StandIn.UiThread.BeginInvoke(() => Tap(page, "UPDATE"));
             TestApp.Until(() => network.Held);
-            Assert.True(StandIn.UiThread.InvokeAsync(() => true).Wait(5_000)); // the main thread is free while the save waits
+            await StandIn.UiThread.InvokeAsync(() => true).WaitAsync(TimeSpan.FromSeconds(5)); // the main thread is free while the save waits
         }
         finally
         {
