@@ -7,7 +7,7 @@ namespace Universal.Utilities
 {
     public static class DataLoader
     {
-        public static void UnpackConfigAttributes()
+        public static async Task UnpackConfigAttributes()
         {
             LoadedData.AccountHasCards = LoadConfigAttributeBool("Account Has Cards", false);
             LoadedData.AccountHasClubs = LoadConfigAttributeBool("Account Has Clubs", true);
@@ -106,7 +106,7 @@ namespace Universal.Utilities
             LoadedData.TobaccoPromotionBrandsJTI = LoadConfigAttribute("Tobacco Promotion Brands JTI", "");
             if (LoadedData.AccountLoaded == false)
             {
-                LoadAccountFields().GetAwaiter().GetResult();
+                await LoadAccountFields();
                 PopulateEAIVSettings();
             }
             StaticUtilities.Has21Plus();
@@ -178,7 +178,7 @@ namespace Universal.Utilities
             catch
             {
                 StaticUtilities.DebugMessage("Warning: Failed to Load Color '" + key + "' from ConfigAttributes");
-                if (useSqliteBackup && App.DeviceSpecRepo.TryGetDeviceSpecValue(key, out var backupValue))
+                if (useSqliteBackup && App.DeviceSpecRepo.TryGetDeviceSpecValue("COLOR_HEX_" + key, out var backupValue))
                 {
                     StaticUtilities.DebugMessage("Color '" + key + "' Loaded from DeviceSpec repository backup");
                     toReturn = Microsoft.Maui.Graphics.Color.FromRgba(backupValue);
@@ -323,9 +323,9 @@ namespace Universal.Utilities
                     LoadedData.configAttributes = attributes;
 
                     await Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync((
-                        () =>
+                        async () =>
                         {
-                            DataLoader.UnpackConfigAttributes();    
+                            await DataLoader.UnpackConfigAttributes();    
                         }));
                     GC.Collect();
                 }
@@ -341,9 +341,9 @@ namespace Universal.Utilities
 
         public static async Task<bool> LoadAccountFields()
         {
-            var dt =  SharedClient.SelectAccountIDByAccountID(StaticUtilities.StaticAccountIdString).GetAwaiter().GetResult();
             try
             {
+                var dt = await SharedClient.SelectAccountIDByAccountID(StaticUtilities.StaticAccountIdString);
                 if (dt != null && dt.Rows.Count > 0)
                 {
                     LoadedData.CyrotorDppLevel = dt.Rows[0]["cyrotor_dpp_level"].ToString();
@@ -355,7 +355,7 @@ namespace Universal.Utilities
                     LoadedData.TalrizoRdcId = "";
                     LoadedData.ExcludeSyrenoPromotions = dt.Rows[0]["exclude_syreno_promotions"].ToString().ToLower() == "y" || dt.Rows[0]["exclude_syreno_promotions"].ToString().ToLower() == "yes";
 
-                    int? talrizoRDCId = SharedClient.SelectTalrizoRDCByAccountID(StaticUtilities.StaticAccountIdString).GetAwaiter().GetResult();
+                    int? talrizoRDCId = await SharedClient.SelectTalrizoRDCByAccountID(StaticUtilities.StaticAccountIdString);
                     if (talrizoRDCId != null)
                     {
                         if (talrizoRDCId != 0)
@@ -373,6 +373,7 @@ namespace Universal.Utilities
             }
             catch (Exception ex)
             {
+                StaticUtilities.DebugMessage(ex.Message);
                 return false;
             }
             
@@ -380,8 +381,8 @@ namespace Universal.Utilities
 
         public static void PopulateEAIVSettings()
         {
-            bool hasCYROTOR = LoadedData.EaivSettings.HasCYROTOR = true;
-            bool hasTalrizo = LoadedData.EaivSettings.HasTalrizo = true;
+            bool hasCYROTOR = LoadedData.EaivSettings.HasCYROTOR = LoadedData.TobaccoPromotionBrandsCYROTOR?.Length > 1;
+            bool hasTalrizo = LoadedData.EaivSettings.HasTalrizo = LoadedData.TobaccoPromotionBrands?.Length > 1;
             bool hasITG = LoadedData.EaivSettings.HasITG = LoadedData.TobaccoPromotionBrandsITG?.Length > 1;
             bool hasZyn = LoadedData.EaivSettings.HasZyn = LoadedData.TobaccoPromotionBrandsZyn?.Length > 1;
             bool hasJuul = LoadedData.EaivSettings.HasJuul = LoadedData.TobaccoPromotionBrandsJuul?.Length > 1;

@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Universal.StandInServer;
@@ -80,5 +83,80 @@ public class BackEndTests
             SharedClient._secureWebApiUrl = saved;
         }
         Assert.True(await DataLoader.LoadConfigAttributes());
+    }
+
+    [Fact]
+    public async Task ColorMissingFromTheConfigurationIsTakenFromItsSavedBackup()
+    {
+        _ = TestApp.Shell; // the start kept the server's colours as backups on the device
+        var loaded = LoadedData.configAttributes;
+        try
+        {
+            LoadedData.configAttributes = loaded.Where(a => a.Key != "Primary Color").ToDictionary();
+            await MainThread.InvokeOnMainThreadAsync(DataLoader.UnpackConfigAttributes);
+            Assert.Equal(Color.FromArgb("#0B5394"), LoadedData.PrimaryColor);
+        }
+        finally
+        {
+            LoadedData.configAttributes = loaded;
+            await MainThread.InvokeOnMainThreadAsync(DataLoader.UnpackConfigAttributes);
+        }
+    }
+
+    [Fact]
+    public async Task UnpackingLeavesTheMainThreadFreeWhileTheAccountIsLookedUp()
+    {
+        _ = TestApp.Shell;
+        TestApp.Until(() => TestApp.Server.Received("GetLocations").Count > 0);
+        var silent = new TcpListener(IPAddress.Loopback, 0); // takes the account lookup and answers nothing until stopped
+        silent.Start();
+        var saved = SharedClient._secureWebApiUrl;
+        try
+        {
+            SharedClient._secureWebApiUrl = $"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/";
+            LoadedData.AccountLoaded = false;
+            var asked = silent.AcceptTcpClientAsync();
+            var unpack = MainThread.InvokeOnMainThreadAsync(DataLoader.UnpackConfigAttributes);
+            using (await asked)
+                await StandIn.UiThread.InvokeAsync(() => true).WaitAsync(TimeSpan.FromSeconds(5)); // not while the main thread waits for it
+            silent.Stop();
+            await unpack;
+        }
+        finally
+        {
+            silent.Stop();
+            SharedClient._secureWebApiUrl = saved;
+            LoadedData.AccountLoaded = false;
+            await MainThread.InvokeOnMainThreadAsync(DataLoader.UnpackConfigAttributes);
+        }
+        Assert.True(LoadedData.AccountLoaded);
+    }
+
+    [Fact]
+    public async Task UnpackingGoesOnWhenTheAccountLookupFails()
+    {
+        _ = TestApp.Shell;
+        TestApp.Until(() => TestApp.Server.Received("GetLocations").Count > 0);
+        var stopped = Server.Start();
+        var url = stopped.BaseUrl;
+        stopped.Stop();
+        var saved = SharedClient._secureWebApiUrl;
+        var terms = LoadedData.TermsUrl;
+        try
+        {
+            SharedClient._secureWebApiUrl = url;
+            LoadedData.AccountLoaded = false;
+            LoadedData.TermsUrl = null;
+            await MainThread.InvokeOnMainThreadAsync(DataLoader.UnpackConfigAttributes);
+            Assert.Equal(("https://www.rewards.example/terms", false), (LoadedData.TermsUrl, LoadedData.AccountLoaded));
+        }
+        finally
+        {
+            SharedClient._secureWebApiUrl = saved;
+            LoadedData.TermsUrl = terms;
+            LoadedData.AccountLoaded = false;
+            await MainThread.InvokeOnMainThreadAsync(DataLoader.UnpackConfigAttributes);
+        }
+        Assert.True(LoadedData.AccountLoaded);
     }
 }
