@@ -1,3 +1,4 @@
+using SQLite;
 using Universal.SqliteEntities;
 using Universal.SqliteRepositories;
 using Universal.Utilities;
@@ -26,5 +27,20 @@ public class SavedLoginTests
 
         await repo.DeleteDeviceLoyaltyMemberAsync(saved[0]);
         Assert.Empty(await repo.GetDeviceLoyaltyMemberAsync());
+    }
+
+    [Fact]
+    public async Task SaveThatFailsDoesNotStopTheNextSave()
+    {
+        var repo = new DeviceLoyaltyMemberRepository(Path.Combine(Path.GetTempPath(), $"universal-{Guid.NewGuid():N}.db3"));
+        await repo.SaveDeviceLoyaltyMember(new DeviceLoyaltyMember { LoyaltyNumber = "6363260333000001" });
+        await repo.SaveDeviceLoyaltyMember(new DeviceLoyaltyMember { LoyaltyNumber = "6363260333000002" });
+
+        var second = (await repo.GetDeviceLoyaltyMemberAsync())[1];
+        second.LoyaltyNumber = "6363260333000001"; // the other row's number: the update breaks its uniqueness
+        await Assert.ThrowsAnyAsync<SQLiteException>(() => repo.SaveDeviceLoyaltyMember(second));
+
+        Assert.Equal(1, await repo.SaveDeviceLoyaltyMember(new DeviceLoyaltyMember { LoyaltyNumber = "6363260333000003" }));
+        Assert.Equal(3, (await repo.GetDeviceLoyaltyMemberAsync()).Count);
     }
 }

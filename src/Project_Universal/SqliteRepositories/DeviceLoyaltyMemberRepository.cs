@@ -28,15 +28,20 @@ namespace Universal.SqliteRepositories
 
             _isWorking = true;
 
-            // This decides if the member needs to be inserted or updated; for normal members
-            // there is only one row.
-            var result = await _database.Table<DeviceLoyaltyMember>().FirstOrDefaultAsync(x => x.LoyaltyNumber == member.LoyaltyNumber) == null
-                ? await _database.InsertAsync(member)
-                : await _database.UpdateAsync(member);
+            try
+            {
+                // This decides if the member needs to be inserted or updated; for normal members
+                // there is only one row.
+                var result = await _database.Table<DeviceLoyaltyMember>().FirstOrDefaultAsync(x => x.LoyaltyNumber == member.LoyaltyNumber) == null
+                    ? await _database.InsertAsync(member)
+                    : await _database.UpdateAsync(member);
 
-            _isWorking = false;
-
-            return result;
+                return result;
+            }
+            finally
+            {
+                _isWorking = false;
+            }
         }
 
         public Task<int> DeleteDeviceLoyaltyMemberAsync(DeviceLoyaltyMember member)
