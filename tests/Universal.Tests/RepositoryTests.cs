@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.Maui.ApplicationModel;
 using SQLite;
 using Universal.Models;
@@ -48,6 +49,26 @@ public class RepositoryTests
         Assert.Equal(1, App.WalletRepository.RemoveLocation(9901));
         Assert.DoesNotContain(App.WalletRepository.GetLocations(), l => l.StoreId == 9901);
         Assert.Equal(0, App.WalletRepository.RemoveLocation(9901));
+    }
+
+    [Fact]
+    public void WalletLocationSavedInOneLocaleIsReadInAnother()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        var store = new SyrenoAppLocation { StoreId = 9902, Name = "Test Store", Latitude = 39.9625, Longitude = -83.0007, Distance = 1.5 };
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            Assert.Equal(1, App.WalletRepository.AddLocation(store));
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // the phone's language changed: a decimal comma
+            var saved = Assert.Single(App.WalletRepository.GetLocations(), l => l.StoreId == 9902);
+            Assert.Equal((39.9625, -83.0007, 1.5), (saved.Latitude, saved.Longitude, saved.Distance));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+            App.WalletRepository.RemoveLocation(9902);
+        }
     }
 
     [Fact]

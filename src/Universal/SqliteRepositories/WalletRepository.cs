@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using SQLite;
+using System.Globalization;
 using Universal.Enums;
 using Universal.Models;
 using Universal.Services;
@@ -97,10 +98,10 @@ public class WalletRepository
                 Address1 = location.Address1,
                 BrandLogoPath = location.BrandLogoFileNameUrl,
                 City = location.City,
-                Distance = location.Distance.ToString(),
-                Latitude = location.Latitude.ToString(),
+                Distance = location.Distance.ToString(CultureInfo.InvariantCulture),
+                Latitude = location.Latitude.ToString(CultureInfo.InvariantCulture),
                 LocationName = location.Name,
-                Longitude = location.Longitude.ToString(),
+                Longitude = location.Longitude.ToString(CultureInfo.InvariantCulture),
                 State = location.State,
                 StoreImagePath = location.CorporateLogoFileNameUrl,
                 Zip = location.ZipCode
@@ -112,9 +113,9 @@ public class WalletRepository
         existing.Address1 = location.Address1;
         existing.BrandLogoPath = location.BrandLogoFileNameUrl;
         existing.City = location.City;
-        existing.Latitude = location.Latitude.ToString();
+        existing.Latitude = location.Latitude.ToString(CultureInfo.InvariantCulture);
         existing.LocationName = location.Name;
-        existing.Longitude = location.Longitude.ToString();
+        existing.Longitude = location.Longitude.ToString(CultureInfo.InvariantCulture);
         existing.State = location.State;
         existing.StoreImagePath = location.CorporateLogoFileNameUrl;
         existing.Zip = location.ZipCode;
@@ -226,13 +227,13 @@ public class WalletRepository
             Address2 = null,
             BrandLogoFileNameUrl = dbLocation.BrandLogoPath,
             City = dbLocation.City,
-            Distance = Double.Parse(dbLocation.Distance),
+            Distance = Double.Parse(dbLocation.Distance, CultureInfo.InvariantCulture),
             FilterStatus = false,
             IsFavorite = true,
-            Latitude = double.Parse(dbLocation.Latitude),
+            Latitude = double.Parse(dbLocation.Latitude, CultureInfo.InvariantCulture),
             StoreId = dbLocation.LocationId,
             Name = dbLocation.LocationName,
-            Longitude = Double.Parse(dbLocation.Longitude),
+            Longitude = Double.Parse(dbLocation.Longitude, CultureInfo.InvariantCulture),
             State = dbLocation.State,
             CorporateLogoFileNameUrl = dbLocation.StoreImagePath,
             ZipCode = dbLocation.Zip
