@@ -182,6 +182,7 @@ public class MoreJobsTests : IDisposable
         Assert.Same(page, shell.CurrentPage);
 
         TestApp.OnMainThread(() => Find<Editor>(page).Text = "Great coffee.");
+        TestApp.OnMainThread(() => Find<Entry>(page, e => e.Placeholder == "Email").Text = "alice.walker@mail.example"); // a top-level domain of four letters or more
         StandIn.Touch.Tap(submit);
         printed.Wait(l => l == "[toast] Thank you for your feedback.");
         TestApp.Until(() => TestApp.Server.Received("InsertEmail").Count == sent + 1);
@@ -189,6 +190,7 @@ public class MoreJobsTests : IDisposable
         Assert.Contains("\"EmailType\":3", email);
         Assert.Contains("feedback@rewards.example", email);
         Assert.Contains("Comments: Great coffee.", email);
+        Assert.Contains("alice.walker@mail.example", email);
         Assert.IsNotType<Feedback>(shell.CurrentPage);
     }
 

@@ -46,7 +46,7 @@ namespace Universal.Utilities
 
         public static bool IsEmailValid(this string email)
         {
-            var pattern = "^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,3})+)$";
+            var pattern = "^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,})+)$";
 
             var result = Regex.Match(email, pattern);
             return result.Success;
