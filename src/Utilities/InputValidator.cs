@@ -63,6 +63,7 @@ namespace Universal.Utilities
             {
                 valid = false;
                 failMessage = "Card Number must be a Number";
+                return;
             }
             tgtProgramId = SharedClient.SelectProgramIdByCardNumber(cardNumber).GetAwaiter().GetResult();
             if( tgtProgramId != StaticUtilities.StaticProgramIdInt )
@@ -167,6 +168,13 @@ namespace Universal.Utilities
             {
                 var birthMonthNum = Convert.ToInt32(birthMonth);
                 var birthDayNum = Convert.ToInt32(birthDay);
+                if (birthDayNum < 1)
+                {
+                    valid = false;
+                    failMessage = "Invalid Birth Day";
+                    return;
+                }
+
                 if (birthMonthNum == 2)
                 {
                     // February
@@ -245,7 +253,7 @@ namespace Universal.Utilities
                     return;
                 }
 
-                if (Convert.ToInt32(birthMonth) > 12)
+                if (Convert.ToInt32(birthMonth) < 1 || Convert.ToInt32(birthMonth) > 12)
                 {
                     valid = false;
                     failMessage = "Invalid Birth Month";
@@ -303,7 +311,7 @@ namespace Universal.Utilities
                     return;
                 }
 
-                if (state.Length == 1)
+                if (state.Length != 2)
                 {
                     valid = false;
                     failMessage = "State abbreviation expected length of 2";
