@@ -255,9 +255,9 @@ public partial class UniPopup : PopupPage
                 double maxWidth = v.Width * 0.8;
                 Microsoft.Maui.Graphics.Size total = Measure(Double.PositiveInfinity, Double.PositiveInfinity);
 
-                if (total.Width > maxWidth)
+                if (maxWidth > 0 && total.Width > maxWidth)
                 {
-                    FontSize = 22 * (maxWidth / total.Width);
+                    FontSize = FontSize * (maxWidth / total.Width);
                 }
             }
         }
