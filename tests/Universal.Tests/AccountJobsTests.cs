@@ -133,6 +133,7 @@ public class AccountJobsTests : IDisposable
     {
         using var server = Server.Start();
         var device = Directory.CreateTempSubdirectory("universal-start-").FullName;
+        TestApp.ShareSecureStorage(device);
         var file = Path.Combine(device, "deviceLoyaltyMember.db3");
         await new DeviceLoyaltyMemberRepository(file).SaveDeviceLoyaltyMember(new DeviceLoyaltyMember
         {

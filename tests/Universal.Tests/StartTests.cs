@@ -28,6 +28,7 @@ public class StartTests
     {
         using var server = Server.Start();
         var device = NewDevice();
+        TestApp.ShareSecureStorage(device);
         await new DeviceLoyaltyMemberRepository(Path.Combine(device, "deviceLoyaltyMember.db3")).SaveDeviceLoyaltyMember(new DeviceLoyaltyMember
         {
             LoyaltyNumber = "636326033300000011",
@@ -41,6 +42,27 @@ public class StartTests
         TestApp.Until(() => server.LastReceived("GetWalletDeals") != null, 20);
         Assert.Contains("636326033300000011", server.LastReceived("ValidatePostGresCredentials"));
         Assert.Contains("5001", server.LastReceived("GetWalletDeals"));
+    }
+
+    [Fact]
+    public async Task SavedLoginRestoredOnAnotherPhoneIsDropped()
+    {
+        // A backup brings the app's files to a new phone, but not the key in the old phone's secure storage (this process's).
+        using var server = Server.Start();
+        var device = NewDevice();
+        var file = Path.Combine(device, "deviceLoyaltyMember.db3");
+        await new DeviceLoyaltyMemberRepository(file).SaveDeviceLoyaltyMember(new DeviceLoyaltyMember
+        {
+            LoyaltyNumber = "636326033300000011",
+            EncryptedPassword = Encryption.Encrypt("Walker"),
+            EncryptedPasswordNew = Encryption.Encrypt("Sunrise#2024"),
+        });
+
+        using var host = new TestApp.HostProcess(server.BaseUrl, device);
+
+        Assert.True(host.Printed("[navigate] //Home"), string.Join("\n", host.Lines));
+        Assert.Empty(await new DeviceLoyaltyMemberRepository(file).GetDeviceLoyaltyMemberAsync());
+        Assert.Empty(server.Received("GetWalletDeals"));
     }
 
     [Fact]

@@ -79,6 +79,16 @@ public static class TestApp
         return shell;
     }
 
+    /// <summary>Gives a new device this process's secure storage, where Encryption keeps the install's key: a login that a test
+    /// saves there with Encryption is then that device's own.</summary>
+    public static void ShareSecureStorage(string device)
+    {
+        Universal.Utilities.Encryption.Encrypt("key"); // the key is made at first use
+        var storage = Directory.CreateDirectory(Path.Combine(device, "SecureStorage")).FullName;
+        foreach (var file in Directory.GetFiles(Path.Combine(DeviceFolder, "SecureStorage")))
+            File.Copy(file, Path.Combine(storage, Path.GetFileName(file)));
+    }
+
     /// <summary>A member's points as the server has them now (Alice's by default): other tests spend them.</summary>
     public static int Points(string cardNumber = "636326033300000011") =>
         int.Parse(Universal.WebClients.SharedClient.GetCurrentPoints(cardNumber).GetAwaiter().GetResult());
