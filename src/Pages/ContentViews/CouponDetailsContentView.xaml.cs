@@ -52,7 +52,7 @@ public partial class CouponDetailsContentView : ContentView
             "Use Now", "Go Back"))
         {
             CouponDetailsVM.ErrorMessage = "";
-            if (UseCoupon())
+            if (await UseCoupon())
             {
                 this.bUseCoupon.IsVisible = false; // Hide use button after using
 
@@ -141,7 +141,7 @@ public partial class CouponDetailsContentView : ContentView
     // ------------------------------------------------------------------------
     // REDEEM COUPON (CLOUD DATABASE)
     // ------------------------------------------------------------------------
-    private bool UseCoupon()
+    private async Task<bool> UseCoupon()
     {
         bool redeemCouponSuccessful = false;
 
@@ -155,7 +155,7 @@ public partial class CouponDetailsContentView : ContentView
                 interaction_date = DateTime.Now,
             };
 
-            int response = SharedClient.UseCoupon(useCoupon).GetAwaiter().GetResult();
+            int response = await SharedClient.UseCoupon(useCoupon);
 
             if (response == 0)
             {
