@@ -62,8 +62,8 @@ public partial class EditProfile : ContentPage
             StringBuilder sb = new StringBuilder(SharedClient._passwordManager);
 
             sb.Append("RequestResetPasswordCode?");
-            sb.Append("CardNumber=").Append(cardNumber);
-            sb.Append("&PhoneNumber=").Append(phoneNumber);
+            sb.Append("CardNumber=").Append(Uri.EscapeDataString(cardNumber ?? ""));
+            sb.Append("&PhoneNumber=").Append(Uri.EscapeDataString(phoneNumber ?? ""));
 
             if (Uri.TryCreate(sb.ToString(), UriKind.Absolute, out var uri))
             {
@@ -87,7 +87,7 @@ public partial class EditProfile : ContentPage
 
         if (EditProfileVM.ErrorMessage == "")
         {
-            await MainThread.InvokeOnMainThreadAsync(() =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 btnSave.IsEnabled = true;
                 btnSave.Text = "UPDATE";
@@ -134,7 +134,7 @@ public partial class EditProfile : ContentPage
                         UseLastName = LoadedData.TestUserLogin
                     };
 
-                    var user = SharedClient.ValidatePostGresCredentials(requestModel).GetAwaiter().GetResult();
+                    var user = await SharedClient.ValidatePostGresCredentials(requestModel);
                     if(string.IsNullOrEmpty(user.Password) && !string.IsNullOrEmpty(EditProfileVM.PasswordNew)) {
                         user.Password = EditProfileVM.PasswordNew;
                     }
