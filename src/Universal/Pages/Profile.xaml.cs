@@ -151,7 +151,7 @@ public partial class Profile
         }
     }
 
-    public void DeleteAccount(object? sender, EventArgs e, bool verified = false)
+    public async void DeleteAccount(object? sender, EventArgs e, bool verified = false)
     {
         try 
         {
@@ -199,9 +199,9 @@ public partial class Profile
             if (Debugger.IsAttached)
                 emailModel.SubjectLine += " - DEV";
 
-            Task.Run(()  =>
+            await Task.Run(()  =>
             {
-                SharedClient.InsertEmail(emailModel);
+                return SharedClient.InsertEmail(emailModel);
             });
 
             Toast.Make("Delete Request Submitted.", ToastDuration.Long, 14).Show();
