@@ -213,7 +213,7 @@ public partial class Deals : ContentPage
 
             if (deal is Redemption redemption)
             {
-                if (redemption.IsInstantRedemption && redemption.PointsNeeded <= Convert.ToInt32(_currentShell.CardMemberUser?.CurrentPoints))
+                if (redemption.IsInstantRedemption && redemption.PointsNeeded <= (int.TryParse(_currentShell.CardMemberUser?.CurrentPoints, out int points) ? points : 0))
                 {
                     await DealsVM.NavigateAsync(new DealDetails(deal));
                     return;
