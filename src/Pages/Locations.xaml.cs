@@ -26,6 +26,7 @@ public partial class Locations : ContentPage
 	private ImageButton btnClearFilter;
 	private ImageButton btnSearchLocations;
 	private Microsoft.Maui.Controls.Maps.Map map;
+	private Grid mapPinsGrid;
 	private LocationDetailsContentView cvLocationDetails;
 	private RefreshView rvLists;
 	private CollectionView cvLocationsList;
@@ -43,9 +44,9 @@ public partial class Locations : ContentPage
 		cvLocationDetails.LocationDetailsVM = new LocationDetailsVM(); // the pin's card, apart from the LocationDetails page's
 		cvHeader.SetVM(new LocationHeaderContentVM(), Enums.TabTypes.Locations.Map | Enums.TabTypes.Locations.List | Enums.TabTypes.Locations.Favorites);
 		WeakReferenceMessenger.Default.Register<SelectedTabMessage<Enums.TabTypes.Locations>>(this, HandleSelectedTabMessage);
-        WeakReferenceMessenger.Default.Register<string, string>(this, "ShowDetailsTapped", (opt, val) =>
+        WeakReferenceMessenger.Default.Register<string, string>(this, "ShowDetailsTapped", (_, val) =>
         {
-			if (val == "ShowDetailsTapped")
+			if (val != null)
 			{
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
@@ -55,11 +56,11 @@ public partial class Locations : ContentPage
                     }
                     cvLocationDetails.IsEnabled = true;
                     cvLocationDetails.IsVisible = true;
-                    if (opt != null)
+                    if (val != "ShowDetailsTapped") // a message other than the name is the map's radius in km
                     {
                         try
                         {
-                            var force = double.Parse(opt.ToString());
+                            var force = double.Parse(val);
                             App.mapUnits = force;
                             UpdateMapSpan();
                         }
@@ -193,7 +194,7 @@ public partial class Locations : ContentPage
 			var lonCoefficient = width / (ConvertToDeg(minLon - maxLon));
 
 			map.Pins.Clear();
-			Grid mapPinsGrid = [];
+			mapPinsGrid.Clear();
 
 			var listOfPins = (IEnumerable<SyrenoAppLocation>)(rvLists.IsVisible ? cvFavoriteLocationsList.ItemsSource : cvLocationsList.ItemsSource);
 			foreach (var pin in listOfPins)
@@ -204,7 +205,7 @@ public partial class Locations : ContentPage
 				{
 					if (latitude > A1 + .001 || latitude < A1 - .001)
 					{
-						if (latitude < A2 - .001 || latitude > A2 + .001)
+						if (longitude < A2 - .001 || longitude > A2 + .001)
 						{
 							var mapPin = new Location(latitude, longitude);
 							CustomMapPin MyMapPin = new CustomMapPin()
@@ -273,7 +274,7 @@ public partial class Locations : ContentPage
 				BorderWidth = 0,
 				BorderColor = Microsoft.Maui.Graphics.Colors.Transparent,
 				CommandParameter = !rvLists.IsVisible ? SearchFor.FavoriteList : SearchFor.LocationsList,
-				Command = new LocationsVM().SwapLocationListsCommand,
+				Command = ((LocationsVM)BindingContext).SwapLocationListsCommand,
 				Margin = 2
 			};
 			Grid.SetRowSpan(cmdPinImage, 2);
@@ -317,7 +318,7 @@ public partial class Locations : ContentPage
         if (force2 > 1)
         {
             App.mapUnits = force2;
-            map.MoveToRegion(MapSpan.FromCenterAndRadius(map.Pins.Last().Location, Distance.FromKilometers(force2)));
+            map.MoveToRegion(MapSpan.FromCenterAndRadius(new Location(cvLocationDetails.LocationDetailsVM.Location.Latitude, cvLocationDetails.LocationDetailsVM.Location.Longitude), Distance.FromKilometers(force2)));
         }
 
 		cvLocationDetails.IsEnabled = true;
@@ -562,6 +563,12 @@ public partial class Locations : ContentPage
 		};
 		Grid.SetRow(map, 2);
 		grdMain.Children.Add(map);
+
+		// The stores' markers and the current-location pin, over the map while it shows (UpdatePinLayout draws them)
+		mapPinsGrid = new Grid();
+		mapPinsGrid.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(IsVisible), source: map));
+		Grid.SetRow(mapPinsGrid, 2);
+		grdMain.Children.Add(mapPinsGrid);
 
 		cvLocationDetails = new LocationDetailsContentView
 		{
