@@ -214,7 +214,7 @@ public partial class DealDetails : ContentPage
                 Colors.WhiteSmoke, Colors.Black);
 
             ModalModel modalBehavior = new("REWARDS", "Please sign in to view", buttons,
-                Color.FromArgb("##444444"), Colors.White, Colors.White, Colors.Black, 300, 0, null);
+                Color.FromArgb("#444444"), Colors.White, Colors.White, Colors.Black, 300, 0, null);
 
                 modalBehavior.CornerRadius = 35;
                 modalBehavior.MessageFontSize = 15;

@@ -28,7 +28,7 @@ public partial class Deals : ContentPage
 	{
 		if (GoToRewardsTab && !string.IsNullOrEmpty(filterText.Text))
 		{
-			Shell.Current.GoToAsync($"//{ConstantsSettings.PageTabTitleRewards}?search={filterText.Text}", false);
+			Shell.Current.GoToAsync($"//{ConstantsSettings.PageTabTitleRewards}?search={Uri.EscapeDataString(filterText.Text)}", false);
             GoToRewardsTab = false;
         }
 	}

@@ -93,7 +93,7 @@ namespace Universal.Pages
             ButtonBehavior[] buttons = new ButtonBehavior[2];
             buttons[0] = new ButtonBehavior("USE COUPON", HandleUseCoupon, StaticUtilities.ppLight, Colors.White);
             buttons[1] = new ButtonBehavior("GO BACK TO APP", HandleCancel, Colors.WhiteSmoke, Colors.Black);
-            ModalModel modal = new ModalModel("COUPON", "Do you really want to use this coupon?", buttons, Color.FromArgb("##444444"), Colors.White, Colors.White, Colors.Black, 300, 0, null);
+            ModalModel modal = new ModalModel("COUPON", "Do you really want to use this coupon?", buttons, Color.FromArgb("#444444"), Colors.White, Colors.White, Colors.Black, 300, 0, null);
             modal.CornerRadius = 35;
             modal.MessageFontSize = 15;
             modal.ButtonsPerLine = 1;

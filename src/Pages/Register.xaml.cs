@@ -223,6 +223,7 @@ namespace Universal.Pages
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            RequirementsWebView.Navigating -= RequirementsWebView_Navigating;
             RequirementsWebView.Navigating += RequirementsWebView_Navigating;
 
             string html = BuildHtml(LoadedData.MobilePasswordInstructions);

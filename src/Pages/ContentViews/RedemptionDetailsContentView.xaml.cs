@@ -110,7 +110,7 @@ public partial class RedemptionDetailsContentView : ContentView
             return;
 
         RedemptionDetailsVM.IsWorking = true;
-        RedemptionUsageResponse response;
+        RedemptionUsageResponse response = null;
         try
         {
             response = await RedemptionDetailsVM.UseInstantRedemption(popup.SelectedQuantity, RedemptionDetailsVM.BaseDeal.Id);
@@ -121,7 +121,6 @@ public partial class RedemptionDetailsContentView : ContentView
         catch (Exception ex)
         {
             StaticUtilities.DebugMessage(ex.Message);
-            response = null;
         }
         finally
         {

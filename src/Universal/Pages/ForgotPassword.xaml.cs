@@ -20,11 +20,14 @@ public partial class ForgotPassword : ContentPage
 
     public async void SendPasswordReset_Tapped(object sender, EventArgs e)
     {
+        if (!cardNumber.IsEnabled)
+            return;
+
         cardNumber.IsEnabled = false;
 
-        cardNumber.IsEnabled = true;
-
         await SendSupportEmail();
+
+        cardNumber.IsEnabled = true;
     }
 
     public void VerifyCustomerCredentials()

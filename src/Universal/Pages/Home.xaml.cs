@@ -190,7 +190,7 @@ public partial class Home : ContentPage
         UpdateHeaders(true);
         await HomeVM.UpdatePointsAndNotifications(true);
 
-        HandlePPlusUIUpdates();
+        await HandlePPlusUIUpdates();
 
         HomeVM.SyncFavoriteDeals();
     }
@@ -200,7 +200,7 @@ public partial class Home : ContentPage
         UpdateHeaders(false);
         await HomeVM.UpdatePointsAndNotifications(false);
 
-        HandlePPlusUIUpdates();
+        await HandlePPlusUIUpdates();
 
         HomeVM.SyncFavoriteDeals();
     }

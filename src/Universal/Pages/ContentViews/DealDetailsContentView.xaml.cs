@@ -56,7 +56,7 @@ public partial class DealDetailsContentView : ContentView
             WeakReferenceMessenger.Default.Send(new RemoveDealFromSavedDealsMessage(DealDetailsVM.BaseDeal.Id,DealDetailsVM.BaseDeal.DealType));
         DealDetailsVM.IsFavorite = !DealDetailsVM.IsFavorite;
     }
-    private void NavigateToLocation_Clicked(object sender, EventArgs e)
+    private async void NavigateToLocation_Clicked(object sender, EventArgs e)
     {
         var button = sender as ImageButton;
         if (button != null)
@@ -66,7 +66,7 @@ public partial class DealDetailsContentView : ContentView
             var mapLocation = new Microsoft.Maui.Devices.Sensors.Location(location.Latitude, location.Longitude);
             try
             {
-                Map.Default.OpenAsync(mapLocation, options);
+                await Map.Default.OpenAsync(mapLocation, options);
             }
             catch (Exception exc)
             {

@@ -56,7 +56,7 @@ public partial class LocationDetailsContentView : ContentView {
         }
     }
 
-    private void NavigateToLocation_Clicked(object sender, EventArgs e)
+    private async void NavigateToLocation_Clicked(object sender, EventArgs e)
     {
         if (sender is ImageButton button)
         {
@@ -69,7 +69,7 @@ public partial class LocationDetailsContentView : ContentView {
             // Will navigate to the point on the map using the default application
             try
             {
-                Microsoft.Maui.ApplicationModel.Map.Default.OpenAsync(mapLocation, options);
+                await Microsoft.Maui.ApplicationModel.Map.Default.OpenAsync(mapLocation, options);
             }
             catch (Exception ex)
             {

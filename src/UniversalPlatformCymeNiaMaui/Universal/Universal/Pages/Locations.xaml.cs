@@ -74,8 +74,8 @@ namespace Universal.Pages
                     Margin = new Thickness(10),
                     MaximumHeightRequest = 100,
                 };
-                corporateLogoIndicator.SetBinding(ActivityIndicator.IsRunningProperty, static (SyrenoAppLocation location) => location.IsLoading);
-                corporateLogoIndicator.SetBinding(VisualElement.IsEnabledProperty, static (SyrenoAppLocation location) => location.IsLoading);
+                corporateLogoIndicator.SetBinding(ActivityIndicator.IsRunningProperty, "IsLoading");
+                corporateLogoIndicator.SetBinding(VisualElement.IsEnabledProperty, "IsLoading");
                 corporateLogoIndicator.SetValue(ActivityIndicator.ColorProperty, GetTemplateResource("PPDark"));
                 grid.Children.Add(corporateLogoIndicator);
 
@@ -228,8 +228,8 @@ namespace Universal.Pages
                     MaximumHeightRequest = 40,
                     MaximumWidthRequest = 40,
                 };
-                brandLogoIndicator.SetBinding(ActivityIndicator.IsRunningProperty, static (SyrenoAppLocation location) => location.IsLoading);
-                brandLogoIndicator.SetBinding(VisualElement.IsVisibleProperty, static (SyrenoAppLocation location) => location.IsLoading);
+                brandLogoIndicator.SetBinding(ActivityIndicator.IsRunningProperty, "IsLoading");
+                brandLogoIndicator.SetBinding(VisualElement.IsVisibleProperty, "IsLoading");
                 brandLogoIndicator.SetValue(ActivityIndicator.ColorProperty, GetTemplateResource("PPDark"));
                 brandLogoGrid.Children.Add(brandLogoIndicator);
 
