@@ -15,8 +15,8 @@ public enum DealType { Unknown, Coupons, Redemptions, PromoDeal, Clubs, ForMeDea
 /// <summary>
 /// One running instance: <see cref="Start"/> listens on 127.0.0.1 (a free port when 0) with the seed loaded afresh,
 /// <see cref="BaseUrl"/> is what UNIVERSAL_API_URL, UNIVERSAL_IMAGE_URL, UNIVERSAL_PASSWORD_URL and UNIVERSAL_IDENTITY_URL
-/// point at, and <see cref="Received(string)"/> gives the bodies each route got. Seed keys that start with '_' are the
-/// server's own and never sent.
+/// point at, and <see cref="Received(string)"/> gives the bodies each route got (<see cref="Hold"/> keeps a route's answers
+/// back, as a slow network would). Seed keys that start with '_' are the server's own and never sent.
 /// </summary>
 public sealed partial class Server : IDisposable
 {
@@ -28,6 +28,7 @@ public sealed partial class Server : IDisposable
 
     readonly object _gate = new();
     readonly Dictionary<string, List<string>> _received = new();
+    readonly Dictionary<string, Task> _held = new();
     readonly JObject _data;
     readonly int _accountId, _programId;
     bool _stopped;
@@ -92,11 +93,22 @@ public sealed partial class Server : IDisposable
         }
     }
 
+    // Holds the answers of the method's route until the action returned is run.
+    public Action Hold(string method)
+    {
+        var released = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        lock (_gate) _held[method] = released.Task;
+        return () => { lock (_gate) _held.Remove(method); released.TrySetResult(); };
+    }
+
     // Maps POST api/{method}: the body is parsed, recorded and handed over under the state's lock; the handler's result is
     // sent as JSON, null as an empty body (the client reads null/default).
     public void Api(string method, Func<JObject, object> handler) => App.MapPost("/api/" + method, async (HttpContext http) =>
     {
         string raw = await new StreamReader(http.Request.Body).ReadToEndAsync();
+        Task held;
+        lock (_gate) held = _held.GetValueOrDefault(method) ?? Task.CompletedTask;
+        await held;
         string answer;
         lock (_gate)
         {
