@@ -218,7 +218,8 @@ public class AccountJobsTests : IDisposable
         Assert.False(Shell.SignedIn);
 
         Fill(page, ("eLastName", "Diaz"));
-        Tap(page, "UPDATE");
+        // The sign-in check after the update does not hold the main thread: what comes after the tap runs before it signs in.
+        Assert.False(TestApp.TapWhileHeld("ValidatePostGresCredentials", Named<Button>(page, "btnSave"), () => Shell.SignedIn));
         SignedInAtHome();
         var update = Last("UpdateCustomer");
         Assert.Equal(("7003", "Diaz"), ((string)update["custId"], (string)update["profile"]["LastName"]));
@@ -335,6 +336,25 @@ public class AccountJobsTests : IDisposable
     {
         var profile = OpenProfile(AlicePhone, AlicePassword);
         int printed = TestApp.Printed.Length, emails = Server.Received("InsertEmail").Count;
+
+        // The server down: the request is not reported as submitted, and the member stays signed in.
+        var api = SharedClient._secureWebApiUrl;
+        var stopped = Server.Start();
+        stopped.Stop();
+        try
+        {
+            SharedClient._secureWebApiUrl = stopped.BaseUrl;
+            Tap(profile, "DELETE LOYALTY ACCOUNT");
+            TapInPopup("YES, DELETE ACCOUNT");
+            TestApp.Until(() => PrintedSince(printed).Contains("[toast] There has been an unexpected error, try again."));
+        }
+        finally
+        {
+            SharedClient._secureWebApiUrl = api;
+        }
+        Assert.DoesNotContain("[toast] Delete Request Submitted.", PrintedSince(printed));
+        Assert.True(Shell.SignedIn);
+
         Tap(profile, "DELETE LOYALTY ACCOUNT");
         TapInPopup("YES, DELETE ACCOUNT");
         TestApp.Until(() => Server.Received("InsertEmail").Count > emails && !Shell.SignedIn && SavedLogins().Count == 0);

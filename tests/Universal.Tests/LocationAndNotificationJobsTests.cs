@@ -75,6 +75,12 @@ public class LocationAndNotificationJobsTests : IDisposable
         Assert.Equal("Downtown", vm.Locations[0].Nickname);
         var map = All<Microsoft.Maui.Controls.Maps.Map>(page).Single();
         TestApp.Eventually(() => map.Pins.Any(p => p.Label == "Downtown"), 15);
+        // Each store pinned has its marker over the map, beside the current-location pin; a tapped pin centres the map on its store.
+        TestApp.Eventually(() => map.Pins.Count > 1 && All<Frame>(page).Count(f => f.WidthRequest == 2) == map.Pins.Count);
+        Shown(() => ImageButton(page, "pin"));
+        double[] tapped = null; // the pin's latitude and longitude, then the map's centre
+        TestApp.OnMainThread(() => { var pin = map.Pins[0]; pin.SendMarkerClick(); tapped = [pin.Location.Latitude, pin.Location.Longitude, map.VisibleRegion.Center.Latitude, map.VisibleRegion.Center.Longitude]; });
+        Assert.Equal(tapped[..2], tapped[2..]);
 
         // The search box's return key: the stores of that city.
         var filter = All<Entry>(page).Single();
@@ -105,6 +111,13 @@ public class LocationAndNotificationJobsTests : IDisposable
         TestApp.OnMainThread(() => map.Pins[0].SendMarkerClick());
         var card = All<Pages.ContentViews.LocationDetailsContentView>(page).Single();
         TestApp.Eventually(() => card.IsVisible && All<Label>(card).Any(l => l.Text == "Sample Rewards #1004 Dublin") && All<Label>(card).Any(l => l.Text == "Mon-Sun 5am-12am"));
+
+        // The current-location pin turns the search to the favourites, of the page's own lists; LIST turns it back.
+        StandIn.Touch.Tap(Shown(() => ImageButton(page, "pin")));
+        TestApp.OnMainThread(() => { filter.Text = "Worthington"; filter.SendCompleted(); });
+        TestApp.Until(() => !vm.LoadLocationsByFilterCommand.IsRunning);
+        Assert.DoesNotContain(TestApp.Server.Received("GetLocations"), r => r.Contains("Worthington"));
+        StandIn.Touch.Tap(All<Button>(page).Single(b => b.Text == "LIST"));
     }
 
     [Fact]

@@ -276,14 +276,16 @@ public class RewardsWalletJobsTests
         var page = await Rewards(shell);
         ChooseTab(page, "COUPONS", d => d is Coupon);
         var view = All<CouponDetailsContentView>(OpenFromRewards(shell, page, 202)).Single();
+        var timer = All<HorizontalStackLayout>(view).Single(h => h.Children.OfType<Label>().Any(l => l.Text == "Timer: "));
         using (var printed = new Printed())
         {
             StandIn.Dialogs.Enqueue(true);
-            StandIn.Touch.Tap(ButtonOf(view, "Use Coupon"));
+            // The main thread is not held while the server records the use: what comes after the tap runs before the timer starts.
+            Assert.False(TestApp.TapWhileHeld("UseCoupon", ButtonOf(view, "Use Coupon"), () => timer.IsVisible));
             Assert.True(printed.Has("[alert] Use Coupon?"));
         }
+        TestApp.Until(() => timer.IsVisible);
         Assert.Contains("\"promotion_id\":202", TestApp.Server.LastReceived("UseCoupon"));
-        Assert.True(All<HorizontalStackLayout>(view).Single(h => h.Children.OfType<Label>().Any(l => l.Text == "Timer: ")).IsVisible);
         Assert.DoesNotContain(All<Button>(view), b => b.Text == "Use Coupon" && b.IsVisible);
         view.CouponDetailsVM.Timer?.Stop();
         await Back(shell);

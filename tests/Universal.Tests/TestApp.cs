@@ -120,6 +120,27 @@ public static class TestApp
 
     public static Task OnMainThread(Func<Task> action) => MainThread.InvokeOnMainThreadAsync(action);
 
+    /// <summary>Taps the view while the server holds the answers of the method's route, and hands back what the work queued
+    /// behind the tap saw when it ran: a tap that waits for that answer on the main thread holds the work back (a timeout).</summary>
+    public static T TapWhileHeld<T>(string method, VisualElement view, Func<T> next)
+    {
+        var seen = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var release = Server.Hold(method);
+        try
+        {
+            StandIn.UiThread.BeginInvoke(() =>
+            {
+                StandIn.UiThread.BeginInvoke(() => seen.SetResult(next()));
+                StandIn.Touch.Tap(view);
+            });
+            return seen.Task.WaitAsync(TimeSpan.FromSeconds(10)).GetAwaiter().GetResult();
+        }
+        finally
+        {
+            release();
+        }
+    }
+
     public static void Until(Func<bool> condition, int seconds = 10)
     {
         var watch = Stopwatch.StartNew();
