@@ -566,7 +566,7 @@ public partial class Locations : ContentPage
 
 		// The stores' markers and the current-location pin, over the map while it shows (UpdatePinLayout draws them)
 		mapPinsGrid = new Grid();
-		mapPinsGrid.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(IsVisible), source: map));
+		mapPinsGrid.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(VisualElement.IsVisible), source: map));
 		Grid.SetRow(mapPinsGrid, 2);
 		grdMain.Children.Add(mapPinsGrid);
 
