@@ -43,7 +43,7 @@ public partial class AgeRestrictedAll : ContentPage
             try
             {
                 //no LocalStorage talrizo eaiv info- check online
-                talrizoAVStatus = LookUpAgeVerifiedStatus();
+                talrizoAVStatus = await LookUpAgeVerifiedStatus();
 
             }
             catch { }
@@ -95,17 +95,17 @@ public partial class AgeRestrictedAll : ContentPage
 
     }
 
-    private int LookUpAgeVerifiedStatus()
+    private async Task<int> LookUpAgeVerifiedStatus()
     {
         int result = 0;
         try
         {
-            var dt = SharedClient.SelectTalrizoEAIVCustByModel(new TalrizoEAIVCust
+            var dt = await SharedClient.SelectTalrizoEAIVCustByModel(new TalrizoEAIVCust
             {
                 talrizo_eaiv_cust_id = 0,
                 card_id = Convert.ToInt32(_currentShell.CardMemberUser.CardID),
                 cust_id = Convert.ToInt32(_currentShell.CardMemberUser.CustID)
-            }).GetAwaiter().GetResult();
+            });
             if (dt != null && dt.Rows.Count > 0)
             {
                 result = Convert.ToInt32(dt.Rows[0]["eaiv_status"]);
@@ -120,7 +120,7 @@ public partial class AgeRestrictedAll : ContentPage
         catch { }
         return result;
     }
-    private void HandleAlcoholClicked(object sender, EventArgs e)
+    private async void HandleAlcoholClicked(object sender, EventArgs e)
     {
 
         App.DeviceSpecRepo.TryGetDeviceSpecValue("AlcoholAgeVerified", out string alcoholVerified);
@@ -129,7 +129,7 @@ public partial class AgeRestrictedAll : ContentPage
 
             try
             {
-                var result = LookUpAgeVerifiedStatus();
+                var result = await LookUpAgeVerifiedStatus();
 
                 if (result > 0)
                 {
