@@ -54,7 +54,7 @@ public partial class AgeRestrictedTalrizo : ContentPage
 		MainThread.BeginInvokeOnMainThread(async () => await Navigation.PushAsync(new TalrizoAgeVerified(vm)));
 	}
 
-	private void HandleBrandClick(object sender, EventArgs e)
+	private async void HandleBrandClick(object sender, EventArgs e)
 	{
 		if (_currentShell.CardMemberUser == null) return;
 
@@ -62,7 +62,7 @@ public partial class AgeRestrictedTalrizo : ContentPage
 		// Default to rdc 1 if none is set
 		if (string.IsNullOrEmpty(rdcId)) rdcId = "1";
 
-		Models.TalrizoOdaRdc talrizoOdaRdc = GetTalrizoOdaRdc(rdcId);
+		Models.TalrizoOdaRdc talrizoOdaRdc = await GetTalrizoOdaRdc(rdcId);
 
 		var loyaltyId = _currentShell.CardMemberUser.CardNumber;
 		var brand = "";
@@ -98,9 +98,18 @@ public partial class AgeRestrictedTalrizo : ContentPage
 		StaticUtilities.RegisterDigitalDataEvent("Clicked Promotion Link", _currentShell, brand);
 	}
 
-	private TalrizoOdaRdc GetTalrizoOdaRdc(string rdcId)
+	private async Task<TalrizoOdaRdc> GetTalrizoOdaRdc(string rdcId)
 	{
-		return SharedClient.SelectTalrizoRdcById(rdcId).GetAwaiter().GetResult();
+		try
+		{
+			return await SharedClient.SelectTalrizoRdcById(rdcId);
+		}
+		catch (Exception ex)
+		{
+			// No keys, so no link is opened
+			StaticUtilities.DebugMessage(ex.Message);
+			return new TalrizoOdaRdc();
+		}
 	}
 
 	private void HandleCancel(object sender, EventArgs e)
