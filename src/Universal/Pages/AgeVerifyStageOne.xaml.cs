@@ -57,7 +57,7 @@ public partial class AgeVerifyStageOne : ContentPage
 		{
 			if (CYROTORStatus == "0")
 			{
-				(verified, errorType) = DoCYROTORVerify(year, month, day).GetAwaiter().GetResult();
+				(verified, errorType) = await DoCYROTORVerify(year, month, day);
 				if (!verified)
 				{
 					if (errorType == "Verification")
@@ -74,7 +74,7 @@ public partial class AgeVerifyStageOne : ContentPage
 			{
 				if (TalrizoStatus == 0)
 				{
-					(verified, errorType) = DoTalrizoVerify(year, month, day).GetAwaiter().GetResult();
+					(verified, errorType) = await DoTalrizoVerify(year, month, day);
 					if (verified)
 					{
 						MainThread.BeginInvokeOnMainThread(() =>
@@ -541,6 +541,7 @@ public partial class AgeVerifyStageOne : ContentPage
 	{
 		MainThread.BeginInvokeOnMainThread(() =>
 		{
+			btnSubmit.IsEnabled = true;
 			lblVerifyError.Text = "Unable to verify with information provided.";
 			lblVerifyError.IsVisible = true;
 		});
@@ -550,6 +551,7 @@ public partial class AgeVerifyStageOne : ContentPage
 	{
 		MainThread.BeginInvokeOnMainThread(() =>
 		{
+			btnSubmit.IsEnabled = true;
 			lblVerifyError.Text = "Unexpected error occurred.\nPlease try again later.";
 			lblVerifyError.IsVisible = true;
 		});
@@ -877,7 +879,7 @@ public partial class AgeVerifyStageOne : ContentPage
 		catch (Exception ex)
 		{
 			StaticUtilities.DebugMessage(ex);
-			errorType = "Verification";
+			errorType = "Submission";
 		}
 
 		return (verified, errorType);
