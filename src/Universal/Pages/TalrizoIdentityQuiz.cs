@@ -84,7 +84,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
                 lblSkip.IsVisible = true;
             }
             else if (!string.IsNullOrEmpty(RequestID) && !string.IsNullOrEmpty(QuestionSetID) && 
-                     Questions[0] != null && Questions[1] != null && !string.IsNullOrEmpty(Questions[0].Id) && !string.IsNullOrEmpty(Questions[1].Id))
+                     Questions[0] != null && !string.IsNullOrEmpty(Questions[0].Id))
             {
                 string leftMarginSpaces = "";
                 if (DeviceInfo.Platform == DevicePlatform.iOS)
@@ -105,14 +105,17 @@ public partial class TalrizoIdentityQuiz : ContentPage
                 lQ1Answer4.Text = leftMarginSpaces + Questions[0].answers[3];
                 lQ1Answer5.Text = leftMarginSpaces + Questions[0].answers[4];
 
-                Question2Prompt.Text = Questions[1].Prompt;
-                Question2Prompt.IsVisible = true;
-                vsQ2.IsVisible = true;
-                lQ2Answer1.Text = leftMarginSpaces + Questions[1].answers[0];
-                lQ2Answer2.Text = leftMarginSpaces + Questions[1].answers[1];
-                lQ2Answer3.Text = leftMarginSpaces + Questions[1].answers[2];
-                lQ2Answer4.Text = leftMarginSpaces + Questions[1].answers[3];
-                lQ2Answer5.Text = leftMarginSpaces + Questions[1].answers[4];
+                if (Questions[1] != null && !string.IsNullOrEmpty(Questions[1].Id))
+                {
+                    Question2Prompt.Text = Questions[1].Prompt;
+                    Question2Prompt.IsVisible = true;
+                    vsQ2.IsVisible = true;
+                    lQ2Answer1.Text = leftMarginSpaces + Questions[1].answers[0];
+                    lQ2Answer2.Text = leftMarginSpaces + Questions[1].answers[1];
+                    lQ2Answer3.Text = leftMarginSpaces + Questions[1].answers[2];
+                    lQ2Answer4.Text = leftMarginSpaces + Questions[1].answers[3];
+                    lQ2Answer5.Text = leftMarginSpaces + Questions[1].answers[4];
+                }
 
                 if (Questions[2] != null && !string.IsNullOrEmpty(Questions[2].Id))
                 {
@@ -567,6 +570,11 @@ public partial class TalrizoIdentityQuiz : ContentPage
             var taskSubmitQuizAnswersTask = SubmitQuizAnswersTask();
             taskSubmitQuizAnswersTask.ContinueWith((t) =>
             {
+                if (t.IsFaulted)
+                {
+                    // Not verified: the answers or the status did not go through
+                    QuizSubmitResults = "";
+                }
                 taskSubmitQuizAnswersTask.Dispose();
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
