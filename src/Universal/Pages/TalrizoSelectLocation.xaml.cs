@@ -64,7 +64,8 @@ public partial class TalrizoSelectLocation : ContentPage
                 loc = LoadedData.userLocation;
             }
 
-            DataLoader.LoadLocationsTalrizo(loc.Latitude.ToString(), loc.Longitude.ToString(), 1).GetAwaiter().GetResult();
+            await DataLoader.LoadLocationsTalrizo(loc.Latitude.ToString(), loc.Longitude.ToString(), 1);
+            HandleRefreshLoadedLocations(this, null);
         }
     }
 
@@ -76,7 +77,7 @@ public partial class TalrizoSelectLocation : ContentPage
 
     int page = 1;
     string activeFilter = "";
-    public void LoadFilterLocations(object sender, EventArgs e)
+    public async void LoadFilterLocations(object sender, EventArgs e)
     {
         string filter = "";
         page = 1;
@@ -111,7 +112,7 @@ public partial class TalrizoSelectLocation : ContentPage
             try
             {
 
-                LoadMoreLocations();
+                await LoadMoreLocations();
             }
             catch (Exception ex)
             {
@@ -213,7 +214,7 @@ public partial class TalrizoSelectLocation : ContentPage
         }
     }
 
-    public void HandleStoreSelected(object sender, EventArgs e, bool verified = false)
+    public async void HandleStoreSelected(object sender, EventArgs e, bool verified = false)
     {
         int SelectedStoreID = ChosenLocation.StoreId;
         string SelectedStoreName = ChosenLocation.Name;
@@ -222,7 +223,7 @@ public partial class TalrizoSelectLocation : ContentPage
         App.DeviceSpecRepo.UpSertDeviceSpec("TalrizoSelectedStoreID", SelectedStoreID.ToString());
         App.DeviceSpecRepo.UpSertDeviceSpec("TalrizoSelectedStoreName", SelectedStoreName);
         App.DeviceSpecRepo.UpSertDeviceSpec("TalrizoSelectedAccountID", ChosenLocation.AccountId.ToString());
-        App.DeviceSpecRepo.UpSertDeviceSpec("TalrizoSelectedRDC", ChosenLocation.RdcId.ToString());
+        App.DeviceSpecRepo.UpSertDeviceSpec("TalrizoSelectedRDC", SelectedRDC);
 
         string DeviceId;
         App.DeviceSpecRepo.TryGetDeviceSpecValue("device_id", out DeviceId);
@@ -263,7 +264,7 @@ public partial class TalrizoSelectLocation : ContentPage
         {
             int accountID = ChosenLocation.AccountId;
 
-            DataTable AccountsFromDB = SharedClient.SelectAccountIDByAccountID(accountID.ToString()).GetAwaiter().GetResult();
+            DataTable AccountsFromDB = await SharedClient.SelectAccountIDByAccountID(accountID.ToString());
 
             if (AccountsFromDB != null && AccountsFromDB.Rows.Count > 0)
             {
@@ -275,7 +276,7 @@ public partial class TalrizoSelectLocation : ContentPage
                 EAIVCust.account_id = ChosenLocation.AccountId;
                 EAIVCust.dob = EAIVCust.dob.StandardizeYYYYMMDD();
 
-                SharedClient.UpdateTalrizoEAIVCustByModel(EAIVCust).ConfigureAwait(false).GetAwaiter().GetResult();
+                await SharedClient.UpdateTalrizoEAIVCustByModel(EAIVCust);
 
                 if (DeviceInfo.Platform == DevicePlatform.iOS)
                 {
@@ -401,6 +402,8 @@ public partial class TalrizoSelectLocation : ContentPage
             }
 
             int count = LocationsVM.Locations.Count - numZeroOrNaN;
+            if (count == 0)
+                return new Location(0, 0);
 
             return new Location(avgLat / count, avgLong / count);
         }
@@ -446,12 +449,12 @@ public partial class TalrizoSelectLocation : ContentPage
 
 
 
-    public void LoadMoreLocations(object sender, EventArgs e)
+    public async void LoadMoreLocations(object sender, EventArgs e)
     {
-        LoadMoreLocations();
+        await LoadMoreLocations();
     }
 
-    private async void LoadMoreLocations()
+    private async Task LoadMoreLocations()
     {
         if (LoadedData.userLocation != null)
         {
