@@ -43,7 +43,7 @@ public partial class CYROTORSelectLocation : ContentPage
 		WeakReferenceMessenger.Default.Register<RefreshLoadedLocations>(this, HandleRefreshLoadedLocations);
 	}
 
-	private void LoadData() {
+	private async Task LoadData() {
         if (LoadedData.locationsCYROTOR == null)
         {
             Location location = new Location();
@@ -56,7 +56,8 @@ public partial class CYROTORSelectLocation : ContentPage
             else {
                 location = LoadedData.userLocation;
             }
-            DataLoader.LoadLocationsCYROTOR(location.Latitude.ToString(), location.Longitude.ToString(), 1).GetAwaiter().GetResult();
+            await DataLoader.LoadLocationsCYROTOR(location.Latitude.ToString(), location.Longitude.ToString(), 1);
+            HandleRefreshLoadedLocations(this, null);
         }
     }
 
@@ -65,7 +66,7 @@ public partial class CYROTORSelectLocation : ContentPage
 		entryField_Locations.Text = "";
 	}
 
-    public void LoadFilterLocations(object sender, EventArgs e)
+    public async void LoadFilterLocations(object sender, EventArgs e)
     {
         String filter = "";
         page = 1;
@@ -100,7 +101,7 @@ public partial class CYROTORSelectLocation : ContentPage
             }
             try
             {
-                LoadMoreLocations();
+                await LoadMoreLocations();
             }
             catch (Exception exception)
             {
@@ -200,7 +201,7 @@ public partial class CYROTORSelectLocation : ContentPage
         }
     }
 
-    public void HandleStoreSelected(object sender, EventArgs e, Boolean verified = false)
+    public async void HandleStoreSelected(object sender, EventArgs e, Boolean verified = false)
     {
         int storeId = ChosenLocation.StoreId;
         String storeName = ChosenLocation.Name;
@@ -212,7 +213,7 @@ public partial class CYROTORSelectLocation : ContentPage
         if (Initial)
         {
             int accountId = ChosenLocation.AccountId;
-            DataTable? dtAccount = SharedClient.SelectAccountIDByAccountID(accountId.ToString()).GetAwaiter().GetResult();
+            DataTable? dtAccount = await SharedClient.SelectAccountIDByAccountID(accountId.ToString());
             if (dtAccount != null && dtAccount.Rows.Count > 0)
             {
                 String rbdsCode = dtAccount.Rows[0]["cyrotor_rbds_code"].ToString();
@@ -224,7 +225,7 @@ public partial class CYROTORSelectLocation : ContentPage
                 custModel.first_name = cardMemberUser.FirstName;
                 custModel.last_name = cardMemberUser.LastName;
 
-                DataTable dtCustomer = SharedClient.SelectCyrotorAgeVerificationCustByModel(custModel).ConfigureAwait(false).GetAwaiter().GetResult();
+                DataTable dtCustomer = await SharedClient.SelectCyrotorAgeVerificationCustByModel(custModel);
                 if (dtCustomer != null && dtCustomer.Rows.Count > 0)
                 {
                     String ageCustId = dtCustomer.Rows[0]["cyrotor_age_verification_cust_id"].ToString();
@@ -247,7 +248,7 @@ public partial class CYROTORSelectLocation : ContentPage
                     custModel.account_id = accountId;
                     custModel.insert_user = "MobileApp";
                     custModel.last_modified_user = "MobileApp";
-                    SharedClient.UpdateCyrotorAgeVerificationCustByModel(custModel).GetAwaiter().GetResult();
+                    await SharedClient.UpdateCyrotorAgeVerificationCustByModel(custModel);
                     
                     if (DeviceInfo.Platform == DevicePlatform.iOS) {
 						_currentShell.ClearNavigationStack();
@@ -382,6 +383,10 @@ public partial class CYROTORSelectLocation : ContentPage
                 }
             }
             int divider = LocationsVM.Locations.Count - count;
+            if (divider == 0)
+            {
+                return new Location(0, 0);
+            }
             return new Location(latitudeTotal / divider, longitudeTotal / divider);
         } catch (Exception e) {
             StaticUtilities.DebugMessage(e.Message);
@@ -423,12 +428,12 @@ public partial class CYROTORSelectLocation : ContentPage
         }
     }
 
-    public void LoadMoreLocations(object sender, EventArgs e)
+    public async void LoadMoreLocations(object sender, EventArgs e)
     {
-        LoadMoreLocations();
+        await LoadMoreLocations();
     }
 
-    private async void LoadMoreLocations()
+    private async Task LoadMoreLocations()
     {
 		if (LoadedData.userLocation != null)
 		{
