@@ -1,8 +1,10 @@
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
+using Newtonsoft.Json.Linq;
 using Universal.Models;
 using Universal.Pages;
+using Universal.StandInServer;
 using Universal.Utilities;
 using Universal.ViewModels;
 using Universal.WebClients;
@@ -114,6 +116,18 @@ public class AgeRestrictedJobsTests : IDisposable
         Assert.NotNull(TestApp.Server.LastReceived("GetAgeRestrictedDeals"));
     }
 
+    [Fact]
+    public async Task AlcoholButtonLeavesTheMainThreadFreeWhileTheServerLooksUpTheMembersStatus()
+    {
+        await SignIn(BenCard, "Maple#7788");
+        var hub = await OpenHub();
+        using var server = new TestApp.SlowServer();
+        Assert.True(TestApp.Tapped(TestApp.Find<Button>(hub, b => b.Text == "Additional Deals" && b.CommandParameter == null)));
+        TestApp.Until(() => server.Asked.Contains("SelectTalrizoEAIVCustByModel"));
+        server.Answer();
+        TestApp.Until(() => _printed.Starts("[popup] UniPopup: AGE VERIFY")); // not verified: asked for the date of birth
+    }
+
     // The tobacco "Additional Deals" button; unverified, it opens the identity form filled from the profile.
     async Task<AgeVerifyStageOne> OpenIdentityForm()
     {
@@ -148,12 +162,27 @@ public class AgeRestrictedJobsTests : IDisposable
         Submit(form, "09/29/1992", "2607");
         TestApp.Until(() => Error(form, "Unable to verify with information provided.") != null);
         Assert.Same(form, TestApp.Top);
+        Assert.True(ButtonOf(form, "SUBMIT").IsEnabled); // to try again
         Assert.Equal("0", StaticUtilities.GetCYROTOREaivStatus(_shell));
 
         Submit(form, "09/30/1992", "2607");
         TestApp.Shows<TalrizoCertify>();
         Assert.Equal(1, TestApp.Server.LastReceived<TalrizoEAIVCust>("UpdateTalrizoEAIVCustByModel").eaiv_status);
         Assert.Equal((5002, 1), TestApp.Server.LastReceived<CyrotorAgeVerificationCust>("UpdateCyrotorAgeVerificationCustByModel") is var c ? (c.card_id, c.age_verification_status) : default);
+    }
+
+    [Fact]
+    public async Task IdentityFormLeavesTheMainThreadFreeWhileTheServiceChecks()
+    {
+        await SignIn(BenCard, "Maple#7788");
+        var form = await OpenIdentityForm();
+        TestApp.Find<Entry>(form, e => e.Placeholder == "Birth Date").Text = "09/30/1992";
+        TestApp.Find<Entry>(form, e => e.Placeholder == "****").Text = "2607";
+        using var service = new TestApp.SlowServer(identity: true);
+        Assert.True(TestApp.Tapped(ButtonOf(form, "SUBMIT")));
+        TestApp.Until(() => service.Asked.Contains("InstantVerifyCYROTORProduction"));
+        service.Answer();
+        TestApp.Shows<TalrizoCertify>();
     }
 
     // Ben through the identity form, as above.
@@ -231,6 +260,60 @@ public class AgeRestrictedJobsTests : IDisposable
         var list = (CollectionView)TestApp.Find<RefreshView>(offers, _ => true).Content;
         TestApp.Eventually(() => vm.CurrentItems?.Count > 0 && list.ItemsSource == vm.CurrentItems
             && ((IVisualTreeElement)list).GetVisualChildren().Select(row => ((View)row).BindingContext).SequenceEqual(vm.CurrentItems));
+    }
+
+    // Ben through the identity form and certify (cigarettes, consent) to the quiz, its first question shown.
+    async Task<TalrizoIdentityQuiz> OpenQuiz()
+    {
+        var certify = await PassIdentityForm();
+        var boxes = ((IVisualTreeElement)certify).GetVisualTreeDescendants().OfType<CheckBox>().ToList();
+        (boxes[1].IsChecked, boxes.Last().IsChecked) = (true, true);
+        ButtonOf(certify, "SUBMIT").SendClicked();
+        var quiz = TestApp.Shows<TalrizoIdentityQuiz>();
+        TestApp.Until(() => ((IVisualTreeElement)quiz).GetVisualTreeDescendants().OfType<Label>().Any(l => l.Text == "Marisol Ortiz"));
+        return quiz;
+    }
+
+    [Fact]
+    public async Task QuizOfOneQuestionIsShownAndVerifies()
+    {
+        // The identity service with the seed's people, Ben asked one question only.
+        var seed = JObject.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(Server).Assembly.Location), "seed.json")));
+        var questions = (JArray)seed["identity"].Single(p => (string)p["first_name"] == "Ben")["quiz"]["Questions"];
+        while (questions.Count > 1)
+            questions.RemoveAt(1);
+        var seedPath = Path.Combine(TestApp.DeviceFolder, "one-question-seed.json");
+        File.WriteAllText(seedPath, seed.ToString());
+        using var service = Server.Start(0, seedPath);
+        var identity = SharedLexisNexisClient._identityUrl;
+        SharedLexisNexisClient._identityUrl = service.BaseUrl;
+        try
+        {
+            var quiz = await OpenQuiz();
+            Choose(quiz, "Marisol Ortiz");
+            ButtonOf(quiz, "SUBMIT").SendClicked();
+            TestApp.Shows<TobaccoOffers>();
+        }
+        finally
+        {
+            SharedLexisNexisClient._identityUrl = identity;
+        }
+    }
+
+    [Fact]
+    public async Task QuizShowsTheErrorWhenTheVerifiedStatusIsNotSaved()
+    {
+        var quiz = await OpenQuiz();
+        foreach (var choice in new[] { "Marisol Ortiz", "Olentangy Foods", "Dayton" })
+            Choose(quiz, choice);
+        using (var server = new TestApp.SlowServer())
+        {
+            ButtonOf(quiz, "SUBMIT").SendClicked();
+            TestApp.Until(() => server.Asked.Contains("UpdateTalrizoEAIVCustByModel"));
+        } // the connection drops: the status is not saved
+        TestApp.Until(() => Error(quiz, "Unexpected error occurred.") != null);
+        Assert.Same(quiz, TestApp.Top);
+        Assert.False(App.DeviceSpecRepo.TryGetDeviceSpecValue("UserEAIVStatus", out var status) && status == "3");
     }
 
     [Fact]

@@ -1,10 +1,13 @@
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Universal.Events;
 using Universal.ViewModels;
+using Universal.WebClients;
 using Universal.StandInHost;
 using Universal.StandInServer;
 using Xunit;
@@ -119,6 +122,95 @@ public static class TestApp
     public static void OnMainThread(Action action) => StandIn.UiThread.Invoke(action);
 
     public static Task OnMainThread(Func<Task> action) => MainThread.InvokeOnMainThreadAsync(action);
+
+    /// <summary>A tap from outside the main thread; false when the main thread did not run it within ten seconds (it was held).</summary>
+    public static bool Tapped(VisualElement view) => Task.Run(() => StandIn.Touch.Tap(view)).Wait(10_000);
+
+    /// <summary>The back end (with identity, the identity service) slow to answer: the app's calls wait at a relay, which
+    /// hands on the calls of a route, or all from then on, at Answer. Disposed, it points the app back at the server; calls
+    /// still waiting then fail, as on a dropped connection. Asked lists the routes called, in order.</summary>
+    public sealed class SlowServer : IDisposable
+    {
+        readonly TcpListener _listener = new(IPAddress.Loopback, 0);
+        readonly List<string> _asked = new();
+        readonly List<(string Route, TaskCompletionSource<bool> Answered)> _waiting = new();
+        readonly bool _identity;
+        readonly string _url;
+        bool? _all;
+
+        public SlowServer(bool identity = false)
+        {
+            _identity = identity;
+            _url = identity ? SharedLexisNexisClient._identityUrl : SharedClient._secureWebApiUrl;
+            _listener.Start();
+            PointAt($"http://127.0.0.1:{((IPEndPoint)_listener.LocalEndpoint).Port}/");
+            _ = Relay();
+        }
+
+        public string[] Asked { get { lock (_waiting) return _asked.ToArray(); } }
+
+        public void Answer(string route = null) => Release(route, true);
+
+        void Release(string route, bool answered)
+        {
+            lock (_waiting)
+            {
+                if (route == null)
+                    _all ??= answered;
+                foreach (var call in _waiting.Where(w => route == null || w.Route == route).ToList())
+                {
+                    call.Answered.TrySetResult(answered);
+                    _waiting.Remove(call);
+                }
+            }
+        }
+
+        void PointAt(string url)
+        {
+            if (_identity) SharedLexisNexisClient._identityUrl = url;
+            else SharedClient._secureWebApiUrl = url;
+        }
+
+        async Task Relay()
+        {
+            while (true)
+            {
+                TcpClient caller;
+                try { caller = await _listener.AcceptTcpClientAsync(); }
+                catch (Exception) { return; } // stopped
+                _ = Task.Run(async () =>
+                {
+                    using (caller)
+                    {
+                        // "POST /api/{route} HTTP/1.1" comes first
+                        var start = new byte[8192];
+                        int read = await caller.GetStream().ReadAsync(start);
+                        string route = System.Text.Encoding.ASCII.GetString(start, 0, read).Split(' ')[1].Split('/').Last();
+                        var answered = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                        lock (_waiting)
+                        {
+                            _asked.Add(route);
+                            if (_all is { } all) answered.SetResult(all);
+                            else _waiting.Add((route, answered));
+                        }
+                        if (!await answered.Task)
+                            return;
+                        using var server = new TcpClient();
+                        await server.ConnectAsync(IPAddress.Loopback, Server.Port);
+                        await server.GetStream().WriteAsync(start.AsMemory(0, read));
+                        await Task.WhenAny(caller.GetStream().CopyToAsync(server.GetStream()), server.GetStream().CopyToAsync(caller.GetStream()));
+                    }
+                });
+            }
+        }
+
+        public void Dispose()
+        {
+            PointAt(_url);
+            _listener.Stop();
+            Release(null, false);
+        }
+    }
 
     public static void Until(Func<bool> condition, int seconds = 10)
     {

@@ -1,9 +1,11 @@
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Maps;
 using Mopups.Services;
 using Newtonsoft.Json;
 using Universal.Models;
 using Universal.Pages;
+using Universal.Utilities;
 using Universal.ViewModels;
 using Xunit;
 
@@ -12,7 +14,8 @@ namespace Universal.Tests;
 /// <summary>
 /// Tobacco brand offers (issue 12): the manufacturer digital coupons from the age-restricted hub (J35) and the P+
 /// personalised offer on Home (J38). Each test starts signed out or as Ben, who is not age verified; Alice is verified in
-/// the seed. The brand pages and store choosers of J36/J37 have no caller in the program (README).
+/// the seed. The brand pages and store choosers of J36/J37 have no caller in the program (README): their tests open them
+/// as their callers would.
 /// </summary>
 public class TobaccoBrandJobsTests : IDisposable
 {
@@ -97,6 +100,118 @@ public class TobaccoBrandJobsTests : IDisposable
         StandIn.Touch.Tap(TestApp.Find<Button>(await OpenHub(), b => b.Text == "Additional Deals" && b.CommandParameter == null)); // alcohol
         TestApp.Until(() => TestApp.Printed.Skip(printed).Any(l => l.StartsWith("[popup] UniPopup: AGE VERIFY")));
         Assert.IsType<AgeRestrictedAll>(TestApp.Top);
+    }
+
+    // The store chooser's confirmation of this pin's store ("SELECT STORE").
+    static Button ConfirmStore(Pin pin)
+    {
+        int before = MopupService.Instance.PopupStack.Count;
+        TestApp.OnMainThread(() => pin.SendInfoWindowClick());
+        TestApp.Until(() => MopupService.Instance.PopupStack.Count > before);
+        return TestApp.Find<Button>(MopupService.Instance.PopupStack.Last(), b => b.Text == "CONFIRM");
+    }
+
+    [Fact]
+    public async Task TalrizoStoreChooserListsTheStoresAndKeepsTheChosenOneWithoutHoldingTheMainThread()
+    {
+        TestApp.SignIn(AliceCard, "Sunrise#2024");
+        await StaticUtilities.UpdateLocalTalrizoEaivStatus(_shell.CardMemberUser, 3); // her status on the phone, as the hub keeps it
+        await OpenHome();
+        LoadedData.locationsTalrizo = null;
+        var vm = new LocationsTalrizoVM();
+        TalrizoSelectLocation chooser = null;
+        using (var server = new TestApp.SlowServer())
+        {
+            // Made and opened (its VM loaded) while its first stores are on their way; listed once they come.
+            Assert.True(Task.Run(() => TestApp.OnMainThread(() => chooser = new TalrizoSelectLocation(vm, new AgeVerifyVM(), true))).Wait(10_000));
+            bool loaded = false;
+            vm.PropertyChanged += (_, e) => loaded |= e.PropertyName == nameof(vm.IsWorking) && !vm.IsWorking;
+            var opened = TestApp.OnMainThread(() => _shell.Navigation.PushAsync(chooser));
+            TestApp.Until(() => server.Asked.Contains("PingApi"));
+            server.Answer("PingApi");
+            await opened;
+            TestApp.Until(() => loaded);
+            server.Answer();
+            TestApp.Until(() => vm.Locations.Count == 3 && TestApp.Find<Map>(chooser, _ => true).Pins.Count == 3);
+        }
+        var map = TestApp.Find<Map>(chooser, _ => true);
+
+        // A search whose stores do not come: the stores loaded are listed again.
+        TestApp.OnMainThread(() => TestApp.Find<Entry>(chooser, e => e.Placeholder == "City, State, or Zip").Text = "Dublin");
+        using (var server = new TestApp.SlowServer())
+        {
+            StandIn.Touch.Tap(TestApp.Find<ImageButton>(chooser, b => (string)b.CommandParameter == "Dublin"));
+            TestApp.Until(() => server.Asked.Contains("GetLocationsTalrizo"));
+        }
+        TestApp.Eventually(() => vm.Locations.Count == 3 && map.Pins.Count == 3);
+
+        // A store without an RDC id, confirmed while the server is slow: kept, and her status saved for its account.
+        var store = vm.Locations.First(l => l.StoreId == 1001);
+        store.RdcId = null;
+        using (var server = new TestApp.SlowServer())
+        {
+            Assert.True(TestApp.Tapped(ConfirmStore(map.Pins.Single(p => p.Label == store.Name))));
+            TestApp.Until(() => server.Asked.Contains("SelectAccountIDByAccountID"));
+            server.Answer();
+            TestApp.Shows<AgeRestrictedTalrizo>();
+        }
+        Assert.True(App.DeviceSpecRepo.TryGetDeviceSpecValue("TalrizoSelectedStoreID", out var storeId) && storeId == "1001");
+        var saved = TestApp.Server.LastReceived<TalrizoEAIVCust>("UpdateTalrizoEAIVCustByModel");
+        Assert.Equal((5001, 3, 1431), (saved.card_id, saved.eaiv_status, saved.account_id));
+    }
+
+    [Fact]
+    public async Task TalrizoBrandPageOpensTheBrandsOfferWithoutHoldingTheMainThread()
+    {
+        TestApp.SignIn(AliceCard, "Sunrise#2024");
+        await OpenHome();
+        await TestApp.OnMainThread(() => _shell.Navigation.PushAsync(new AgeRestrictedTalrizo(new AgeVerifyVM())));
+        var marlboro = TestApp.Find<ImageButton>(TestApp.Shows<AgeRestrictedTalrizo>(), b => b.AutomationId == "marlboro");
+        int events = EventCount, printed = TestApp.Printed.Length;
+        using (var server = new TestApp.SlowServer())
+        {
+            Assert.True(TestApp.Tapped(marlboro));
+            TestApp.Until(() => server.Asked.Contains("SelectTalrizoRdcById"));
+        } // the keys do not come: no link, the tap counted
+        TestApp.Until(() => DigitalEvents(events).Any(e => e.Event == "Clicked Promotion Link"));
+        Assert.DoesNotContain(TestApp.Printed.Skip(printed), l => l.StartsWith("[launcher]"));
+
+        StandIn.Touch.Tap(marlboro);
+        TestApp.Until(() => TestApp.Printed.Skip(printed).Any(l => l.StartsWith("[launcher] https://oda.talrizo.example/") && l.Contains("&brand=marlboro&")));
+    }
+
+    [Fact]
+    public async Task CyrotorStoreChooserListsTheStoresAndSavesTheChosenOneWithoutHoldingTheMainThread()
+    {
+        TestApp.SignIn(AliceCard, "Sunrise#2024");
+        await OpenHome();
+        LoadedData.locationsCYROTOR = null;
+        var vm = new LocationsRJRVM();
+        CYROTORSelectLocation chooser = null;
+        using (var server = new TestApp.SlowServer())
+        {
+            Assert.True(Task.Run(() => TestApp.OnMainThread(() => chooser = new CYROTORSelectLocation(vm, new AgeVerifyVM(), true))).Wait(10_000));
+            bool loaded = false;
+            vm.PropertyChanged += (_, e) => loaded |= e.PropertyName == nameof(vm.IsWorking) && !vm.IsWorking;
+            var opened = TestApp.OnMainThread(() => _shell.Navigation.PushAsync(chooser));
+            TestApp.Until(() => server.Asked.Contains("PingApi"));
+            server.Answer("PingApi");
+            await opened;
+            TestApp.Until(() => loaded);
+            server.Answer();
+            TestApp.Until(() => vm.Locations.Count == 3 && TestApp.Find<Map>(chooser, _ => true).Pins.Count == 3);
+        }
+
+        var store = vm.Locations.First(l => l.StoreId == 1001);
+        using (var server = new TestApp.SlowServer())
+        {
+            Assert.True(TestApp.Tapped(ConfirmStore(TestApp.Find<Map>(chooser, _ => true).Pins.Single(p => p.Label == store.Name))));
+            TestApp.Until(() => server.Asked.Contains("SelectAccountIDByAccountID"));
+            server.Answer();
+            TestApp.Shows<CYROTOROffers>();
+        }
+        var saved = TestApp.Server.LastReceived<CyrotorAgeVerificationCust>("UpdateCyrotorAgeVerificationCustByModel");
+        Assert.Equal((5001, 1, "RB1431", 1431), (saved.card_id, saved.age_verification_status, saved.rbds_code, saved.account_id));
     }
 
     [Fact]
