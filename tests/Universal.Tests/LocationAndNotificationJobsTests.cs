@@ -267,6 +267,36 @@ public class LocationAndNotificationJobsTests : IDisposable
     }
 
     [Fact]
+    public void NotificationTapThatStartsTheActivityOpensTheNotificationListWithTheTokenStored()
+    {
+        TestApp.SignIn(Alice, AlicePassword);
+        App.DeviceSpecRepo.UpSertDeviceSpec("fcm_token", "stand-in-fcm-token");
+        Assert.True(TestApp.StartActivity(new Android.Content.Intent().PutExtra("FromNotification", true), () => TestApp.Shows<Notifications>()));
+    }
+
+    [Fact]
+    public void TokenFirebaseGivesIsStoredAndSentWithTheDeviceId()
+    {
+        _ = TestApp.Shell;
+        App.DeviceSpecRepo.TryGetDeviceSpecValue("device_id", out var deviceId);
+        var api = Universal.WebClients.SharedClient._secureWebApiUrl;
+        using var other = StandInServer.Server.Start(); // knows no device: it adds no install message for this one
+        try
+        {
+            Universal.WebClients.SharedClient._secureWebApiUrl = other.BaseUrl;
+            TestApp.OnMainThread(() => TestApp.Started.Activity.OnSuccess(new Java.Lang.String("a-new-fcm-token")));
+            TestApp.Until(() => other.LastReceived("UpdateDeviceInfo") != null);
+        }
+        finally
+        {
+            Universal.WebClients.SharedClient._secureWebApiUrl = api;
+        }
+        var sent = Newtonsoft.Json.Linq.JObject.Parse(other.LastReceived("UpdateDeviceInfo"));
+        Assert.Equal(("a-new-fcm-token", deviceId), ((string)sent["token"], (string)sent["deviceId"]));
+        Assert.Equal("a-new-fcm-token", App.DeviceSpecRepo.ReadDeviceSpecByKeyName("fcm_token").KeyValue);
+    }
+
+    [Fact]
     public void NotificationSettingsOpenTheAppsSettings()
     {
         var shell = TestApp.SignIn(Alice, AlicePassword);

@@ -24,6 +24,26 @@ public class StartTests
     }
 
     [Fact]
+    public void FirstLaunchRegistersTheDeviceWhileTheMainThreadGoesOn()
+    {
+        _ = TestApp.Shell;
+        App.DeviceSpecRepo.TryGetDeviceSpecValue("device_id", out var deviceId);
+        var api = Universal.WebClients.SharedClient._secureWebApiUrl;
+        try
+        {
+            using var network = new TestApp.HeldNetwork();
+            Universal.WebClients.SharedClient._secureWebApiUrl = network.BaseUrl;
+            App.DeviceSpecRepo.UpSertDeviceSpec("device_id", ""); // none stored yet
+            Assert.True(TestApp.StartActivity(new Android.Content.Intent()));
+        }
+        finally
+        {
+            Universal.WebClients.SharedClient._secureWebApiUrl = api;
+            App.DeviceSpecRepo.UpSertDeviceSpec("device_id", deviceId);
+        }
+    }
+
+    [Fact]
     public async Task SavedLoginSignsInByItself()
     {
         using var server = Server.Start();

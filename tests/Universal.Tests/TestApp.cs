@@ -1,4 +1,6 @@
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
@@ -134,6 +136,93 @@ public static class TestApp
     /// <summary>Until the condition holds; a condition that reads a list the app is changing on its own thread reads it again.</summary>
     public static void Eventually(Func<bool> condition, int seconds = 10) =>
         Until(() => { try { return condition(); } catch (InvalidOperationException) { return false; } }, seconds);
+
+    /// <summary>Android starts MainActivity anew with the intent (a tap on a notification, a launch after the user left the
+    /// app): its OnCreate runs on the main thread and opens a window of its own, closed once <paramref name="whileOpen"/> is
+    /// done. False when OnCreate has not returned within 5 s.</summary>
+    public static bool StartActivity(Android.Content.Intent intent, Action whileOpen = null)
+    {
+        int windows = Application.Current.Windows.Count;
+        try
+        {
+            if (!StandIn.UiThread.InvokeAsync(() => new MainActivity { Intent = intent }.PerformCreate(null)).Wait(5000))
+                return false;
+            whileOpen?.Invoke();
+            return true;
+        }
+        finally
+        {
+            OnMainThread(() =>
+            {
+                while (Application.Current.Windows.Count > windows)
+                    Application.Current.CloseWindow(Application.Current.Windows[^1]);
+            });
+        }
+    }
+
+    /// <summary>A slow way to the back end: the requests sent to <see cref="BaseUrl"/> wait unanswered until
+    /// <see cref="Release"/> lets them through to the stand-in server, or until disposed, when they fail.</summary>
+    public sealed class HeldNetwork : IDisposable
+    {
+        readonly TcpListener _listener = new(IPAddress.Loopback, 0);
+        readonly List<TcpClient> _held = new(), _open = new();
+        bool _released, _disposed;
+
+        public HeldNetwork()
+        {
+            _listener.Start();
+            _ = Accept();
+        }
+
+        public string BaseUrl => $"http://127.0.0.1:{((IPEndPoint)_listener.LocalEndpoint).Port}/";
+
+        async Task Accept()
+        {
+            try
+            {
+                while (true)
+                {
+                    var client = await _listener.AcceptTcpClientAsync();
+                    lock (_open)
+                    {
+                        _open.Add(client);
+                        if (_disposed) client.Dispose();
+                        else if (_released) Through(client);
+                        else _held.Add(client);
+                    }
+                }
+            }
+            catch (Exception e) when (e is SocketException or ObjectDisposedException) { }
+        }
+
+        void Through(TcpClient client)
+        {
+            var server = new TcpClient("127.0.0.1", TestApp.Server.Port);
+            _open.Add(server);
+            _ = client.GetStream().CopyToAsync(server.GetStream()).ContinueWith(_ => server.Client.Shutdown(SocketShutdown.Send));
+            _ = server.GetStream().CopyToAsync(client.GetStream()).ContinueWith(_ => client.Client.Shutdown(SocketShutdown.Send));
+        }
+
+        public void Release()
+        {
+            lock (_open)
+            {
+                _released = true;
+                _held.ForEach(Through);
+                _held.Clear();
+            }
+        }
+
+        public void Dispose()
+        {
+            _listener.Stop();
+            lock (_open)
+            {
+                _disposed = true;
+                _open.ForEach(c => c.Dispose());
+            }
+        }
+    }
 
     /// <summary>Runs the host as its own program (a fresh process and device folder), its output read line by line.</summary>
     public sealed class HostProcess : IDisposable

@@ -30,7 +30,7 @@ public class MainActivity : MauiAppCompatActivity, IOnSuccessListener
     internal static readonly string CHANNEL_ID = "my_notification_channel";
     internal static readonly int NOTIFICATION_ID = 100;
 
-    protected override void OnCreate(Bundle? savedInstanceState)
+    protected override async void OnCreate(Bundle? savedInstanceState)
     {
         base.OnCreate(savedInstanceState);
         var androidId = "";
@@ -48,7 +48,7 @@ public class MainActivity : MauiAppCompatActivity, IOnSuccessListener
                     ActivityCompat.RequestPermissions(this, new string[] { Android.Manifest.Permission.PostNotifications }, 1000);
                 }
 
-                var DeviceIdx = SharedClient.RegisterDevice("", androidId).GetAwaiter().GetResult();
+                var DeviceIdx = await SharedClient.RegisterDevice("", androidId);
                 App.DeviceSpecRepo.UpSertDeviceSpec("device_id", $"{DeviceIdx}");
             }
             else
@@ -65,8 +65,8 @@ public class MainActivity : MauiAppCompatActivity, IOnSuccessListener
                         }
                         catch { }
                         _ = FirebaseStuff().ConfigureAwait(false);
-                        ProcessNotifications(this.Intent);
                     }
+                    ProcessNotifications(this.Intent);
                 }
             }
         }
@@ -126,7 +126,7 @@ public class MainActivity : MauiAppCompatActivity, IOnSuccessListener
     {
         try
         {
-            string fcm_token = result!.Class.GetMethod("getToken")!.Invoke(result)!.ToString()!;
+            string fcm_token = result!.ToString()!;
             int? DeviceId = GetDeviceId();
             if (DeviceId != null)
             {
@@ -157,6 +157,7 @@ public class MainActivity : MauiAppCompatActivity, IOnSuccessListener
 
     public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
     {
+        base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
         if (requestCode == 1000)
         {
             if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.PostNotifications) == Permission.Granted)
