@@ -68,12 +68,12 @@ namespace Universal
                 return false;
             }
 
-            InitialSignInCheck();
+            await InitialSignInCheck();
 
             return true;
         }
 
-        public void InitialSignInCheck()
+        public async Task InitialSignInCheck()
         {
             string loyaltyNumber = "";
             string password = "";
@@ -82,7 +82,7 @@ namespace Universal
             List<SqliteEntities.DeviceLoyaltyMember> deviceLoyaltyMemberList = new List<SqliteEntities.DeviceLoyaltyMember>();
             try
             {
-                deviceLoyaltyMemberList = DeviceLoyaltyMemberRepo.GetDeviceLoyaltyMemberAsync().GetAwaiter().GetResult();
+                deviceLoyaltyMemberList = await DeviceLoyaltyMemberRepo.GetDeviceLoyaltyMemberAsync();
                 if (deviceLoyaltyMemberList.Count > 0)
                 {
                     if (deviceLoyaltyMemberList[0] != null)
@@ -119,25 +119,30 @@ namespace Universal
                     UseLastName = LoadedData.TestUserLogin
                 };
                 CardMemberUser cardMemberUser;
-                cardMemberUser = SharedClient.ValidatePostGresCredentials(ValidateCardRequest).ConfigureAwait(false).GetAwaiter().GetResult();
-                if (cardMemberUser.CardID != null && cardMemberUser.CardNumber != "")
+                cardMemberUser = await SharedClient.ValidatePostGresCredentials(ValidateCardRequest).ConfigureAwait(false);
+                if (cardMemberUser?.CardID != null && cardMemberUser.CardNumber != "")
                 {
                     InitialLoadCardMemberUser = cardMemberUser;
                     InitialLoadCardMemberUser.Password = ValidateCardRequest.Password;
                 }
                 else if (cardMemberUser != null && cardMemberUser.CardNumber.Equals(""))
                 {
-                    DeviceLoyaltyMemberRepo.DeleteDeviceLoyaltyMemberAsync(deviceLoyaltyMemberList[0]).GetAwaiter().GetResult();
+                    await DeviceLoyaltyMemberRepo.DeleteDeviceLoyaltyMemberAsync(deviceLoyaltyMemberList[0]);
                 }
+            }
+            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+            {
+                // The server was not reached: the saved login stays for the next start.
+                StaticUtilities.DebugMessage(ex.Message);
             }
             catch (Exception ex)
             {
                 StaticUtilities.DebugMessage(ex.Message);
                 try
                 {
-                    deviceLoyaltyMemberList = DeviceLoyaltyMemberRepo.GetDeviceLoyaltyMemberAsync().GetAwaiter().GetResult();
+                    deviceLoyaltyMemberList = await DeviceLoyaltyMemberRepo.GetDeviceLoyaltyMemberAsync();
                     if (deviceLoyaltyMemberList is not null)
-                        DeviceLoyaltyMemberRepo.DeleteDeviceLoyaltyMemberAsync(deviceLoyaltyMemberList[0]).GetAwaiter().GetResult();
+                        await DeviceLoyaltyMemberRepo.DeleteDeviceLoyaltyMemberAsync(deviceLoyaltyMemberList[0]);
                 }
                 catch
                 {

@@ -150,6 +150,37 @@ public class AccountJobsTests : IDisposable
     }
 
     [Fact]
+    public void SavedLoginIsCheckedAtStartWhileTheMainThreadGoesOnAndKeptWhenTheServerIsNotReached()
+    {
+        var api = SharedClient._secureWebApiUrl;
+        var atStart = App.InitialLoadCardMemberUser;
+        App.DeviceLoyaltyMemberRepo.SaveDeviceLoyaltyMember(new DeviceLoyaltyMember
+        {
+            LoyaltyNumber = AliceCard,
+            EncryptedPassword = Encryption.Encrypt("Walker"),
+            EncryptedPasswordNew = Encryption.Encrypt(AlicePassword),
+        }).Wait();
+        try
+        {
+            Task check = null;
+            using (var network = new TestApp.HeldNetwork())
+            {
+                SharedClient._secureWebApiUrl = network.BaseUrl;
+                Assert.True(StandIn.UiThread.InvokeAsync(() => { check = ((App)Application.Current).InitialSignInCheck(); }).Wait(5000));
+                Assert.False(check.IsCompleted);
+            }
+            Assert.True(check.Wait(10_000));
+            Assert.Contains(SavedLogins(), login => login.LoyaltyNumber == AliceCard);
+        }
+        finally
+        {
+            SharedClient._secureWebApiUrl = api;
+            App.InitialLoadCardMemberUser = atStart;
+            SavedLogins().ForEach(login => App.DeviceLoyaltyMemberRepo.DeleteDeviceLoyaltyMemberAsync(login).Wait());
+        }
+    }
+
+    [Fact]
     public void SignInWithLoyaltyIdOrPhoneAndPassword()
     {
         var page = OpenSignIn();
@@ -288,7 +319,7 @@ public class AccountJobsTests : IDisposable
         var saved = Assert.Single(SavedLogins());
         Assert.Equal(("636326033300000029", "Maple#7788"), (saved.LoyaltyNumber, Encryption.Decrypt(saved.EncryptedPasswordNew)));
         var atStart = App.InitialLoadCardMemberUser;
-        ((App)Application.Current).InitialSignInCheck();
+        ((App)Application.Current).InitialSignInCheck().GetAwaiter().GetResult();
         Assert.Equal("ben.o@mail.example", App.InitialLoadCardMemberUser.Email);
         Assert.Single(SavedLogins());
         App.InitialLoadCardMemberUser = atStart;

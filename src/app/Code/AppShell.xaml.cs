@@ -219,6 +219,11 @@ public partial class AppShell : Shell
                     .GetResult();
             }
         }
+        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+        {
+            // The server was not reached: the saved login stays for the next try.
+            StaticUtilities.DebugMessage(ex.Message);
+        }
         catch (Exception ex)
         {
             StaticUtilities.DebugMessage(ex.Message);
