@@ -1,7 +1,9 @@
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
 using Newtonsoft.Json.Linq;
+using Universal.Events;
 using Universal.Pages;
 using Universal.SqliteEntities;
 using Universal.SqliteRepositories;
@@ -200,6 +202,34 @@ public class AccountJobsTests : IDisposable
         var saved = Assert.Single(SavedLogins());
         Assert.Equal((AliceCard, AlicePassword), (saved.LoyaltyNumber, Encryption.Decrypt(saved.EncryptedPasswordNew)));
         TestApp.Until(() => ((Home)Shell.CurrentPage).GetVisualTreeDescendants().OfType<Label>().Any(l => l.Text == "Hi, Alice!"));
+    }
+
+    [Fact]
+    public void SignInLoadsTheWalletWhileTheMainThreadGoesOn()
+    {
+        SignedOutAtHome();
+        var api = SharedClient._secureWebApiUrl;
+        var user = SharedClient.ValidatePostGresCredentials(new PatronPoints.Net.ValidateCardRequest { CardNumber = AliceCard, Password = AlicePassword }).GetAwaiter().GetResult();
+        App.WalletRepository.AddLocation(new Models.SyrenoAppLocation { StoreId = 990001, Name = "Kept on the device" }); // no need to ask for the wallet's stores
+        using var sent = new ManualResetEventSlim();
+        var recipient = new object();
+        WeakReferenceMessenger.Default.Register<SignInMessage>(recipient, (_, _) => sent.Set());
+        try
+        {
+            using var network = new TestApp.HeldNetwork();
+            SharedClient._secureWebApiUrl = network.BaseUrl;
+            Assert.True(StandIn.UiThread.InvokeAsync(() => Shell.OnSignIn(user)).Wait(5000));
+            SharedClient._secureWebApiUrl = api;
+            network.Release();
+            Assert.True(sent.Wait(10_000));
+            Assert.NotEmpty(Shell.WalletDeals);
+        }
+        finally
+        {
+            SharedClient._secureWebApiUrl = api;
+            WeakReferenceMessenger.Default.Unregister<SignInMessage>(recipient);
+            App.WalletRepository.RemoveLocation(990001);
+        }
     }
 
     [Fact]

@@ -309,4 +309,34 @@ public class MoreJobsTests : IDisposable
         Thread.Sleep(1000);
         Assert.Equal("[navigate] UpdateNeeded", host.Lines.Last());
     }
+
+    [Fact]
+    public async Task RequiredVersionIsCheckedWhenHomesLaunchLoadsTheConfiguration()
+    {
+        var shell = TestApp.Shell;
+        SignOut(shell);
+        // The start did not load the configuration: Home's launch loads it, from a back end that requires version 9.
+        var seed = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")));
+        seed["config"]["Required App Version"] = "9.0.0";
+        var seedPath = Path.Combine(Directory.CreateTempSubdirectory("universal-seed-").FullName, "seed.json");
+        File.WriteAllText(seedPath, seed.ToString());
+        using var server = Server.Start(seedPath: seedPath);
+        var (api, config, required) = (SharedClient._secureWebApiUrl, Utilities.LoadedData.configAttributes, Utilities.LoadedData.RequiredAppVersion);
+        App.InitialLoadConfigurationsLoadedSuccessfully = false;
+        Utilities.LoadedData.configAttributes = null;
+        SharedClient._secureWebApiUrl = server.BaseUrl;
+        try
+        {
+            TestApp.OnMainThread(shell.OnHomeLaunch);
+            var page = TestApp.Shows<UpdateNeeded>();
+            TestApp.Until(() => page.FindByName<Label>("lblVersions").Text?.EndsWith("Required version: 9.0.0") == true);
+        }
+        finally
+        {
+            SharedClient._secureWebApiUrl = api;
+            (Utilities.LoadedData.configAttributes, Utilities.LoadedData.RequiredAppVersion) = (config, required);
+            App.InitialLoadConfigurationsLoadedSuccessfully = true;
+            await TestApp.OnMainThread(() => shell.GoToAsync("//Home"));
+        }
+    }
 }

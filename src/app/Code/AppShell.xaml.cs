@@ -5,6 +5,7 @@ using Microsoft.Maui.Networking;
 using Mopups.Services;
 using PatronPoints.Net;
 using System.Data;
+using System.Globalization;
 using System.Net.Http.Json;
 using System.Xml;
 using Universal.Events;
@@ -88,7 +89,7 @@ public partial class AppShell : Shell
                 return;
             }
         }
-        else if (!string.IsNullOrWhiteSpace(LoadedData.RequiredAppVersion))
+        if (!string.IsNullOrWhiteSpace(LoadedData.RequiredAppVersion))
         {
             Version lCurrentAppVersion = new(StaticUtilities.AppVersion);
             Version lRequiredAppVersion = new(LoadedData.RequiredAppVersion);
@@ -503,7 +504,7 @@ public partial class AppShell : Shell
         SignedIn = true;
 
         WalletLocations = await GetWalletLocations(user);
-        WalletDeals = GetWalletDeals(user);
+        WalletDeals = await GetWalletDeals(user);
 
         DateTime now = DateTime.Now;
         foreach (var deal in WalletDeals.Where(x => x.ExpirationDate != DateTime.MinValue && x.ExpirationDate < now).ToList())
@@ -559,6 +560,7 @@ public partial class AppShell : Shell
             WalletLocations = [];
             Notifications = [];
             StaticUtilities.UserSignedIn = false;
+            var signedOutUser = CardMemberUser;
             CardMemberUser = null;
             SignedIn = false;
 
@@ -567,7 +569,7 @@ public partial class AppShell : Shell
                 UpdateAlternativeHomeLogo();
             }
 
-            WeakReferenceMessenger.Default.Send(new SignOutMessage(CardMemberUser));
+            WeakReferenceMessenger.Default.Send(new SignOutMessage(signedOutUser));
             WeakReferenceMessenger.Default.Send(new AgeVerifiedMessage());
             ClearNavigationStack();
             CurrentItem = (ShellItem)Current.Items[0].Items[0]; //a hack to update the tab text color on signout            
@@ -714,7 +716,7 @@ public partial class AppShell : Shell
             lng = coordinateList.SelectSingleNode("lng").InnerText;
         }
 
-        return new Location(Convert.ToDouble(lat), Convert.ToDouble(lng));
+        return lat == "" ? new Location(0, 0) : new Location(Convert.ToDouble(lat, CultureInfo.InvariantCulture), Convert.ToDouble(lng, CultureInfo.InvariantCulture));
     }
 
     /// <summary>
@@ -776,7 +778,7 @@ public partial class AppShell : Shell
         GoToAsync($"//Locations", parameters);
     }
 
-    private static List<BaseDeal> GetWalletDeals(CardMemberUser user)
+    private static async Task<List<BaseDeal>> GetWalletDeals(CardMemberUser user)
     {
         List<BaseDeal> walletDeals = [];
 
@@ -795,7 +797,7 @@ public partial class AppShell : Shell
         Task<List<SyrenoAppDeal>> getWalletForMeDealsTask = WebClients.SharedClient.GetWalletForMeDeals(iCardID);
 
         // Wait for all tasks to complete
-        Task.WaitAll(
+        await Task.WhenAll(
             getWalletDealsTask,
             getWalletCouponsTask,
             getWalletRedemptionsTask,
@@ -954,7 +956,7 @@ public partial class AppShell : Shell
         {
             LoadedData.userLocation = await GetCachedLocation();
         }
-        else if (CardMemberUser.Zip != null)
+        else if (CardMemberUser?.Zip != null)
         {
             LoadedData.userLocation = GetZipCoordinates(CardMemberUser.Zip.ToString());
         }
