@@ -154,6 +154,8 @@ public class AccountJobsTests : IDisposable
     [Fact]
     public void SavedLoginIsCheckedAtStartWhileTheMainThreadGoesOnAndKeptWhenTheServerIsNotReached()
     {
+        SignedOutAtHome();
+        TestApp.StartDone();
         var api = SharedClient._secureWebApiUrl;
         var atStart = App.InitialLoadCardMemberUser;
         App.DeviceLoyaltyMemberRepo.SaveDeviceLoyaltyMember(new DeviceLoyaltyMember
@@ -208,6 +210,7 @@ public class AccountJobsTests : IDisposable
     public void SignInLoadsTheWalletWhileTheMainThreadGoesOn()
     {
         SignedOutAtHome();
+        TestApp.StartDone();
         var api = SharedClient._secureWebApiUrl;
         var user = SharedClient.ValidatePostGresCredentials(new PatronPoints.Net.ValidateCardRequest { CardNumber = AliceCard, Password = AlicePassword }).GetAwaiter().GetResult();
         App.WalletRepository.AddLocation(new Models.SyrenoAppLocation { StoreId = 990001, Name = "Kept on the device" }); // no need to ask for the wallet's stores

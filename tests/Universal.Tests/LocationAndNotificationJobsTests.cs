@@ -277,7 +277,7 @@ public class LocationAndNotificationJobsTests : IDisposable
     [Fact]
     public void TokenFirebaseGivesIsStoredAndSentWithTheDeviceId()
     {
-        _ = TestApp.Shell;
+        TestApp.StartDone();
         App.DeviceSpecRepo.TryGetDeviceSpecValue("device_id", out var deviceId);
         var api = Universal.WebClients.SharedClient._secureWebApiUrl;
         using var other = StandInServer.Server.Start(); // knows no device: it adds no install message for this one

@@ -315,6 +315,7 @@ public class MoreJobsTests : IDisposable
     {
         var shell = TestApp.Shell;
         SignOut(shell);
+        TestApp.StartDone();
         // The start did not load the configuration: Home's launch loads it, from a back end that requires version 9.
         var seed = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")));
         seed["config"]["Required App Version"] = "9.0.0";

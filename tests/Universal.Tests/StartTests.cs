@@ -26,7 +26,7 @@ public class StartTests
     [Fact]
     public void FirstLaunchRegistersTheDeviceWhileTheMainThreadGoesOn()
     {
-        _ = TestApp.Shell;
+        TestApp.StartDone();
         App.DeviceSpecRepo.TryGetDeviceSpecValue("device_id", out var deviceId);
         var api = Universal.WebClients.SharedClient._secureWebApiUrl;
         try

@@ -137,6 +137,19 @@ public static class TestApp
     public static void Eventually(Func<bool> condition, int seconds = 10) =>
         Until(() => { try { return condition(); } catch (InvalidOperationException) { return false; } }, seconds);
 
+    /// <summary>The start's loads done (the stores around the device, the device's id, and Home's deals when Home is on top):
+    /// nothing of the start asks the back end any more.</summary>
+    public static void StartDone()
+    {
+        _ = Shell;
+        Until(() => Universal.Utilities.LoadedData.initialLocations != null && App.DeviceSpecRepo.TryGetDeviceSpecValue("device_id", out _));
+        if (Top is not Universal.Pages.Home home)
+            return;
+        Until(() => !home.HomeVM.IsWorking);
+        Thread.Sleep(300);
+        Until(() => !home.HomeVM.IsWorking);
+    }
+
     /// <summary>Android starts MainActivity anew with the intent (a tap on a notification, a launch after the user left the
     /// app): its OnCreate runs on the main thread and opens a window of its own, closed once <paramref name="whileOpen"/> is
     /// done. False when OnCreate has not returned within 5 s.</summary>
