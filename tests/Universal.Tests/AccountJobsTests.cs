@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
@@ -5,6 +6,7 @@ using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
+using Universal.Events;
 using Universal.Pages;
 using Universal.SqliteEntities;
 using Universal.SqliteRepositories;
@@ -154,6 +156,39 @@ public class AccountJobsTests : IDisposable
     }
 
     [Fact]
+    public void SavedLoginIsCheckedAtStartWhileTheMainThreadGoesOnAndKeptWhenTheServerIsNotReached()
+    {
+        SignedOutAtHome();
+        TestApp.StartDone();
+        var api = SharedClient._secureWebApiUrl;
+        var atStart = App.InitialLoadCardMemberUser;
+        App.DeviceLoyaltyMemberRepo.SaveDeviceLoyaltyMember(new DeviceLoyaltyMember
+        {
+            LoyaltyNumber = AliceCard,
+            EncryptedPassword = Encryption.Encrypt("Walker"),
+            EncryptedPasswordNew = Encryption.Encrypt(AlicePassword),
+        }).Wait();
+        try
+        {
+            Task check = null;
+            using (var network = new TestApp.HeldNetwork())
+            {
+                SharedClient._secureWebApiUrl = network.BaseUrl;
+                Assert.True(StandIn.UiThread.InvokeAsync(() => { check = ((App)Application.Current).InitialSignInCheck(); }).Wait(5000));
+                Assert.False(check.IsCompleted);
+            }
+            Assert.True(check.Wait(10_000));
+            Assert.Contains(SavedLogins(), login => login.LoyaltyNumber == AliceCard);
+        }
+        finally
+        {
+            SharedClient._secureWebApiUrl = api;
+            App.InitialLoadCardMemberUser = atStart;
+            SavedLogins().ForEach(login => App.DeviceLoyaltyMemberRepo.DeleteDeviceLoyaltyMemberAsync(login).Wait());
+        }
+    }
+
+    [Fact]
     public void SignInWithLoyaltyIdOrPhoneAndPassword()
     {
         var page = OpenSignIn();
@@ -173,6 +208,35 @@ public class AccountJobsTests : IDisposable
         var saved = Assert.Single(SavedLogins());
         Assert.Equal((AliceCard, AlicePassword), (saved.LoyaltyNumber, Encryption.Decrypt(saved.EncryptedPasswordNew)));
         TestApp.Until(() => ((Home)Shell.CurrentPage).GetVisualTreeDescendants().OfType<Label>().Any(l => l.Text == "Hi, Alice!"));
+    }
+
+    [Fact]
+    public void SignInLoadsTheWalletWhileTheMainThreadGoesOn()
+    {
+        SignedOutAtHome();
+        TestApp.StartDone();
+        var api = SharedClient._secureWebApiUrl;
+        var user = SharedClient.ValidatePostGresCredentials(new PatronPoints.Net.ValidateCardRequest { CardNumber = AliceCard, Password = AlicePassword }).GetAwaiter().GetResult();
+        App.WalletRepository.AddLocation(new Models.SyrenoAppLocation { StoreId = 990001, Name = "Kept on the device" }); // no need to ask for the wallet's stores
+        using var sent = new ManualResetEventSlim();
+        var recipient = new object();
+        WeakReferenceMessenger.Default.Register<SignInMessage>(recipient, (_, _) => sent.Set());
+        try
+        {
+            using var network = new TestApp.HeldNetwork();
+            SharedClient._secureWebApiUrl = network.BaseUrl;
+            Assert.True(StandIn.UiThread.InvokeAsync(() => Shell.OnSignIn(user)).Wait(5000));
+            SharedClient._secureWebApiUrl = api;
+            network.Release();
+            Assert.True(sent.Wait(10_000));
+            Assert.NotEmpty(Shell.WalletDeals);
+        }
+        finally
+        {
+            SharedClient._secureWebApiUrl = api;
+            WeakReferenceMessenger.Default.Unregister<SignInMessage>(recipient);
+            App.WalletRepository.RemoveLocation(990001);
+        }
     }
 
     [Fact]
@@ -380,7 +444,7 @@ public class AccountJobsTests : IDisposable
         var saved = Assert.Single(SavedLogins());
         Assert.Equal(("636326033300000029", "Maple#7788"), (saved.LoyaltyNumber, Encryption.Decrypt(saved.EncryptedPasswordNew)));
         var atStart = App.InitialLoadCardMemberUser;
-        ((App)Application.Current).InitialSignInCheck();
+        ((App)Application.Current).InitialSignInCheck().GetAwaiter().GetResult();
         Assert.Equal("ben.o@mail.example", App.InitialLoadCardMemberUser.Email);
         Assert.Single(SavedLogins());
         App.InitialLoadCardMemberUser = atStart;
