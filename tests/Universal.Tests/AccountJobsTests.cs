@@ -3,8 +3,6 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
 using System.Globalization;
-using System.Net;
-using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
 using Universal.Events;
 using Universal.Pages;
@@ -160,7 +158,6 @@ public class AccountJobsTests : IDisposable
     {
         SignedOutAtHome();
         TestApp.StartDone();
-        var api = SharedClient._secureWebApiUrl;
         var atStart = App.InitialLoadCardMemberUser;
         App.DeviceLoyaltyMemberRepo.SaveDeviceLoyaltyMember(new DeviceLoyaltyMember
         {
@@ -171,9 +168,8 @@ public class AccountJobsTests : IDisposable
         try
         {
             Task check = null;
-            using (var network = new TestApp.HeldNetwork())
+            using (new TestApp.SlowServer())
             {
-                SharedClient._secureWebApiUrl = network.BaseUrl;
                 Assert.True(StandIn.UiThread.InvokeAsync(() => { check = ((App)Application.Current).InitialSignInCheck(); }).Wait(5000));
                 Assert.False(check.IsCompleted);
             }
@@ -182,7 +178,6 @@ public class AccountJobsTests : IDisposable
         }
         finally
         {
-            SharedClient._secureWebApiUrl = api;
             App.InitialLoadCardMemberUser = atStart;
             SavedLogins().ForEach(login => App.DeviceLoyaltyMemberRepo.DeleteDeviceLoyaltyMemberAsync(login).Wait());
         }
@@ -215,7 +210,6 @@ public class AccountJobsTests : IDisposable
     {
         SignedOutAtHome();
         TestApp.StartDone();
-        var api = SharedClient._secureWebApiUrl;
         var user = SharedClient.ValidatePostGresCredentials(new PatronPoints.Net.ValidateCardRequest { CardNumber = AliceCard, Password = AlicePassword }).GetAwaiter().GetResult();
         App.WalletRepository.AddLocation(new Models.SyrenoAppLocation { StoreId = 990001, Name = "Kept on the device" }); // no need to ask for the wallet's stores
         using var sent = new ManualResetEventSlim();
@@ -223,17 +217,14 @@ public class AccountJobsTests : IDisposable
         WeakReferenceMessenger.Default.Register<SignInMessage>(recipient, (_, _) => sent.Set());
         try
         {
-            using var network = new TestApp.HeldNetwork();
-            SharedClient._secureWebApiUrl = network.BaseUrl;
+            using var server = new TestApp.SlowServer();
             Assert.True(StandIn.UiThread.InvokeAsync(() => Shell.OnSignIn(user)).Wait(5000));
-            SharedClient._secureWebApiUrl = api;
-            network.Release();
+            server.Answer();
             Assert.True(sent.Wait(10_000));
             Assert.NotEmpty(Shell.WalletDeals);
         }
         finally
         {
-            SharedClient._secureWebApiUrl = api;
             WeakReferenceMessenger.Default.Unregister<SignInMessage>(recipient);
             App.WalletRepository.RemoveLocation(990001);
         }
@@ -352,72 +343,14 @@ public class AccountJobsTests : IDisposable
         }
     }
 
-    // The server through a network that holds the answer to one call until released; the other calls pass at once.
-    sealed class HeldCall : IDisposable
-    {
-        readonly HttpListener _listener = new();
-        readonly TaskCompletionSource _released = new();
-        public string Url { get; }
-        public bool Held { get; private set; }
-
-        public HeldCall(string server, string method)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
-            _listener.Prefixes.Add(Url);
-            _listener.Start();
-            var client = new HttpClient();
-            _ = Task.Run(async () =>
-            {
-                while (_listener.IsListening)
-                {
-                    var context = await _listener.GetContextAsync();
-                    _ = Task.Run(async () =>
-                    {
-                        var path = context.Request.Url.AbsolutePath;
-                        if (path.EndsWith("/" + method))
-                        {
-                            Held = true;
-                            await _released.Task;
-                        }
-                        using var answer = await client.PostAsync(server.TrimEnd('/') + path, new StreamContent(context.Request.InputStream));
-                        await answer.Content.CopyToAsync(context.Response.OutputStream);
-                        context.Response.Close();
-                    });
-                }
-            });
-        }
-
-        public void Release() => _released.TrySetResult();
-
-        public void Dispose()
-        {
-            Release();
-            _listener.Close();
-        }
-    }
-
     [Fact]
-    public async Task SavingTheProfileLeavesTheAppRespondingWhileTheServerAnswers()
+    public void SavingTheProfileLeavesTheAppRespondingWhileTheServerAnswers()
     {
         var page = OpenEditProfile("636326033300000029", "Maple#7788");
-        var api = SharedClient._secureWebApiUrl;
         var updates = Server.Received("UpdateCustomer").Count;
-        using var network = new HeldCall(api, "UpdateCustomer");
-        try
-        {
-            SharedClient._secureWebApiUrl = network.Url;
-            StandIn.UiThread.BeginInvoke(() => Tap(page, "UPDATE"));
-            TestApp.Until(() => network.Held);
-            await StandIn.UiThread.InvokeAsync(() => true).WaitAsync(TimeSpan.FromSeconds(5)); // the main thread is free while the save waits
-        }
-        finally
-        {
-            network.Release();
-            SharedClient._secureWebApiUrl = api;
-        }
+        var save = Named<Button>(page, "btnSave");
+        // The main thread is free while the save waits for the server: what comes after the tap runs while it is held.
+        Assert.Equal("UPDATING...", TestApp.TapWhileHeld("UpdateCustomer", save, () => save.Text));
         TestApp.Shows<PersonalInfo>();
         Assert.Equal(updates + 1, Server.Received("UpdateCustomer").Count);
     }

@@ -28,17 +28,14 @@ public class StartTests
     {
         TestApp.StartDone();
         App.DeviceSpecRepo.TryGetDeviceSpecValue("device_id", out var deviceId);
-        var api = Universal.WebClients.SharedClient._secureWebApiUrl;
         try
         {
-            using var network = new TestApp.HeldNetwork();
-            Universal.WebClients.SharedClient._secureWebApiUrl = network.BaseUrl;
+            using var server = new TestApp.SlowServer();
             App.DeviceSpecRepo.UpSertDeviceSpec("device_id", ""); // none stored yet
             Assert.True(TestApp.StartActivity(new Android.Content.Intent()));
         }
         finally
         {
-            Universal.WebClients.SharedClient._secureWebApiUrl = api;
             App.DeviceSpecRepo.UpSertDeviceSpec("device_id", deviceId);
         }
     }
