@@ -280,8 +280,10 @@ public class RewardsWalletJobsTests
         using (var printed = new Printed())
         {
             StandIn.Dialogs.Enqueue(true);
-            // The main thread is not held while the server records the use: what comes after the tap runs before the timer starts.
-            Assert.False(TestApp.TapWhileHeld("UseCoupon", ButtonOf(view, "Use Coupon"), () => timer.IsVisible));
+            // The main thread is not held while the server records the use: what comes after the tap runs before the timer starts,
+            // and the button takes no second use meanwhile.
+            var use = ButtonOf(view, "Use Coupon");
+            Assert.Equal((false, false), TestApp.TapWhileHeld("UseCoupon", use, () => (timer.IsVisible, use.IsEnabled)));
             Assert.True(printed.Has("[alert] Use Coupon?"));
         }
         TestApp.Until(() => timer.IsVisible);

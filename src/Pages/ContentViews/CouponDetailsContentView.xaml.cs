@@ -52,6 +52,7 @@ public partial class CouponDetailsContentView : ContentView
             "Use Now", "Go Back"))
         {
             CouponDetailsVM.ErrorMessage = "";
+            this.bUseCoupon.IsEnabled = false; // no second use while this one is on its way
             if (await UseCoupon())
             {
                 this.bUseCoupon.IsVisible = false; // Hide use button after using
@@ -68,6 +69,7 @@ public partial class CouponDetailsContentView : ContentView
             {
                 CouponDetailsVM.ErrorMessage = "There has been an unexpected error. Try again later.";
             }
+            this.bUseCoupon.IsEnabled = true;
         }
     }
 
