@@ -47,7 +47,7 @@ public partial class AgeRestrictedAll : ContentPage
 
             }
             catch { }
-        var cyrotorAVStatus = StaticUtilities.GetCYROTOREaivStatus(_currentShell);
+        var cyrotorAVStatus = await StaticUtilities.GetCYROTOREaivStatus(_currentShell);
 
         if (talrizoAVStatus < 3 || cyrotorAVStatus != "1")
         {

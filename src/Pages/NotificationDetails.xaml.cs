@@ -82,7 +82,7 @@ namespace Universal.Pages
                 case TalrizoEaivStatuses.NeedsVerification:
                 default:
                     StaticUtilities.RegisterDigitalDataEvent("Click", _currentShell, "", "NotificationDetails", "", "P+");
-                    string cyrotorAVStatus = StaticUtilities.GetCYROTOREaivStatus(_currentShell);
+                    string cyrotorAVStatus = await StaticUtilities.GetCYROTOREaivStatus(_currentShell);
                     MainThread.BeginInvokeOnMainThread(() => { _currentShell.Navigation.PushAsync(new AgeVerifyStageOne(ageVerifyVM, (int)talrizoAvStatus, cyrotorAVStatus)); });
                     break;
             }

@@ -68,7 +68,7 @@ public partial class TalrizoAgeVerified : ContentPage
                 await Navigation.PushAsync(new TalrizoCertify(vm));
                 break;
             default:
-                string cyrotorAVStatus = StaticUtilities.GetCYROTOREaivStatus(_currentShell);
+                string cyrotorAVStatus = await StaticUtilities.GetCYROTOREaivStatus(_currentShell);
                 await Navigation.PushAsync(new AgeVerifyStageOne(vm, (int)_status, cyrotorAVStatus));
                 break;
         }

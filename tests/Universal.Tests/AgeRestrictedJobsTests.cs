@@ -138,6 +138,18 @@ public class AgeRestrictedJobsTests : IDisposable
         TestApp.Until(() => _printed.Starts("[popup] UniPopup: AGE VERIFY")); // not verified: asked for the date of birth
     }
 
+    [Fact]
+    public async Task TobaccoButtonLeavesTheMainThreadFreeWhileTheServerLooksUpTheCyrotorStatus()
+    {
+        await SignIn(BenCard, "Maple#7788");
+        var hub = await OpenHub();
+        // Ben's first status kept on the phone, so the tap asks the server for the CYROTOR status alone.
+        foreach (var (spec, value) in new[] { ("UserEAIVId", "1"), ("UserEAIVCardId", "5002"), ("UserEAIVCustId", "7002"), ("UserEAIVStatus", "0") })
+            App.DeviceSpecRepo.UpSertDeviceSpec(spec, value);
+        Assert.True(TestApp.TapWhileHeld("SelectCyrotorAgeVerificationCustByModel", TestApp.Find<Button>(hub, b => (string)b.CommandParameter == "Additional Deals"), () => true));
+        TestApp.Shows<AgeVerifyStageOne>();
+    }
+
     // The tobacco "Additional Deals" button; unverified, it opens the identity form filled from the profile.
     async Task<AgeVerifyStageOne> OpenIdentityForm()
     {
@@ -173,7 +185,7 @@ public class AgeRestrictedJobsTests : IDisposable
         TestApp.Until(() => Error(form, "Unable to verify with information provided.") != null);
         Assert.Same(form, TestApp.Top);
         Assert.True(ButtonOf(form, "SUBMIT").IsEnabled); // to try again
-        Assert.Equal("0", StaticUtilities.GetCYROTOREaivStatus(_shell));
+        Assert.Equal("0", await StaticUtilities.GetCYROTOREaivStatus(_shell));
 
         Submit(form, "09/30/1992", "2607");
         TestApp.Shows<TalrizoCertify>();

@@ -320,7 +320,7 @@ public static class StaticUtilities
         return talrizoStatus;
     }
 
-    public static string GetCYROTOREaivStatus(AppShell appShell)
+    public static async Task<string> GetCYROTOREaivStatus(AppShell appShell)
     {
         var model = new CyrotorAgeVerificationCust(appShell.CardMemberUser);
 
@@ -334,7 +334,7 @@ public static class StaticUtilities
         }
         else
         {
-            var getResults = SharedClient.SelectCyrotorAgeVerificationCustByModel(model).ConfigureAwait(false).GetAwaiter().GetResult();
+            var getResults = await SharedClient.SelectCyrotorAgeVerificationCustByModel(model);
 
             if (getResults != null && getResults.Rows.Count > 0)
             {
