@@ -73,7 +73,7 @@ namespace Universal.ViewModels
             var incomingPoints = 0;
 
             if(_currentShell.SignedIn)
-            { incomingPoints = Convert.ToInt32(_currentShell.CardMemberUser.CurrentPoints); }
+            { int.TryParse(_currentShell.CardMemberUser.CurrentPoints, out incomingPoints); }
 
             if (incomingPoints >= PointsNeeded)
             {

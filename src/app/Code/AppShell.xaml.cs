@@ -739,7 +739,7 @@ public partial class AppShell : Shell
                 : new ButtonBehavior("GO BACK TO APP", HandleCancel, Colors.WhiteSmoke, Colors.Black);
 
             // Configure the modal popup
-            ModalModel modal = new(title, "Please sign in to view", buttonBehaviors, Color.FromArgb("##444444"), Colors.White, Colors.White, Colors.Black, 300)
+            ModalModel modal = new(title, "Please sign in to view", buttonBehaviors, Color.FromArgb("#444444"), Colors.White, Colors.White, Colors.Black, 300)
             {
                 CornerRadius = 35,
                 MessageFontSize = 15,
