@@ -247,12 +247,7 @@ public class AgeRestrictedJobsTests : IDisposable
     [Fact]
     public async Task QuizRefusesAWrongAnswerAndVerifiesOnTheRightOnesIntoTobaccoOffers()
     {
-        var certify = await PassIdentityForm();
-        var boxes = ((IVisualTreeElement)certify).GetVisualTreeDescendants().OfType<CheckBox>().ToList();
-        (boxes[1].IsChecked, boxes.Last().IsChecked) = (true, true);
-        ButtonOf(certify, "SUBMIT").SendClicked();
-        var quiz = TestApp.Shows<TalrizoIdentityQuiz>();
-        TestApp.Until(() => ((IVisualTreeElement)quiz).GetVisualTreeDescendants().OfType<Label>().Any(l => l.Text == "Marisol Ortiz"));
+        var quiz = await OpenQuiz();
 
         ButtonOf(quiz, "SUBMIT").SendClicked();
         Assert.NotNull(Error(quiz, "Please select one answer"));

@@ -111,6 +111,24 @@ public class TobaccoBrandJobsTests : IDisposable
         return TestApp.Find<Button>(MopupService.Instance.PopupStack.Last(), b => b.Text == "CONFIRM");
     }
 
+    // A store chooser made and opened (its VM loaded) while its first stores are on their way; listed once they come.
+    async Task<T> OpenChooserWhileItsStoresAreOnTheirWay<T>(BaseVM vm, Func<T> make, Func<int> listed) where T : Page
+    {
+        T chooser = null;
+        using var server = new TestApp.SlowServer();
+        Assert.True(Task.Run(() => TestApp.OnMainThread(() => chooser = make())).Wait(10_000));
+        bool loaded = false;
+        vm.PropertyChanged += (_, e) => loaded |= e.PropertyName == nameof(vm.IsWorking) && !vm.IsWorking;
+        var opened = TestApp.OnMainThread(() => _shell.Navigation.PushAsync(chooser));
+        TestApp.Until(() => server.Asked.Contains("PingApi"));
+        server.Answer("PingApi");
+        await opened;
+        TestApp.Until(() => loaded);
+        server.Answer();
+        TestApp.Until(() => listed() == 3 && TestApp.Find<Map>(chooser, _ => true).Pins.Count == 3);
+        return chooser;
+    }
+
     [Fact]
     public async Task TalrizoStoreChooserListsTheStoresAndKeepsTheChosenOneWithoutHoldingTheMainThread()
     {
@@ -119,21 +137,7 @@ public class TobaccoBrandJobsTests : IDisposable
         await OpenHome();
         LoadedData.locationsTalrizo = null;
         var vm = new LocationsTalrizoVM();
-        TalrizoSelectLocation chooser = null;
-        using (var server = new TestApp.SlowServer())
-        {
-            // Made and opened (its VM loaded) while its first stores are on their way; listed once they come.
-            Assert.True(Task.Run(() => TestApp.OnMainThread(() => chooser = new TalrizoSelectLocation(vm, new AgeVerifyVM(), true))).Wait(10_000));
-            bool loaded = false;
-            vm.PropertyChanged += (_, e) => loaded |= e.PropertyName == nameof(vm.IsWorking) && !vm.IsWorking;
-            var opened = TestApp.OnMainThread(() => _shell.Navigation.PushAsync(chooser));
-            TestApp.Until(() => server.Asked.Contains("PingApi"));
-            server.Answer("PingApi");
-            await opened;
-            TestApp.Until(() => loaded);
-            server.Answer();
-            TestApp.Until(() => vm.Locations.Count == 3 && TestApp.Find<Map>(chooser, _ => true).Pins.Count == 3);
-        }
+        var chooser = await OpenChooserWhileItsStoresAreOnTheirWay(vm, () => new TalrizoSelectLocation(vm, new AgeVerifyVM(), true), () => vm.Locations.Count);
         var map = TestApp.Find<Map>(chooser, _ => true);
 
         // A search whose stores do not come: the stores loaded are listed again.
@@ -187,20 +191,7 @@ public class TobaccoBrandJobsTests : IDisposable
         await OpenHome();
         LoadedData.locationsCYROTOR = null;
         var vm = new LocationsRJRVM();
-        CYROTORSelectLocation chooser = null;
-        using (var server = new TestApp.SlowServer())
-        {
-            Assert.True(Task.Run(() => TestApp.OnMainThread(() => chooser = new CYROTORSelectLocation(vm, new AgeVerifyVM(), true))).Wait(10_000));
-            bool loaded = false;
-            vm.PropertyChanged += (_, e) => loaded |= e.PropertyName == nameof(vm.IsWorking) && !vm.IsWorking;
-            var opened = TestApp.OnMainThread(() => _shell.Navigation.PushAsync(chooser));
-            TestApp.Until(() => server.Asked.Contains("PingApi"));
-            server.Answer("PingApi");
-            await opened;
-            TestApp.Until(() => loaded);
-            server.Answer();
-            TestApp.Until(() => vm.Locations.Count == 3 && TestApp.Find<Map>(chooser, _ => true).Pins.Count == 3);
-        }
+        var chooser = await OpenChooserWhileItsStoresAreOnTheirWay(vm, () => new CYROTORSelectLocation(vm, new AgeVerifyVM(), true), () => vm.Locations.Count);
 
         var store = vm.Locations.First(l => l.StoreId == 1001);
         using (var server = new TestApp.SlowServer())
