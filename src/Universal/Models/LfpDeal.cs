@@ -19,9 +19,9 @@ namespace Universal.Models
             string upc = string.Empty;
             if (!string.IsNullOrEmpty(deal.PLUCode) && deal.PLUCode.Length == 12)
             {
-                var upcDatePart = deal.PLUCode.Substring(0, 11);
-                var checkDigit = StaticUtilities.GetCheckDigit(upcDatePart);
-                upc = $"{upcDatePart}{checkDigit}";
+                var upcDataPart = deal.PLUCode.Substring(0, 11);
+                var checkDigit = StaticUtilities.GetCheckDigit(upcDataPart);
+                upc = $"{upcDataPart}{checkDigit}";
             }
           
             // Create new deal assigning needed fields
