@@ -158,10 +158,10 @@ public partial class AgeRestrictedAll : ContentPage
 
             ModalModel modalModel = new(title: "AGE VERIFY", message: $"Please Enter Your Date of Birth"
                     , buttons: buttons,
-                    headerTextColor: headerTextColor,
-                    headerBackgroundColor: modalTextColor,
-                    buttonTextColor: buttonTextColor,
-                    buttonBackgroundColor: buttonBackgroundColor, messageLineCount, 0)
+                    headerBackgroundColor: headerTextColor,
+                    headerTextColor: modalTextColor,
+                    messageBackgroundColor: buttonTextColor,
+                    messageTextColor: buttonBackgroundColor, messageLineCount, 0)
             {
                 CornerRadius = 35, MessageFontSize = 15, ButtonsPerLine = 1, IncludeDateSelector = true
             };

@@ -42,21 +42,21 @@ namespace Universal.Models
         public VisualElement Control { get; set; }
 
         // The four colours: every caller passes them in the order header background, header text, body background,
-        // body text (#404040, White, White, Black), whatever AgeRestrictedAll's argument names say; left out (Profile),
+        // body text (#404040, White, White, Black), whatever AgeRestrictedAll's locals are called; left out (Profile),
         // they default to those values. Height 0 = auto. `direction` is Profile's name for the 300 the others pass as
         // `width`; it is not used.
         public ModalModel(string title, string message, ButtonBehavior[] buttons,
-            Color headerTextColor = null, Color headerBackgroundColor = null,
-            Color buttonTextColor = null, Color buttonBackgroundColor = null,
+            Color headerBackgroundColor = null, Color headerTextColor = null,
+            Color messageBackgroundColor = null, Color messageTextColor = null,
             int width = 300, int height = 0, VisualElement target = null, int direction = 0)
         {
             Title = title;
             Message = message;
             BB = buttons;
-            HeaderBG = headerTextColor ?? Color.FromArgb("#404040");
-            HeaderFG = headerBackgroundColor ?? Colors.White;
-            MessageBG = buttonTextColor ?? Colors.White;
-            MessageFG = buttonBackgroundColor ?? Colors.Black;
+            HeaderBG = headerBackgroundColor ?? Color.FromArgb("#404040");
+            HeaderFG = headerTextColor ?? Colors.White;
+            MessageBG = messageBackgroundColor ?? Colors.White;
+            MessageFG = messageTextColor ?? Colors.Black;
             Width = width;
             Height = height;
             Control = target;
