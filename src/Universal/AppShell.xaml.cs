@@ -186,7 +186,7 @@ public partial class AppShell : Shell
                 return;
             }
 
-            // Step 2: Validate credentials
+            // Validate credentials
             var validateCardRequest = new ValidateCardRequest
             {
                 CardNumberPrefixes = null,
@@ -204,14 +204,14 @@ public partial class AppShell : Shell
                 .GetAwaiter()
                 .GetResult();
 
-            // Step 3: Handle validation results
+            // Handle validation results
             if (validateUser?.CardID != null && validateUser?.CardNumber != "")
             {
                 OnSignIn(validateUser);
                 return;
             }
 
-            // Step 4: If the CardNumber is empty, delete the device
+            // If the CardNumber is empty, delete the device
             if (validateUser != null && validateUser.CardNumber == "")
             {
                 App.DeviceLoyaltyMemberRepo
@@ -229,7 +229,7 @@ public partial class AppShell : Shell
         {
             StaticUtilities.DebugMessage(ex.Message);
 
-            // Step 5: Handle unexpected errors
+            // Handle unexpected errors
             try
             {
                 var devices = App.DeviceLoyaltyMemberRepo.GetDeviceLoyaltyMemberAsync().GetAwaiter().GetResult();
