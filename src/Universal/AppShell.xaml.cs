@@ -710,10 +710,10 @@ public partial class AppShell : Shell
         string lat = "";
         string lng = "";
 
-        foreach (XmlNode coordinateList in coordinateNodes)
+        foreach (XmlNode coordinateNode in coordinateNodes)
         {
-            lat = coordinateList.SelectSingleNode("lat").InnerText;
-            lng = coordinateList.SelectSingleNode("lng").InnerText;
+            lat = coordinateNode.SelectSingleNode("lat").InnerText;
+            lng = coordinateNode.SelectSingleNode("lng").InnerText;
         }
 
         return lat == "" ? new Location(0, 0) : new Location(Convert.ToDouble(lat, CultureInfo.InvariantCulture), Convert.ToDouble(lng, CultureInfo.InvariantCulture));

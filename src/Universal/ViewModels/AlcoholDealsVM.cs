@@ -153,13 +153,13 @@ namespace Universal.ViewModels
         {
             var cardId = _currentShell.CardMemberUser.CardID;
 
-            var restrictedCoupons = await SharedClient.GetAgeRestrictedClubs(_currentShell.CardMemberUser.CardNumber, _page);
-            if (restrictedCoupons == null)
+            var restrictedClubs = await SharedClient.GetAgeRestrictedClubs(_currentShell.CardMemberUser.CardNumber, _page);
+            if (restrictedClubs == null)
                 return [];
 
-            var alcoholCoupons = restrictedCoupons.Where(m => m.AgeRestriction.ToString().ToLower() == "alcohol").ToList();
+            var alcoholClubs = restrictedClubs.Where(m => m.AgeRestriction.ToString().ToLower() == "alcohol").ToList();
 
-            return ProcessSyrenoCardClubs(alcoholCoupons);
+            return ProcessSyrenoCardClubs(alcoholClubs);
         }
 
         private async Task<List<Redemption>> LoadAllRedemptions()

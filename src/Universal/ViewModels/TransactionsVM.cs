@@ -54,9 +54,9 @@ public partial class TransactionsVM : BaseVM {
 		var unformattedTransactions = await SharedClient.GetTransactions(cardId) ?? [];
 		var createdDateTime = unformattedTransactions.Any() ? unformattedTransactions.Min(x => x.TransactionDate).Date : (DateTime?)null;
 
-		var firstOfMonth = DateTime.Now.AddYears(-1);
-		if (createdDateTime != null && createdDateTime.Value < firstOfMonth)
-			createdDateTime = new DateTime(firstOfMonth.Year, firstOfMonth.Month, 1);
+		var oneYearAgo = DateTime.Now.AddYears(-1);
+		if (createdDateTime != null && createdDateTime.Value < oneYearAgo)
+			createdDateTime = new DateTime(oneYearAgo.Year, oneYearAgo.Month, 1);
 		return createdDateTime;
 	}
 
