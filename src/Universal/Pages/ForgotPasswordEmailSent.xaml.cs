@@ -35,12 +35,12 @@ public partial class ForgotPasswordEmailSent : ContentPage
 		if (Microsoft.Maui.ApplicationModel.Communication.Email.Default.IsComposeSupported)
 		{
 			var user = _currentShell.CardMemberUser;
-			var thename = (user == null) ? "" : Universal.Utilities.Extensions.ToTitleCase(user.FirstName) + " " + Universal.Utilities.Extensions.ToTitleCase(user.LastName);
+			var fullName = (user == null) ? "" : Universal.Utilities.Extensions.ToTitleCase(user.FirstName) + " " + Universal.Utilities.Extensions.ToTitleCase(user.LastName);
 			var phone = (user == null) ? "" : user.PhoneNumber;
 			var eMail = LoadedData.FeedbackEmail;
 			var deviceId = _currentShell.DeviceId.ToString();
 			var platform = Microsoft.Maui.Devices.DeviceInfo.Current.Platform.ToString();
-			var manny = Microsoft.Maui.Devices.DeviceInfo.Manufacturer;
+			var manufacturer = Microsoft.Maui.Devices.DeviceInfo.Manufacturer;
 			var model = Microsoft.Maui.Devices.DeviceInfo.Model;
 			var name = Microsoft.Maui.Devices.DeviceInfo.Name;
 			var version = Microsoft.Maui.Devices.DeviceInfo.VersionString;
@@ -49,11 +49,11 @@ public partial class ForgotPasswordEmailSent : ContentPage
 			string body = $"Device ID: {deviceId}\n" +
 				$"App Version: {Universal.Utilities.StaticUtilities.AppVersion} {platform}\n" +
 				$"Account Id: {Universal.Utilities.StaticUtilities.StaticAccountIdString}\n" +
-				$"Manufacturer: {manny}\n" +
+				$"Manufacturer: {manufacturer}\n" +
 				$"Model ID: {model}\n" +
 				$"Version: {version}\n" +
 				$"OS Version: {osver}\n" +
-				$"Name: {thename}\n" +
+				$"Name: {fullName}\n" +
 				$"Phone: {phone}\n" +
 				" \n";
 

@@ -6,6 +6,6 @@ namespace Universal.Services
     {
         public bool GetConnectivity();
         public Task<bool> GetConnectivityAsync();
-        public void SetEventHandler(Action<object, ConnectivityChangedEventArgs> connectivity_ConnectivityChanged);
+        public void SetEventHandler(Action<object, ConnectivityChangedEventArgs> connectivityChangedEvent);
     }
 }
