@@ -911,9 +911,7 @@ public partial class AppShell : Shell
             LoadedData.userLocation = new Location(0, 0);
         }
 
-        var success = LoadedData.initialLocations == null || !LoadedData.initialLocations.Any();
-
-        if (success)
+        if (LoadedData.initialLocations == null || !LoadedData.initialLocations.Any())
         {
             var result = DataLoader.LoadLocations(cardId, accountId, "", LoadedData.userLocation.Latitude, LoadedData.userLocation.Longitude);
 
@@ -968,7 +966,7 @@ public partial class AppShell : Shell
 
     private void HandleInitialLocationsLoadedMessage(object recipient, InitialLocationsLoadedMessage message)
     {
-        var locationSection = ((ShellItem)BottomNavBar).Items.SingleOrDefault(x => x.Title == "Locations");
+        var locationSection = BottomNavBar.Items.SingleOrDefault(x => x.Title == "Locations");
 
         if (locationSection != null && !locationSection.IsEnabled)
         {
@@ -1029,8 +1027,7 @@ public partial class AppShell : Shell
     {
         try
         {
-            var location = await Geolocation.Default.GetLastKnownLocationAsync();
-            return location;
+            return await Geolocation.Default.GetLastKnownLocationAsync();
         }
         catch (Exception ex)
         {
