@@ -141,14 +141,12 @@ public partial class CYROTORSelectLocation : ContentPage
 				pin.MarkerClicked += (s, args) =>
 				{
 					if (DeviceInfo.Platform == DevicePlatform.iOS) {
-						var _ = loc;
 						AddLocationSelectionPopup(s, args, loc);
 					}
 					return;
 				};
 
 				pin.InfoWindowClicked += (s, args) => {
-					var _ = loc;
 					AddLocationSelectionPopup(s, args, loc);
 					return;
                 };

@@ -55,7 +55,6 @@ public partial class PersonalInfo : ContentPage
             }
             catch(Exception ex)
             {
-                var message = ex.Message;
                 StaticUtilities.DebugMessage(ex);
             }
 

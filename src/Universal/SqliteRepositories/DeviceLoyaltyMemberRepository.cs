@@ -32,11 +32,9 @@ namespace Universal.SqliteRepositories
             {
                 // This decides if the member needs to be inserted or updated; for normal members
                 // there is only one row.
-                var result = await _database.Table<DeviceLoyaltyMember>().FirstOrDefaultAsync(x => x.LoyaltyNumber == member.LoyaltyNumber) == null
+                return await _database.Table<DeviceLoyaltyMember>().FirstOrDefaultAsync(x => x.LoyaltyNumber == member.LoyaltyNumber) == null
                     ? await _database.InsertAsync(member)
                     : await _database.UpdateAsync(member);
-
-                return result;
             }
             finally
             {
