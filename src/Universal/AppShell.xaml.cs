@@ -186,7 +186,7 @@ public partial class AppShell : Shell
                 return;
             }
 
-            // Step 2: Validate credentials
+            // Validate credentials
             var validateCardRequest = new ValidateCardRequest
             {
                 CardNumberPrefixes = null,
@@ -204,14 +204,14 @@ public partial class AppShell : Shell
                 .GetAwaiter()
                 .GetResult();
 
-            // Step 3: Handle validation results
+            // Handle validation results
             if (validateUser?.CardID != null && validateUser?.CardNumber != "")
             {
                 OnSignIn(validateUser);
                 return;
             }
 
-            // Step 4: If the CardNumber is empty, delete the device
+            // If the CardNumber is empty, delete the device
             if (validateUser != null && validateUser.CardNumber == "")
             {
                 App.DeviceLoyaltyMemberRepo
@@ -229,7 +229,7 @@ public partial class AppShell : Shell
         {
             StaticUtilities.DebugMessage(ex.Message);
 
-            // Step 5: Handle unexpected errors
+            // Handle unexpected errors
             try
             {
                 var devices = App.DeviceLoyaltyMemberRepo.GetDeviceLoyaltyMemberAsync().GetAwaiter().GetResult();
@@ -710,10 +710,10 @@ public partial class AppShell : Shell
         string lat = "";
         string lng = "";
 
-        foreach (XmlNode coordinateList in coordinateNodes)
+        foreach (XmlNode coordinateNode in coordinateNodes)
         {
-            lat = coordinateList.SelectSingleNode("lat").InnerText;
-            lng = coordinateList.SelectSingleNode("lng").InnerText;
+            lat = coordinateNode.SelectSingleNode("lat").InnerText;
+            lng = coordinateNode.SelectSingleNode("lng").InnerText;
         }
 
         return lat == "" ? new Location(0, 0) : new Location(Convert.ToDouble(lat, CultureInfo.InvariantCulture), Convert.ToDouble(lng, CultureInfo.InvariantCulture));
@@ -911,9 +911,7 @@ public partial class AppShell : Shell
             LoadedData.userLocation = new Location(0, 0);
         }
 
-        var success = LoadedData.initialLocations == null || !LoadedData.initialLocations.Any();
-
-        if (success)
+        if (LoadedData.initialLocations == null || !LoadedData.initialLocations.Any())
         {
             var result = DataLoader.LoadLocations(cardId, accountId, "", LoadedData.userLocation.Latitude, LoadedData.userLocation.Longitude);
 
@@ -968,7 +966,7 @@ public partial class AppShell : Shell
 
     private void HandleInitialLocationsLoadedMessage(object recipient, InitialLocationsLoadedMessage message)
     {
-        var locationSection = ((ShellItem)BottomNavBar).Items.SingleOrDefault(x => x.Title == "Locations");
+        var locationSection = BottomNavBar.Items.SingleOrDefault(x => x.Title == "Locations");
 
         if (locationSection != null && !locationSection.IsEnabled)
         {
@@ -1029,8 +1027,7 @@ public partial class AppShell : Shell
     {
         try
         {
-            var location = await Geolocation.Default.GetLastKnownLocationAsync();
-            return location;
+            return await Geolocation.Default.GetLastKnownLocationAsync();
         }
         catch (Exception ex)
         {
