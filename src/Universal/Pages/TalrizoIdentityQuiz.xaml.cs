@@ -871,12 +871,10 @@ public partial class TalrizoIdentityQuiz : ContentPage
     ModelsQuiz.AuthQuizRootSandbox GenerateSampleQuestions()
     {
 
-        ModelsQuiz.AuthQuizRootSandbox alKLThing = new ModelsQuiz.AuthQuizRootSandbox
+        return new ModelsQuiz.AuthQuizRootSandbox
         {
             request_id = "37"
         };
-
-        return alKLThing;
     }
 
     List<ModelsQuiz.Product> GenerateProducts()
@@ -892,12 +890,12 @@ public partial class TalrizoIdentityQuiz : ContentPage
             }
         });
 
-        int iterator = 17;
+        int nextId = 17;
         try
         {
             Products[0].QuestionSet.Questions.Add(new ModelsQuiz.Question
             {
-                QuestionId = $"{iterator++}",
+                QuestionId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "What is your name?"
@@ -906,7 +904,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             Products[0].QuestionSet.Questions[0].Choices = new List<ModelsQuiz.Choice>();
             Products[0].QuestionSet.Questions[0].Choices.Add(new ModelsQuiz.Choice
             {
-                ChoiceId = $"{iterator++}",
+                ChoiceId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "George"
@@ -914,7 +912,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             });
             Products[0].QuestionSet.Questions[0].Choices.Add(new ModelsQuiz.Choice
             {
-                ChoiceId = $"{iterator++}",
+                ChoiceId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "Bill"
@@ -922,7 +920,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             });
             Products[0].QuestionSet.Questions[0].Choices.Add(new ModelsQuiz.Choice
             {
-                ChoiceId = $"{iterator++}",
+                ChoiceId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "Priscilla"
@@ -930,7 +928,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             });
             Products[0].QuestionSet.Questions[0].Choices.Add(new ModelsQuiz.Choice
             {
-                ChoiceId = $"{iterator++}",
+                ChoiceId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "Hank"
@@ -938,7 +936,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             });
             Products[0].QuestionSet.Questions[0].Choices.Add(new ModelsQuiz.Choice
             {
-                ChoiceId = $"{iterator++}",
+                ChoiceId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "Wesley, this is a really long response that should exist on multiple lines"
@@ -947,7 +945,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
 
             Products[0].QuestionSet.Questions.Add(new ModelsQuiz.Question
             {
-                QuestionId = $"{iterator++}",
+                QuestionId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "What is your color?"
@@ -956,7 +954,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             Products[0].QuestionSet.Questions[1].Choices = new List<ModelsQuiz.Choice>();
             Products[0].QuestionSet.Questions[1].Choices.Add(new ModelsQuiz.Choice
             {
-                ChoiceId = $"{iterator++}",
+                ChoiceId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "Aqua"
@@ -964,7 +962,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             });
             Products[0].QuestionSet.Questions[1].Choices.Add(new ModelsQuiz.Choice
             {
-                ChoiceId = $"{iterator++}",
+                ChoiceId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "Gold"
@@ -972,7 +970,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             });
             Products[0].QuestionSet.Questions[1].Choices.Add(new ModelsQuiz.Choice
             {
-                ChoiceId = $"{iterator++}",
+                ChoiceId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "Red"
@@ -980,7 +978,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             });
             Products[0].QuestionSet.Questions[1].Choices.Add(new ModelsQuiz.Choice
             {
-                ChoiceId = $"{iterator++}",
+                ChoiceId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "Strawberry"
@@ -988,7 +986,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             });
             Products[0].QuestionSet.Questions[1].Choices.Add(new ModelsQuiz.Choice
             {
-                ChoiceId = $"{iterator++}",
+                ChoiceId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "Lemon"
@@ -996,7 +994,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             });
             Products[0].QuestionSet.Questions.Add(new ModelsQuiz.Question
             {
-                QuestionId = $"{iterator++}",
+                QuestionId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "What is your subject?"
@@ -1005,7 +1003,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             Products[0].QuestionSet.Questions[2].Choices = new List<ModelsQuiz.Choice>();
             Products[0].QuestionSet.Questions[2].Choices.Add(new ModelsQuiz.Choice
             {
-                ChoiceId = $"{iterator++}",
+                ChoiceId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "Math"
@@ -1013,7 +1011,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             });
             Products[0].QuestionSet.Questions[2].Choices.Add(new ModelsQuiz.Choice
             {
-                ChoiceId = $"{iterator++}",
+                ChoiceId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "History"
@@ -1021,7 +1019,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             });
             Products[0].QuestionSet.Questions[2].Choices.Add(new ModelsQuiz.Choice
             {
-                ChoiceId = $"{iterator++}",
+                ChoiceId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "Science"
@@ -1029,7 +1027,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             });
             Products[0].QuestionSet.Questions[2].Choices.Add(new ModelsQuiz.Choice
             {
-                ChoiceId = $"{iterator++}",
+                ChoiceId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "Agriculture"
@@ -1037,7 +1035,7 @@ public partial class TalrizoIdentityQuiz : ContentPage
             });
             Products[0].QuestionSet.Questions[2].Choices.Add(new ModelsQuiz.Choice
             {
-                ChoiceId = $"{iterator++}",
+                ChoiceId = $"{nextId++}",
                 Text = new ModelsQuiz.Text
                 {
                     Statement = "Architecture"
