@@ -34,7 +34,7 @@ public partial class AgeRestrictedAlcohol : ContentPage
             ];
 
 
-            var MOPup = new ModalModel("AGE VERIFY", "Please Enter Your Date of Birth", buttons, Color.FromArgb("#404040"), Colors.White, Colors.White, Colors.Black, 300)
+            var modalModel = new ModalModel("AGE VERIFY", "Please Enter Your Date of Birth", buttons, Color.FromArgb("#404040"), Colors.White, Colors.White, Colors.Black, 300)
             {
                 CornerRadius = 35,
                 MessageFontSize = 15,
@@ -44,7 +44,7 @@ public partial class AgeRestrictedAlcohol : ContentPage
 
             try
             {
-                _ = MopupService.Instance.PushAsync(new UniPopup(MOPup));
+                _ = MopupService.Instance.PushAsync(new UniPopup(modalModel));
             }
             catch (Exception ex)
             {

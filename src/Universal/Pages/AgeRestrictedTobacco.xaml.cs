@@ -274,11 +274,11 @@ public partial class AgeRestrictedTobacco : ContentPage {
         string website;
         string propName = "zyn" + "Website";
         website = Utilities.StaticUtilities.GetPropValue<string>(typeof(Utilities.LoadedData), propName);
-        string ageredictedOfferLink = $"https://{website}";
-        if (Uri.TryCreate(ageredictedOfferLink, UriKind.Absolute, out Uri? uri)) {
+        string ageRestrictedOfferLink = $"https://{website}";
+        if (Uri.TryCreate(ageRestrictedOfferLink, UriKind.Absolute, out Uri? uri)) {
             MainThread.BeginInvokeOnMainThread(async () => {
                 if (DeviceInfo.Platform == DevicePlatform.Android) {
-                    await Launcher.OpenAsync(ageredictedOfferLink);
+                    await Launcher.OpenAsync(ageRestrictedOfferLink);
                 } else {
                     _ = _currentShell.Navigation.PushAsync(new WebView(uri, "Age Restricted Offers"));
                 }
@@ -293,11 +293,11 @@ public partial class AgeRestrictedTobacco : ContentPage {
         string website;
         string propName = "juul" + "Website";
         website = Utilities.StaticUtilities.GetPropValue<string>(typeof(Utilities.LoadedData), propName);
-        string ageredictedOfferLink = $"https://{website}";
-        if (Uri.TryCreate(ageredictedOfferLink, UriKind.Absolute, out Uri? uri)) {
+        string ageRestrictedOfferLink = $"https://{website}";
+        if (Uri.TryCreate(ageRestrictedOfferLink, UriKind.Absolute, out Uri? uri)) {
             MainThread.BeginInvokeOnMainThread(async () => {
                 if (DeviceInfo.Platform == DevicePlatform.Android) {
-                    await Launcher.OpenAsync(ageredictedOfferLink);
+                    await Launcher.OpenAsync(ageRestrictedOfferLink);
                 } else {
                     _ = _currentShell.Navigation.PushAsync(new WebView(uri, "Age Restricted Offers"));
                 }
