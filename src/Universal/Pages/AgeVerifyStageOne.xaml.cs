@@ -892,7 +892,7 @@ public partial class AgeVerifyStageOne : ContentPage
         bool fulfillsCertificationFull = false;
         bool fulfillsCertificationMonthAndYear = false;
         bool fulfillsCertificationYear = false;
-        bool doesNotFulfillCertificationLex = false;
+        bool fulfillsCertificationLex = false;
         if (SharedClient._secureWebApiUrl.Contains("devwebapi.loyalty.example") || SharedClient._secureWebApiUrl.Contains("secureapi.dev.loyalty.example") || SharedClient._secureWebApiUrl.Contains("qawebapi.loyalty.example"))
         {
             var instantVerifyResponseRoot = SharedLexisNexisClient.InstantVerifyLast4SsnSandbox(instantVerifyRequest).GetAwaiter().GetResult();
@@ -941,7 +941,7 @@ public partial class AgeVerifyStageOne : ContentPage
 						case "LexIDDeathMatch":
 							if (item.ItemStatus == "pass")
 							{
-								doesNotFulfillCertificationLex = true;
+								fulfillsCertificationLex = true;
 							}
 							break;
 						case "Ssn4FullNameMatch":
@@ -1002,7 +1002,7 @@ public partial class AgeVerifyStageOne : ContentPage
 						case "LexIDDeathMatch":
 							if (item.ItemStatus == "pass")
 							{
-								doesNotFulfillCertificationLex = true;
+								fulfillsCertificationLex = true;
 							}
 							break;
 						case "Ssn4FullNameMatch":
@@ -1015,7 +1015,7 @@ public partial class AgeVerifyStageOne : ContentPage
 				}
             }
         }
-		if (!fulfillsCertificationAge || !fulfillsCertificationFull || !fulfillsCertificationMonthAndYear || !fulfillsCertificationYear || !doesNotFulfillCertificationLex)
+		if (!fulfillsCertificationAge || !fulfillsCertificationFull || !fulfillsCertificationMonthAndYear || !fulfillsCertificationYear || !fulfillsCertificationLex)
 		{
 			instantVerifyResponse.PrimaryFiveVerified = false;
 		}
@@ -1035,7 +1035,7 @@ public partial class AgeVerifyStageOne : ContentPage
 		bool fulfillsCertificationFull = false;
 		bool fulfillsCertificationMonthAndYear = false;
 		bool fulfillsCertificationYear = false;
-		bool doesNotFulfillCertificationLex = false;
+		bool fulfillsCertificationLex = false;
 		if (SharedClient._secureWebApiUrl.Contains("devwebapi.loyalty.example") || SharedClient._secureWebApiUrl.Contains("secureapi.dev.loyalty.example") || SharedClient._secureWebApiUrl.Contains("qawebapi.loyalty.example"))
 		{
             var instantVerifyResponseRoot = SharedLexisNexisClient.InstantVerifySandbox(instantVerifyRequest).GetAwaiter().GetResult();
@@ -1083,7 +1083,7 @@ public partial class AgeVerifyStageOne : ContentPage
 						case "LexIDDeathMatch":
 							if (item.ItemStatus == "pass")
 							{
-								doesNotFulfillCertificationLex = true;
+								fulfillsCertificationLex = true;
 							}
 							break;
 					}
@@ -1137,7 +1137,7 @@ public partial class AgeVerifyStageOne : ContentPage
                         case "LexIDDeathMatch":
                             if (item.ItemStatus == "pass")
                             {
-                                doesNotFulfillCertificationLex = true;
+                                fulfillsCertificationLex = true;
                             }
                             break;
                     }
@@ -1145,7 +1145,7 @@ public partial class AgeVerifyStageOne : ContentPage
             }
         }
 
-		instantVerifyResponse.PrimaryFiveVerified = fulfillsCertificationAge && fulfillsCertificationFull && fulfillsCertificationMonthAndYear && fulfillsCertificationYear && doesNotFulfillCertificationLex;
+		instantVerifyResponse.PrimaryFiveVerified = fulfillsCertificationAge && fulfillsCertificationFull && fulfillsCertificationMonthAndYear && fulfillsCertificationYear && fulfillsCertificationLex;
 
 		return instantVerifyResponse;
 	}
