@@ -50,20 +50,20 @@ public partial class Help : ContentPage
             string phoneNumber = memberUser == null ? "" : memberUser.PhoneNumber;
             string email = LoadedData.FeedbackEmail;
             string deviceId = _currentShell.DeviceId.ToString();
-            string version = Microsoft.Maui.Devices.DeviceInfo.Current.Platform.ToString();
+            string platform = Microsoft.Maui.Devices.DeviceInfo.Current.Platform.ToString();
             string manufacturer = Microsoft.Maui.Devices.DeviceInfo.Manufacturer;
             string model = Microsoft.Maui.Devices.DeviceInfo.Model;
-            string modelId = Microsoft.Maui.Devices.DeviceInfo.Name;
-            string versionModel = Microsoft.Maui.Devices.DeviceInfo.VersionString;
-            var platform = Microsoft.Maui.Devices.DeviceInfo.Platform.ToString() + " " + Microsoft.Maui.Devices.DeviceInfo.VersionString;
+            string deviceName = Microsoft.Maui.Devices.DeviceInfo.Name;
+            string version = Microsoft.Maui.Devices.DeviceInfo.VersionString;
+            var osVersion = Microsoft.Maui.Devices.DeviceInfo.Platform.ToString() + " " + Microsoft.Maui.Devices.DeviceInfo.VersionString;
 
             string body = $"Device ID: {deviceId}\n" +
-                $"App Version: {StaticUtilities.AppVersion} {version}\n" +
+                $"App Version: {StaticUtilities.AppVersion} {platform}\n" +
                 $"Account Id: {StaticUtilities.StaticAccountIdString}\n" +
                 $"Manufacturer: {manufacturer}\n" +
                 $"Model ID: {model}\n" +
-                $"Version: {versionModel}\n" +
-                $"OS Version: {platform}\n" +
+                $"Version: {version}\n" +
+                $"OS Version: {osVersion}\n" +
                 $"Name: {fullName}\n" +
                 $"Phone: {phoneNumber}\n" +
                 $" \n";
