@@ -25,7 +25,7 @@ public partial class ForgotPassword : ContentPage
 
         cardNumber.IsEnabled = false;
 
-        await SendSupportEmail();
+        await SendPasswordResetEmail();
 
         cardNumber.IsEnabled = true;
     }
@@ -34,7 +34,7 @@ public partial class ForgotPassword : ContentPage
     {
     }
 
-    public async Task SendSupportEmail()
+    public async Task SendPasswordResetEmail()
     {
         var cardNum = !string.IsNullOrEmpty(cardNumber.Text) ? cardNumber.Text.Trim().Replace("-", "") : string.Empty;
 
