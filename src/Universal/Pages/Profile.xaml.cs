@@ -61,13 +61,13 @@ public partial class Profile
     void OnFeedback(object? sender, TappedEventArgs e)
     {
         try {_currentShell.Navigation.PushAsync(new Feedback());}
-        catch (Exception msg) {StaticUtilities.DebugMessage(msg.Message);}
+        catch (Exception ex) {StaticUtilities.DebugMessage(ex.Message);}
     }
 
     void OnHelp(object? sender, TappedEventArgs e)
     {
         try {_currentShell.Navigation.PushAsync(new Help());}
-        catch (Exception msg) {StaticUtilities.DebugMessage(msg.Message);}
+        catch (Exception ex) {StaticUtilities.DebugMessage(ex.Message);}
     }
 
     void OnShareApp(object? sender, TappedEventArgs e)

@@ -104,7 +104,7 @@ public partial class TobaccoManufacturerDeals : ContentPage
     {
         if (string.IsNullOrEmpty(LoadedData.LDWebsite))
             return;
-        var accessor = $"{"LD"}Website";
+        var accessor = "LDWebsite";
         var website = StaticUtilities.GetPropValue<string>(typeof(LoadedData), accessor);
         var uri = $"https://{website}";
         if (Uri.TryCreate(uri, UriKind.Absolute, out var validUri))
