@@ -90,9 +90,9 @@ public partial class Feedback : ContentPage
         string platform = DeviceInfo.Current.Platform.ToString();
         string manufacturer = DeviceInfo.Manufacturer;
         string model = DeviceInfo.Model;
-        string name2 = DeviceInfo.Name;
+        string deviceName = DeviceInfo.Name;
         string version = DeviceInfo.VersionString;
-        string platform2 = DeviceInfo.Platform + " " + DeviceInfo.VersionString;
+        string osVersion = DeviceInfo.Platform + " " + DeviceInfo.VersionString;
         var subject = "Feedback from User via " + AppInfo.Current.Name + " Mobile App";
         string BodyText =
             $"Device ID: {deviceId}\n" +
@@ -101,7 +101,7 @@ public partial class Feedback : ContentPage
             $"Manufacturer: {manufacturer}\n" +
             $"Model ID: {model}\n" +
             $"Version: {version}\n" +
-            $"OS Version: {platform2}\n" +
+            $"OS Version: {osVersion}\n" +
             $"Name: {name}\n" +
             $"Phone: {phone}\n" +
             $"Email: {email}\n" +
