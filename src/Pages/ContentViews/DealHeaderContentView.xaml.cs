@@ -49,9 +49,9 @@ public partial class DealHeaderContentView : ContentView
 
 			DealHeaderContentVM.SelectSubTab(commandParameter);
 		}
-		else if (sender is Border border && border.Content is ImageButton ibtn2)
+		else if (sender is Border border && border.Content is ImageButton borderImageButton)
 		{
-			var commandParameter = ibtn2.CommandParameter?.ToString();
+			var commandParameter = borderImageButton.CommandParameter?.ToString();
 
 			DealHeaderContentVM.SelectSubTab(commandParameter);
 		}
