@@ -60,8 +60,8 @@ public partial class Locations : ContentPage
                     {
                         try
                         {
-                            var force = double.Parse(val);
-                            App.mapUnits = force;
+                            var radius = double.Parse(val);
+                            App.mapUnits = radius;
                             UpdateMapSpan();
                         }
                         catch
@@ -310,15 +310,15 @@ public partial class Locations : ContentPage
 		ShowLocationDetails(1000);
 	}
     
-	public async void ShowLocationDetails(double force2)
+	public async void ShowLocationDetails(double radius)
 	{
         Grid.SetRowSpan(rctDetails, 4);
 		ResetUiInteractions();
 
-        if (force2 > 1)
+        if (radius > 1)
         {
-            App.mapUnits = force2;
-            map.MoveToRegion(MapSpan.FromCenterAndRadius(new Location(cvLocationDetails.LocationDetailsVM.Location.Latitude, cvLocationDetails.LocationDetailsVM.Location.Longitude), Distance.FromKilometers(force2)));
+            App.mapUnits = radius;
+            map.MoveToRegion(MapSpan.FromCenterAndRadius(new Location(cvLocationDetails.LocationDetailsVM.Location.Latitude, cvLocationDetails.LocationDetailsVM.Location.Longitude), Distance.FromKilometers(radius)));
         }
 
 		cvLocationDetails.IsEnabled = true;
