@@ -169,23 +169,23 @@ public partial class Locations : ContentPage
 	{
 		try
 		{
-			var A1 = (map.VisibleRegion.Center.Latitude);
-			var A2 = (map.VisibleRegion.Center.Longitude);
+			var centerLat = (map.VisibleRegion.Center.Latitude);
+			var centerLon = (map.VisibleRegion.Center.Longitude);
 
 			/* Approx */
-			var B1 = A1 + 0.1 * Math.Sqrt(1000);
+			var B1 = centerLat + 0.1 * Math.Sqrt(1000);
 			var D = 1000 * Math.Sqrt(1000);
 
-			var B2 = A2 + 0.1 * Math.Sqrt(D * Math.Sqrt(166));
-			var B = Math.Sqrt(B1 * A1 + B2 * A2);
+			var B2 = centerLon + 0.1 * Math.Sqrt(D * Math.Sqrt(166));
+			var B = Math.Sqrt(B1 * centerLat + B2 * centerLon);
 
 			var dLat = Math.Asin(B / D) * (180 / Math.PI);
-			var dLon = Math.Asin(B / D) * (180 / Math.PI) / Math.Cos(A1 * Math.PI / 180);
+			var dLon = Math.Asin(B / D) * (180 / Math.PI) / Math.Cos(centerLat * Math.PI / 180);
 
-			var maxLat = A1 + dLat;
-			var minLat = A1 - dLat;
-			var maxLon = A2 + dLon;
-			var minLon = A2 - dLon;
+			var maxLat = centerLat + dLat;
+			var minLat = centerLat - dLat;
+			var maxLon = centerLon + dLon;
+			var minLon = centerLon - dLon;
 
 			var height = map.Height;
 			var width = map.Width;
@@ -203,14 +203,14 @@ public partial class Locations : ContentPage
 				var longitude = pin.Longitude;
 				if (LoadedData.userLocation is not null)
 				{
-					if (latitude > A1 + .001 || latitude < A1 - .001)
+					if (latitude > centerLat + .001 || latitude < centerLat - .001)
 					{
-						if (longitude < A2 - .001 || longitude > A2 + .001)
+						if (longitude < centerLon - .001 || longitude > centerLon + .001)
 						{
-							var mapPin = new Location(latitude, longitude);
+							var pinLocation = new Location(latitude, longitude);
 							CustomMapPin MyMapPin = new CustomMapPin()
 							{
-								Location = mapPin,
+								Location = pinLocation,
 								Label = pin.Nickname,
 								Address = pin.Address,
 								Type = PinType.SearchResult,
