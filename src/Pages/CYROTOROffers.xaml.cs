@@ -47,9 +47,9 @@ public partial class CYROTOROffers : ContentPage
             return;
         }
 
-        string pin = LoadedData.CyrotorRbdsCode;
+        string rbdsCode = LoadedData.CyrotorRbdsCode;
         string lid = _currentShell.CardMemberUser?.CardNumber;
-        string url = $"https://goallinrewards.com/?RBDSCode={pin}&lid={lid}&optin=Y";
+        string url = $"https://goallinrewards.com/?RBDSCode={rbdsCode}&lid={lid}&optin=Y";
 
         if (Uri.TryCreate(url, UriKind.Absolute, out var uri))
         {
@@ -73,19 +73,19 @@ public partial class CYROTOROffers : ContentPage
         var cmu = _currentShell.CardMemberUser;
         App.DeviceSpecRepo.TryGetDeviceSpecValue("device_id", out string deviceId);
 
-        string pin = LoadedData.CyrotorRbdsCode;
+        string rbdsCode = LoadedData.CyrotorRbdsCode;
         string sso = LoadedData.CyrotorSingleSignOn;
-        string baseUrl = (sender as ImageButton).AutomationId + "WebsitePrefix";
-        string computedPropValue = StaticUtilities.GetPropValue<string>(typeof(LoadedData), baseUrl);
+        string propertyName = (sender as ImageButton).AutomationId + "WebsitePrefix";
+        string computedPropValue = StaticUtilities.GetPropValue<string>(typeof(LoadedData), propertyName);
         string cardNumber = cmu.CardNumber;
         string url;
-        if (sso == "Y" && !string.IsNullOrEmpty(pin))
+        if (sso == "Y" && !string.IsNullOrEmpty(rbdsCode))
         {
-            url = $"https://{computedPropValue}/?RBDSCode={pin}&lid={cardNumber}&optIn=Y";
+            url = $"https://{computedPropValue}/?RBDSCode={rbdsCode}&lid={cardNumber}&optIn=Y";
         }
         else
         {
-            url = "https://" + computedPropValue + "/?RBDSCode=" + pin;
+            url = "https://" + computedPropValue + "/?RBDSCode=" + rbdsCode;
         }
 
         if (Uri.TryCreate(url, UriKind.Absolute, out var uri))
