@@ -34,11 +34,11 @@ public partial class AgeRestrictedAll : ContentPage
         VM.PopulateFromCardMemberUser();
 
         //check local storage eaiv status first
-        TalrizoEAIVCust c = StaticUtilities.GetUserEAIVInformation();
+        TalrizoEAIVCust localEaivCust = StaticUtilities.GetUserEAIVInformation();
 
         int talrizoAVStatus = 0;
-        if (c != null)
-            talrizoAVStatus = c.eaiv_status;
+        if (localEaivCust != null)
+            talrizoAVStatus = localEaivCust.eaiv_status;
         else
             try
             {
