@@ -22,17 +22,17 @@ public partial class Notifications : ContentPage
     var ctrl = sender as BindableObject;
     if (ctrl != null)
     {
-      var query = (Notification)ctrl.BindingContext;
+      var notification = (Notification)ctrl.BindingContext;
 
-      NotificationsVM.ReadNotification(query);
+      NotificationsVM.ReadNotification(notification);
 
-      WeakReferenceMessenger.Default.Send(new NotificationReadMessage(query.NotificationId));
+      WeakReferenceMessenger.Default.Send(new NotificationReadMessage(notification.NotificationId));
 
       await NotificationsVM.NavigateAsync(
         "NotificationDetails",
         new Dictionary<string, object>
         {
-          ["Notification"] = query,
+          ["Notification"] = notification,
         }
       );
     }
@@ -48,10 +48,10 @@ public partial class Notifications : ContentPage
       {
         await NotificationsVM.InvokeAction(() =>
         {
-          var query = (Notification)ctrl.BindingContext;
+          var notification = (Notification)ctrl.BindingContext;
 
           WeakReferenceMessenger.Default.Send(
-            new NotificationDismissedMessage(query.NotificationId)
+            new NotificationDismissedMessage(notification.NotificationId)
           );
         });
       }
