@@ -103,7 +103,6 @@ namespace Universal.Pages
             }
             catch (Exception exc)
             {
-                string message = exc.Message;
                 StaticUtilities.DebugMessage(exc);
             }
         }
