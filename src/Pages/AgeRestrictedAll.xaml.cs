@@ -150,18 +150,18 @@ public partial class AgeRestrictedAll : ContentPage
                                 new(text: "VIEW 21+ PROMOTIONS", action: new ButtonCallBack(HandleViewPromos), backgroundColor: Color.FromArgb("#404040"), textColor: Microsoft.Maui.Graphics.Colors.White),
                                 new(text: "BACK", action: new ButtonCallBack(HandleCancel), backgroundColor: StaticUtilities.ppLight, textColor: Microsoft.Maui.Graphics.Colors.White)};
 
-            var headerTextColor = Color.FromArgb("#404040");
-            var modalTextColor = Colors.White;
-            int messageLineCount = 300;
-            Color buttonTextColor = Colors.White;
-            Color buttonBackgroundColor = Colors.Black;
+            var headerBackgroundColor = Color.FromArgb("#404040");
+            var headerTextColor = Colors.White;
+            int width = 300;
+            Color messageBackgroundColor = Colors.White;
+            Color messageTextColor = Colors.Black;
 
             ModalModel modalModel = new(title: "AGE VERIFY", message: $"Please Enter Your Date of Birth"
                     , buttons: buttons,
-                    headerBackgroundColor: headerTextColor,
-                    headerTextColor: modalTextColor,
-                    messageBackgroundColor: buttonTextColor,
-                    messageTextColor: buttonBackgroundColor, messageLineCount, 0)
+                    headerBackgroundColor: headerBackgroundColor,
+                    headerTextColor: headerTextColor,
+                    messageBackgroundColor: messageBackgroundColor,
+                    messageTextColor: messageTextColor, width, 0)
             {
                 CornerRadius = 35, MessageFontSize = 15, ButtonsPerLine = 1, IncludeDateSelector = true
             };

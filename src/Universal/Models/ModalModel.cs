@@ -42,7 +42,7 @@ namespace Universal.Models
         public VisualElement Control { get; set; }
 
         // The four colours: every caller passes them in the order header background, header text, body background,
-        // body text (#404040, White, White, Black), whatever AgeRestrictedAll's locals are called; left out (Profile),
+        // body text (#404040, White, White, Black); left out (Profile),
         // they default to those values. Height 0 = auto. `direction` is Profile's name for the 300 the others pass as
         // `width`; it is not used.
         public ModalModel(string title, string message, ButtonBehavior[] buttons,
