@@ -186,18 +186,18 @@ namespace Universal.ViewModels
             {
                 return [];
             }
-            var result2 = result.Where(m => m.AgeRestriction.ToString().ToLower() == "tobacco").ToList();
+            var tobaccoDeals = result.Where(m => m.AgeRestriction.ToString().ToLower() == "tobacco").ToList();
 
-            return ProcessSyrenoAppDealsAsForMe(result2);
+            return ProcessSyrenoAppDealsAsForMe(tobaccoDeals);
         }
         private async Task<List<Deal>> LoadAllDeals()
         {
             var cardId = _currentShell.CardMemberUser.CardID;
             var result = await WebClients.SharedClient.GetProprietaryAgeRestrictedDeals(string.Empty, cardId, _page);
             if(result == null) { return []; }
-            var result2 = result.Where(m => m.AgeRestriction.ToString().ToLower() == "tobacco").ToList();
+            var tobaccoDeals = result.Where(m => m.AgeRestriction.ToString().ToLower() == "tobacco").ToList();
 
-            return ProcessSyrenoAppDeals(result2);
+            return ProcessSyrenoAppDeals(tobaccoDeals);
         }
         private async Task<List<Coupon>> LoadAllCoupons()
         {
@@ -205,47 +205,47 @@ namespace Universal.ViewModels
             var cardNumber = _currentShell.CardMemberUser.CardNumber;
             var result = await WebClients.SharedClient.GetAgeRestrictedCoupons(int.Parse(cardId), cardNumber, StaticUtilities.StaticAccountIdInt, _page, "");
             if (result == null) { return []; }
-            var result2 = result.Where(m => m.AgeRestriction.ToString().ToLower() == "tobacco").ToList();
-            List<SyrenoAppDeal> result3 = [];
+            var tobaccoCoupons = result.Where(m => m.AgeRestriction.ToString().ToLower() == "tobacco").ToList();
+            List<SyrenoAppDeal> finalTobaccoCoupons = [];
 
-            foreach (var item in result2)
+            foreach (var item in tobaccoCoupons)
             {
                 if (!item.IsSpecialLimit1())
                 {
-                    result3.Add(item);
+                    finalTobaccoCoupons.Add(item);
                 }
             }
 
-            return ProcessSyrenoAppCoupons(result3);
+            return ProcessSyrenoAppCoupons(finalTobaccoCoupons);
         }
         private async Task<List<CardClub>> LoadAllClubs()
         {
             var cardId = _currentShell.CardMemberUser.CardID;
             var result = await WebClients.SharedClient.GetAgeRestrictedClubs(_currentShell.CardMemberUser.CardNumber, _page);
             if (result == null) { return []; }
-            var result2 = result.Where(m => m.AgeRestriction.ToString().ToLower() == "tobacco").ToList();
-            return ProcessSyrenoCardClubs(result2);
+            var tobaccoClubs = result.Where(m => m.AgeRestriction.ToString().ToLower() == "tobacco").ToList();
+            return ProcessSyrenoCardClubs(tobaccoClubs);
         }
         private async Task<List<Redemption>> LoadAllRedemptions()
         {
             var cardId = _currentShell.CardMemberUser.CardID;
             var result = await WebClients.SharedClient.GetAgeRestrictedRedemptions(_currentShell.CardMemberUser.CardNumber, _page);
             if (result == null) { return []; }
-            var result2 = result.Where(m => m.AgeRestriction.ToString().ToLower() == "tobacco").ToList();
+            var tobaccoRedemptions = result.Where(m => m.AgeRestriction.ToString().ToLower() == "tobacco").ToList();
 
-            return ProcessSyrenoRedemptions(result2);
+            return ProcessSyrenoRedemptions(tobaccoRedemptions);
         }
         private async Task<List<Rebate>> LoadAllRebates()
         {
             var cardId = _currentShell.CardMemberUser.CardID;
             var result = await WebClients.SharedClient.GetAgeRestrictedRebates(string.Empty, cardId, _page);
             if (result == null) { return []; }
-            var result2 = result.Where(m => m.AgeRestriction.ToString().ToLower() == "tobacco").ToList();
-            foreach (var rebate in result2)
+            var tobaccoRebates = result.Where(m => m.AgeRestriction.ToString().ToLower() == "tobacco").ToList();
+            foreach (var rebate in tobaccoRebates)
             {
                 rebate.DealType = Enums.DealTypes.RebateDeal;
             }
-            return ProcessSyrenoAppDealsAsRebates(result2);
+            return ProcessSyrenoAppDealsAsRebates(tobaccoRebates);
         }
 
         private List<Deal> ProcessSyrenoAppDeals(List<SyrenoAppDeal> deals)
