@@ -279,11 +279,11 @@ public partial class HomeVM : BaseVM
 		if (!int.TryParse(_currentShell.CardMemberUser?.CardID, out int cardId))
             cardId = 0;
 
-        var altRaw = _currentShell.CardMemberUser != null && Utilities.LoadedData.ShowTobacco && await Utilities.StaticUtilities.GetTalrizoEaivStatus(_currentShell.CardMemberUser) == TalrizoEaivStatuses.Authenticated;
-        App.DeviceSpecRepo.TryGetDeviceSpecValue("AlcoholAgeVerified", out var av2);
-        var alcRaw = _currentShell.CardMemberUser != null && Utilities.LoadedData.ShowAlcohol && (av2 == "YES" || altRaw);
+        var tobaccoVerified = _currentShell.CardMemberUser != null && Utilities.LoadedData.ShowTobacco && await Utilities.StaticUtilities.GetTalrizoEaivStatus(_currentShell.CardMemberUser) == TalrizoEaivStatuses.Authenticated;
+        App.DeviceSpecRepo.TryGetDeviceSpecValue("AlcoholAgeVerified", out var alcoholAgeVerified);
+        var alcoholVerified = _currentShell.CardMemberUser != null && Utilities.LoadedData.ShowAlcohol && (alcoholAgeVerified == "YES" || tobaccoVerified);
 
-        var deals = await WebClients.SharedClient.GetTopDeals(cardId, accountId, altRaw, alcRaw);
+        var deals = await WebClients.SharedClient.GetTopDeals(cardId, accountId, tobaccoVerified, alcoholVerified);
 
 		MyTopDeals.Clear();
 
@@ -315,11 +315,11 @@ public partial class HomeVM : BaseVM
 		if (!int.TryParse(_currentShell.CardMemberUser?.CardID, out int cardId))
 			cardId = 0;
 
-        var altRaw = _currentShell.CardMemberUser != null && Utilities.LoadedData.ShowTobacco && await Utilities.StaticUtilities.GetTalrizoEaivStatus(_currentShell.CardMemberUser) == TalrizoEaivStatuses.Authenticated;
-        App.DeviceSpecRepo.TryGetDeviceSpecValue("AlcoholAgeVerified", out var av2);
-        var alcRaw = _currentShell.CardMemberUser != null && Utilities.LoadedData.ShowAlcohol && (av2 == "YES" || altRaw);
+        var tobaccoVerified = _currentShell.CardMemberUser != null && Utilities.LoadedData.ShowTobacco && await Utilities.StaticUtilities.GetTalrizoEaivStatus(_currentShell.CardMemberUser) == TalrizoEaivStatuses.Authenticated;
+        App.DeviceSpecRepo.TryGetDeviceSpecValue("AlcoholAgeVerified", out var alcoholAgeVerified);
+        var alcoholVerified = _currentShell.CardMemberUser != null && Utilities.LoadedData.ShowAlcohol && (alcoholAgeVerified == "YES" || tobaccoVerified);
 
-        var homeScreenPromotions = await WebClients.SharedClient.GetHomePromotions(cardId, altRaw, alcRaw);
+        var homeScreenPromotions = await WebClients.SharedClient.GetHomePromotions(cardId, tobaccoVerified, alcoholVerified);
 		
 		DealsForMe.Clear();
 
