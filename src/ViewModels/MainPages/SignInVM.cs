@@ -125,17 +125,17 @@ public partial class SignInVM : BaseVM
 
         if (dates != null && dates.Length > 1)
         {
-            bool valid = false;
+            bool ignoreBirthdate = false;
             if (dates.Length == 3)
             {
                 // Ignore the birthdate if the year is 1001
                 if (dates[2].Split(" ")[0] == "1001")
                 {
-                    valid = true;
+                    ignoreBirthdate = true;
                 }
             }
 
-            if (!valid)
+            if (!ignoreBirthdate)
             {
                 birthMonth = dates[0];
                 birthDay = dates[1];
@@ -159,9 +159,9 @@ public partial class SignInVM : BaseVM
         };
 
         string dummy = "";
-        int sfi = StaticUtilities.StaticProgramIdInt;
+        int programId = StaticUtilities.StaticProgramIdInt;
      
-        if (InputValidator.InputIsValid(input, ref dummy, ref sfi, false, false))
+        if (InputValidator.InputIsValid(input, ref dummy, ref programId, false, false))
         {
             return null;
         }
