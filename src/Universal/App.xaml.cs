@@ -77,8 +77,8 @@ namespace Universal
         {
             string loyaltyNumber = "";
             string password = "";
-            string password2 = "";
-            string plainText2 = "";
+            string encryptedPasswordNew = "";
+            string passwordNew = "";
             List<SqliteEntities.DeviceLoyaltyMember> deviceLoyaltyMemberList = new List<SqliteEntities.DeviceLoyaltyMember>();
             try
             {
@@ -89,14 +89,14 @@ namespace Universal
                     {
                         loyaltyNumber = deviceLoyaltyMemberList[0].LoyaltyNumber;
                         password = Encryption.Decrypt(deviceLoyaltyMemberList[0].EncryptedPassword);
-                        password2 = deviceLoyaltyMemberList[0].EncryptedPasswordNew ?? "";
-                        if (password2 != "")
+                        encryptedPasswordNew = deviceLoyaltyMemberList[0].EncryptedPasswordNew ?? "";
+                        if (encryptedPasswordNew != "")
                         {
-                            plainText2 = Encryption.Decrypt(password2);
+                            passwordNew = Encryption.Decrypt(encryptedPasswordNew);
                         }
                         else
                         {
-                            plainText2 = "";
+                            passwordNew = "";
                         }
                     }
                     else
@@ -109,21 +109,21 @@ namespace Universal
                     return;
                 }
 
-                ValidateCardRequest ValidateCardRequest = new ValidateCardRequest()
+                ValidateCardRequest validateCardRequest = new ValidateCardRequest()
                 {
                     CardNumberPrefixes = null,
                     CardNumber = loyaltyNumber,
                     LastName = password,
                     AlternateId = null,
-                    Password = password2 != "" ? plainText2 : password,
+                    Password = encryptedPasswordNew != "" ? passwordNew : password,
                     UseLastName = LoadedData.TestUserLogin
                 };
                 CardMemberUser cardMemberUser;
-                cardMemberUser = await SharedClient.ValidatePostGresCredentials(ValidateCardRequest).ConfigureAwait(false);
+                cardMemberUser = await SharedClient.ValidatePostGresCredentials(validateCardRequest).ConfigureAwait(false);
                 if (cardMemberUser?.CardID != null && cardMemberUser.CardNumber != "")
                 {
                     InitialLoadCardMemberUser = cardMemberUser;
-                    InitialLoadCardMemberUser.Password = ValidateCardRequest.Password;
+                    InitialLoadCardMemberUser.Password = validateCardRequest.Password;
                 }
                 else if (cardMemberUser != null && cardMemberUser.CardNumber.Equals(""))
                 {
