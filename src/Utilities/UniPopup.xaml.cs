@@ -5,7 +5,6 @@ using Mopups.Pages;
 using Mopups.Services;
 using Universal.Models;
 using Universal.Utilities;
-using GData = Mopups.Services.MopupService;
 
 namespace Universal;
 
@@ -205,7 +204,7 @@ public partial class UniPopup : PopupPage
                 Model.Control.IsEnabled = true;
             }
 
-            GData.Instance.PopAsync();
+            MopupService.Instance.PopAsync();
         }
         catch (Exception ex)
         {
@@ -223,7 +222,7 @@ public partial class UniPopup : PopupPage
                 Model.Control.IsEnabled = true;
             }
 
-            GData.Instance.PopAsync();
+            MopupService.Instance.PopAsync();
         }
         catch (Exception ex)
         {
