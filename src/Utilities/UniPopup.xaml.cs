@@ -12,15 +12,15 @@ public partial class UniPopup : PopupPage
 {
     private ModalModel Model;
 
-    public UniPopup(ModalModel m)
+    public UniPopup(ModalModel model)
     {
-        Model = m;
+        Model = model;
 
 	    InitializeComponent();
         
         Grid title = new Grid()
         {
-            BackgroundColor = m.HeaderBG,
+            BackgroundColor = model.HeaderBG,
             HorizontalOptions = LayoutOptions.Fill,
             Padding = 15,
             ColumnDefinitions =
@@ -34,15 +34,15 @@ public partial class UniPopup : PopupPage
         
         AutoSizeLabel lbl = new AutoSizeLabel() 
         {
-            Text = m.Title, 
-            TextColor = m.HeaderFG, 
+            Text = model.Title, 
+            TextColor = model.HeaderFG, 
             FontSize = 22,
             HorizontalOptions = LayoutOptions.Center,
             VerticalOptions = LayoutOptions.Center, 
             Margin = 0, 
             FontAutoScalingEnabled = false, 
             FontAttributes = FontAttributes.Bold,
-            BackgroundColor = m.HeaderBG,
+            BackgroundColor = model.HeaderBG,
             Padding = 0,
             LineBreakMode = LineBreakMode.NoWrap
         };
@@ -52,38 +52,38 @@ public partial class UniPopup : PopupPage
 
         Label message = new Label()
         {
-            Text = m.Message,
-            TextColor = m.MessageFG,
+            Text = model.Message,
+            TextColor = model.MessageFG,
             Margin = 20,
-            FontSize = m.MessageFontSize > 0 ? m.MessageFontSize : 18, 
+            FontSize = model.MessageFontSize > 0 ? model.MessageFontSize : 18, 
             FontAttributes = FontAttributes.Bold, 
             FontAutoScalingEnabled = false,
             HorizontalOptions = LayoutOptions.Center,
             HorizontalTextAlignment = TextAlignment.Center
         };
 
-        bd.TranslationY = m.OffsetY;
-        bd.TranslationX = m.OffsetX;
-        bd.WidthRequest = m.Width;
+        bd.TranslationY = model.OffsetY;
+        bd.TranslationX = model.OffsetX;
+        bd.WidthRequest = model.Width;
 
-        if (m.Height > 0)
+        if (model.Height > 0)
         {
-            bd.HeightRequest = m.Height;
+            bd.HeightRequest = model.Height;
         }
         
-        bd.BackgroundColor = m.MessageBG;
+        bd.BackgroundColor = model.MessageBG;
         bd.StrokeThickness = 0;
         bd.StrokeShape = new Microsoft.Maui.Controls.Shapes.RoundRectangle()
         {
-            CornerRadius = new CornerRadius(m.CornerRadius)
+            CornerRadius = new CornerRadius(model.CornerRadius)
         };
         try
         {
-            if(!String.IsNullOrEmpty(m.BackgroundImage))
+            if(!String.IsNullOrEmpty(model.BackgroundImage))
             {
                 Image bgImage = new Image()
                 {
-                    Source = m.BackgroundImage, 
+                    Source = model.BackgroundImage, 
                     Opacity = 0.2, 
                     Aspect = Aspect.AspectFit
                 };
@@ -92,25 +92,25 @@ public partial class UniPopup : PopupPage
         }
         catch (Exception ex) { }
 
-        if(!String.IsNullOrEmpty(m.Title))
+        if(!String.IsNullOrEmpty(model.Title))
         { vsl.Add(title); }
 
         vsl.Add(message);
         
         DateSelection date = null;
-        if (m.IncludeDateSelector)
+        if (model.IncludeDateSelector)
         {
             date = new DateSelection();
             Grid controlGrid = date.BuildControl(); 
             vsl.Add(controlGrid);
         }
         
-        if(m.AdditionalDetail is not null) 
+        if(model.AdditionalDetail is not null) 
         {
-            vsl.Add(m.AdditionalDetail);
+            vsl.Add(model.AdditionalDetail);
         }
 
-        if (m.BB.Length > 0)
+        if (model.BB.Length > 0)
         {
             Grid Buttons = new Grid()
             {
@@ -118,7 +118,7 @@ public partial class UniPopup : PopupPage
                 Margin = 10
             };
 
-            int RowCount = (m.BB.Length + m.ButtonsPerLine -1) / m.ButtonsPerLine; 
+            int RowCount = (model.BB.Length + model.ButtonsPerLine -1) / model.ButtonsPerLine; 
             for(int i = 0; i < RowCount; i++)
             {
                 Buttons.RowDefinitions.Add(new RowDefinition()
@@ -127,7 +127,7 @@ public partial class UniPopup : PopupPage
                 });
             }
 
-            for(int i = 0; i < Math.Min(m.ButtonsPerLine, m.BB.Length); i++)
+            for(int i = 0; i < Math.Min(model.ButtonsPerLine, model.BB.Length); i++)
             {
                 Buttons.ColumnDefinitions.Add(new ColumnDefinition()
                 {
@@ -135,8 +135,8 @@ public partial class UniPopup : PopupPage
                 });
             }
 
-            int BTN = 0; 
-            foreach(var bb in m.BB)
+            int buttonIndex = 0; 
+            foreach(var bb in model.BB)
             {
                 Button btn = new Button()
                 {
@@ -157,7 +157,7 @@ public partial class UniPopup : PopupPage
                 }
                 else
                 {
-                    if(!m.IncludeDateSelector)
+                    if(!model.IncludeDateSelector)
                     {
                         btn.Clicked += (sender, args) =>
                         {
@@ -176,20 +176,20 @@ public partial class UniPopup : PopupPage
                 }
 
                 Buttons.Children.Add(btn);
-                Buttons.SetRow(btn, BTN / m.ButtonsPerLine);
-                Buttons.SetColumn(btn, BTN % m.ButtonsPerLine);
-                BTN++; 
+                Buttons.SetRow(btn, buttonIndex / model.ButtonsPerLine);
+                Buttons.SetColumn(btn, buttonIndex % model.ButtonsPerLine);
+                buttonIndex++; 
             }; 
 
             vsl.Add(Buttons);
         }
 
-        if(m.Height == 0)
+        if(model.Height == 0)
         {
             bd.HeightRequest = Double.NaN;
         }
 
-        if(m.Width == 0)
+        if(model.Width == 0)
         {
             bd.WidthRequest = Double.NaN;
         }
