@@ -12,32 +12,32 @@ namespace Universal.ViewModels
         public string Email { get; set; }
         public string Birthday { get; set; }
 
-        public PersonalInfoVM(CardMemberUser c)
+        public PersonalInfoVM(CardMemberUser user)
         {
-            if (c == null)
+            if (user == null)
             { return; }
 
-            Name = c.FirstName.ToTitleCase() + " " + c.LastName.ToTitleCase();
+            Name = user.FirstName.ToTitleCase() + " " + user.LastName.ToTitleCase();
 
-            if (c.PhoneNumber.Length == 10 && c.PhoneNumber.All(char.IsDigit))
-            { PhoneNumber = $"({c.PhoneNumber.Substring(0, 3)}) {c.PhoneNumber.Substring(3, 3)}-{c.PhoneNumber.Substring(6)}"; }
+            if (user.PhoneNumber.Length == 10 && user.PhoneNumber.All(char.IsDigit))
+            { PhoneNumber = $"({user.PhoneNumber.Substring(0, 3)}) {user.PhoneNumber.Substring(3, 3)}-{user.PhoneNumber.Substring(6)}"; }
             else
-            { PhoneNumber = c.PhoneNumber; }
+            { PhoneNumber = user.PhoneNumber; }
 
-            Email = c.Email;
+            Email = user.Email;
             Birthday = "";
 
-            if (!string.IsNullOrEmpty(c.Birthdate))
+            if (!string.IsNullOrEmpty(user.Birthdate))
             {
                 var bday = DateTime.MinValue;
 
-                if (c.Birthdate.Length <= 5)
+                if (user.Birthdate.Length <= 5)
                 {
-                    bday = Convert.ToDateTime(c.Birthdate + "/1904", CultureInfo.InvariantCulture);
+                    bday = Convert.ToDateTime(user.Birthdate + "/1904", CultureInfo.InvariantCulture);
                 }
                 else
                 {
-                    bday = Convert.ToDateTime(c.Birthdate, CultureInfo.InvariantCulture);
+                    bday = Convert.ToDateTime(user.Birthdate, CultureInfo.InvariantCulture);
                 }
 
                 if (bday.Year != 1001)
