@@ -48,8 +48,8 @@ public class MainActivity : MauiAppCompatActivity, IOnSuccessListener
                     ActivityCompat.RequestPermissions(this, new string[] { Android.Manifest.Permission.PostNotifications }, 1000);
                 }
 
-                var DeviceIdx = await SharedClient.RegisterDevice("", androidId);
-                App.DeviceSpecRepo.UpSertDeviceSpec("device_id", $"{DeviceIdx}");
+                var deviceId = await SharedClient.RegisterDevice("", androidId);
+                App.DeviceSpecRepo.UpSertDeviceSpec("device_id", $"{deviceId}");
             }
             else
             {
@@ -191,7 +191,7 @@ public class MainActivity : MauiAppCompatActivity, IOnSuccessListener
 
     private static int? GetDeviceId()
     {
-        if (App.DeviceSpecRepo.TryGetDeviceSpecValue("device_id", out var key) && int.TryParse(key, out var num))
+        if (App.DeviceSpecRepo.TryGetDeviceSpecValue("device_id", out var value) && int.TryParse(value, out var num))
         {
             return (num == -1) ? null : num;
         }
