@@ -79,18 +79,17 @@ public class MainActivity : MauiAppCompatActivity, IOnSuccessListener
     async System.Threading.Tasks.Task FirebaseStuff()
     {
         var fcm_token = (string)await FirebaseMessaging.Instance.GetToken();
-        var res = FirebaseMessaging.Instance.GetToken().AddOnSuccessListener(this);
-        await res;
+        await FirebaseMessaging.Instance.GetToken().AddOnSuccessListener(this);
         int DeviceId = GetDeviceId() ?? -1;
         if (DeviceId > 0 && !App.DeviceSpecRepo.TryGetDeviceSpecValue("RegisteredForInstallMessages", out string? x))
         {
-            SharedClient.UpdateDeviceInfo(token: fcm_token, Convert.ToInt32(DeviceId));
+            SharedClient.UpdateDeviceInfo(token: fcm_token, DeviceId);
             App.DeviceSpecRepo.UpSertDeviceSpec("fcm_token", fcm_token);
             if (!string.IsNullOrEmpty(fcm_token) && !string.IsNullOrEmpty(LoadedData.TopicBase))
             {
                 FirebaseMessaging.Instance.SubscribeToTopic(StaticUtilities.StaticNotificationTopic);
             }
-            await SharedClient.RegisterForInstallMessages(Convert.ToInt32(DeviceId)).ConfigureAwait(false);
+            await SharedClient.RegisterForInstallMessages(DeviceId).ConfigureAwait(false);
             App.DeviceSpecRepo.UpSertDeviceSpec("RegisteredForInstallMessages", "TRUE");
         }
     }
