@@ -99,9 +99,7 @@ namespace Universal.ViewModels
                 Quantity = quantity
             };
 
-            var response = await SharedClient.UseInstantRedemption(request);
-
-            return response;
+            return await SharedClient.UseInstantRedemption(request);
         }
 
         public async Task<Deal> GetInstantRedemptionDeal()
