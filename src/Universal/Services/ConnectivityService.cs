@@ -76,14 +76,14 @@ namespace Universal.Services
                 catch (OperationCanceledException) { }
             }
             
-            var exitToken = token.IsCancellationRequested;
+            var isConnected = token.IsCancellationRequested;
             
-            if (!exitToken && _connectivity.NetworkAccess == NetworkAccess.Internet)
+            if (!isConnected && _connectivity.NetworkAccess == NetworkAccess.Internet)
             {
-                exitToken = await PingCheckAsync();
+                isConnected = await PingCheckAsync();
             }
 
-            return exitToken;
+            return isConnected;
         }
 
         /// <summary>

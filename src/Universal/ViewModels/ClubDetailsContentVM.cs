@@ -18,7 +18,7 @@ public partial class ClubDetailsContentVM : BaseVM
             ? "No expiration date" : $"Expires: {club.ExpirationDate:MM/dd/yyyy} CST";
         _isFavorite = club.IsFavorite;
         ItemsNeeded = club.ItemsNeeded;
-        bool isImageSourceUri = Uri.TryCreate(club.ImageSource, UriKind.Absolute, out Uri? isImageSourceUrl);
+        bool isImageSourceUri = Uri.TryCreate(club.ImageSource, UriKind.Absolute, out Uri? imageSourceUri);
         ImageSource = isImageSourceUri ? ImageSource.FromUri(new Uri(club.ImageSource)) : club.ImageSource;
 
         PopulateProgressArray();

@@ -39,17 +39,17 @@ public static partial class MauiProgram
 
     public static MauiAppBuilder RegisterServices(this MauiAppBuilder builder)
     {
-        var IThisAssembly = System.Reflection.Assembly.GetExecutingAssembly();
+        var thisAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 
         builder.Services.AddSingleton<IConnectivityService>(new ConnectivityService(Connectivity.Current));
         builder.Services.AddTransient(typeof(AppShell));
 
-        foreach (var type in IThisAssembly.DefinedTypes.Where(e => e.IsSubclassOf(typeof(ObservableObject)) && !e.IsAbstract))
+        foreach (var type in thisAssembly.DefinedTypes.Where(e => e.IsSubclassOf(typeof(ObservableObject)) && !e.IsAbstract))
         {
             builder.Services.AddSingleton(type.AsType());//DependencyInjection
         }
 
-        foreach (var type in IThisAssembly.DefinedTypes.Where(e => e.IsSubclassOf(typeof(ContentPage))))
+        foreach (var type in thisAssembly.DefinedTypes.Where(e => e.IsSubclassOf(typeof(ContentPage))))
         {
             builder.Services.AddTransient(type.AsType());//DependencyInjection
         }
