@@ -34,7 +34,7 @@ namespace Android.OS
         internal readonly Dictionary<string, object> Values = new();
     }
 
-    public enum BuildVersionCodes { UpsideDownCake = 34 }
+    public enum BuildVersionCodes { M = 23, O = 26, UpsideDownCake = 34 }
 
     public static class Build
     {

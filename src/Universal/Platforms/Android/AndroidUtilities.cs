@@ -9,7 +9,7 @@ public static class AndroidUtilities
 {
     public static void CreateNotificationChannel(Context context, string CHANNEL_ID)
     {
-        if ((int)Build.VERSION.SdkInt < 26)
+        if (Build.VERSION.SdkInt < BuildVersionCodes.O)
         {
             return;
         }

@@ -44,7 +44,7 @@ public class AppFirebaseMessagingService : FirebaseMessagingService
             intent.PutExtra("FromNotification", true);
             var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
 
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
 
                 Notification.Builder builder =
